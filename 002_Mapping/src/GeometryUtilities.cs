@@ -464,7 +464,7 @@ namespace Garvelix.Mapping
 		{
 			if (threshold < 6 && 
 				Math.Abs(position2.LongitudeInDegrees - position1.LongitudeInDegrees) +
-				Math.Abs(position2.LongitudeInDegrees - position1.LongitudeInDegrees) > 0.1)
+				Math.Abs(position2.LatitudeInDegrees - position1.LatitudeInDegrees) > 0.1)
 				return false;
 			
 			double distance = GreatCircle.CalculateDistance(position1, position2);

@@ -1086,11 +1086,11 @@ namespace Garvelix.Aviation
 			{
 				return "UNL";
 			}
-			else if (level.Type == VerticalPositionType.MeanSeaLevel)
+			else if (level.Type == VerticalPositionType.Altitude)
 			{
 				return FormatVerticalDistance(level.Value, false, false);
 			}
-			else if (level.Type == VerticalPositionType.PressureAltitude)
+			else if (level.Type == VerticalPositionType.FlightLevel)
 			{
 				if (level.Value == 0)
 					return "SFC";

@@ -19,6 +19,10 @@ namespace Garvelix.Mapping
 		/// and the first and second optional strings on subsequent lines, if they're 
 		/// available.
 		/// </summary>
-		MultipleLine
+		MultipleLine,
+		/// <summary>
+		/// Only the name will be returned, without any extra information.
+		/// </summary>
+		None
 	}
 }

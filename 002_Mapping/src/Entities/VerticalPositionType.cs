@@ -18,6 +18,11 @@ namespace Garvelix.Mapping
 		/// <summary>
 		/// Flight Level above or below 29,000 ft. For flying entities.
 		/// </summary>
-		FlightLevel
+		FlightLevel,
+
+		/// <summary>
+		/// No valid vertical position; the type of <see cref="VerticalPosition.Invalid"/>.
+		/// </summary>
+		Invalid = 7
 	}
 }

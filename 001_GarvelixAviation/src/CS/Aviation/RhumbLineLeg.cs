@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Design;
-using Garvelix.Mapping.Styles;
 using Garvelix.Aviation.Managers;
 
 namespace Garvelix.Aviation

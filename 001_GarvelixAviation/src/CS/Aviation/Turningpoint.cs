@@ -1,6 +1,5 @@
 using System;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Design;
 
 namespace Garvelix.Aviation
 {

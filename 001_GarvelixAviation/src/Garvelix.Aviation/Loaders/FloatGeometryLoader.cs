@@ -277,12 +277,12 @@ namespace Garvelix.Aviation.Loaders
         {
             if (vp == VerticalPosition.Unlimited)
             {
-                mainWriter.Write((byte)VerticalPositionType.AMSL);
+                mainWriter.Write((byte)VerticalPositionType.Altitude);
                 mainWriter.Write(int.MaxValue);
             }
             else if (vp == VerticalPosition.Invalid)
             {
-                mainWriter.Write((byte)VerticalPositionType.AMSL);
+                mainWriter.Write((byte)VerticalPositionType.Altitude);
                 mainWriter.Write(int.MinValue);
             }
             else

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Garvelix.Mapping.Reporting;
 
 namespace Garvelix.Aviation.Weather
 {

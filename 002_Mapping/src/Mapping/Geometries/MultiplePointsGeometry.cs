@@ -147,8 +147,8 @@ namespace Garvelix.Mapping
 			if( this.pointsCrossDateline )
 			{
 				// this is very important for culling.
-				this.ClippingRegion.AddRangePoint( new EarthPosition( -180, this.ClippingRegion.FurthestNorth ) );
-				this.ClippingRegion.AddRangePoint( new EarthPosition( 180, this.ClippingRegion.FurthestNorth ) );
+				this.clippingRegion.AddRangePoint( new EarthPosition( -180, this.ClippingRegion.FurthestNorth ) );
+				this.clippingRegion.AddRangePoint( new EarthPosition( 180, this.ClippingRegion.FurthestNorth ) );
 			}
 
 			return this.points;

@@ -38,22 +38,22 @@ namespace Garvelix.Mapping
 		{
 			get
 			{
-				if( this.bottom.Type == VerticalPositionType.AboveGround && this.bottom.Value > 0 )
+				if( this.bottom.Type == VerticalPositionType.Height && this.bottom.Value > 0 )
 				{
 					return true;
 				}
 
-				if( this.top.Type == VerticalPositionType.AboveGround && this.top.Value > 0 )
+				if( this.top.Type == VerticalPositionType.Height && this.top.Value > 0 )
 				{
 					return true;
 				}
 
-				if( this.bottomMax != VerticalPosition.Invalid && this.bottomMax.Type == VerticalPositionType.AboveGround )
+				if( this.bottomMax != VerticalPosition.Invalid && this.bottomMax.Type == VerticalPositionType.Height )
 				{
 					return true;
 				}
 
-				if( this.topMax != VerticalPosition.Invalid && this.topMax.Type == VerticalPositionType.AboveGround )
+				if( this.topMax != VerticalPosition.Invalid && this.topMax.Type == VerticalPositionType.Height )
 				{
 					return true;
 				}

@@ -13,7 +13,7 @@ namespace Garvelix.Aviation
 
         public CruiseProfileEntry(VerticalPosition level, double airspeed, double fuelBurn)
         {
-            if (level.Type == VerticalPositionType.None)
+            if (level.Type == VerticalPositionType.Invalid)
                 throw new ArgumentException();
 
             airspeed = Math.Max(airspeed, 10);
@@ -49,7 +49,7 @@ namespace Garvelix.Aviation
             get { return level; }
             set
             {
-                if (value.Type == VerticalPositionType.None)
+                if (value.Type == VerticalPositionType.Invalid)
                     throw new ArgumentException();
 
                 if (value != level)

@@ -1,5 +1,4 @@
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 
 namespace Garvelix.Aviation
 {

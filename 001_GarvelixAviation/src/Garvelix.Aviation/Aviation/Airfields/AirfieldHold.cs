@@ -1,7 +1,6 @@
 using System;
 using Garvelix.Mapping;
 
-using Garvelix.Mapping.Rendering;
 
 namespace Garvelix.Aviation
 {

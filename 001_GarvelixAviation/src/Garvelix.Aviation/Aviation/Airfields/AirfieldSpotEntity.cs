@@ -1,6 +1,5 @@
 using System;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 
 namespace Garvelix.Aviation
 {

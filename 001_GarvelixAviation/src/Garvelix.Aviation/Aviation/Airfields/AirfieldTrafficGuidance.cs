@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 using Garvelix.Aviation.Weather;
 
 namespace Garvelix.Aviation

@@ -630,11 +630,11 @@ namespace Garvelix.Aviation.Loaders
 			VerticalPositionType referenceType  = (VerticalPositionType)reader.ReadByte();
 			int                  referenceValue = (int)               reader.ReadInt32() ;
 
-			if(referenceType == VerticalPositionType.Cme && referenceValue == int.MinValue)
+			if(referenceType == VerticalPositionType.Altitude && referenceValue == int.MinValue)
 			{
 				return VerticalPosition.Invalid;
 			}
-			if(referenceType == VerticalPositionType.Cme && referenceValue == int.MaxValue)
+			if(referenceType == VerticalPositionType.Altitude && referenceValue == int.MaxValue)
 			{
 				return VerticalPosition.Unlimited;
 			}
