@@ -288,7 +288,7 @@ namespace Garvelix.Aviation
 
                         // Do the two line segments intersect?
                         EarthPosition intercept = new EarthPosition();
-                        if (GeometryUtilities.DoLinesIntersect(polygonSegmentStart, polygonSegmentEnd, routeSegmentStart, routeSegmentEnd, ref intercept))
+                        if (GeometryUtilities.DoLinesIntersect(polygonSegmentStart, polygonSegmentEnd, routeSegmentStart, routeSegmentEnd, out intercept))
                         {
                             // How far from the start of the route is the intercept?
                             double interceptDistanceFromStart;

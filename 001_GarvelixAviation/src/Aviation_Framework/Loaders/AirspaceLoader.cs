@@ -864,13 +864,5 @@ namespace Garvelix.Aviation.Loaders
 
 			return entity;
 		}
-
-		enum GeometryType
-		{
-			Polygon,
-			Circle,
-			Complex,
-			HolyPolygon,
-		}
 	}
 }

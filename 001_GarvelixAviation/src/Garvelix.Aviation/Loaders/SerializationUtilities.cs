@@ -15,7 +15,7 @@ namespace Garvelix.Aviation.Loaders
 			return count;
 		}
 
-		public static int GetEnumCount<T>(IEnumerable<T> ie)
+		public static int GetEnumCount<T>(this IEnumerable<T> ie)
 		{
 			// Optimize for common types
 			T[] ary = ie as T[];
@@ -33,7 +33,7 @@ namespace Garvelix.Aviation.Loaders
 			return count;
 		}
 
-		public static string ConvertToString(float value)
+		public static string ConvertToString(this float value)
 		{
 			return ConvertToString(value, 2);
 		}
@@ -45,14 +45,14 @@ namespace Garvelix.Aviation.Loaders
 			return value.ToString("f" + decimalPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 
-		public static float ParseFloat(string value)
+		public static float ParseFloat(this string value)
 		{
 			if (value.Length == 0)
 				return float.NaN;
 			return float.Parse(value, CultureInfo.InvariantCulture);
 		}
 
-		public static string ConvertToString(double value)
+		public static string ConvertToString(this double value)
 		{
 			if (double.IsNaN(value))
 				return string.Empty;
@@ -81,7 +81,7 @@ namespace Garvelix.Aviation.Loaders
 			return value.ToString("f" + decimalPlaces.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 		}
 
-		public static decimal ParseDecimal(string value)
+		public static decimal ParseDecimal(this string value)
 		{
 			return decimal.Parse(value, CultureInfo.InvariantCulture);
 		}

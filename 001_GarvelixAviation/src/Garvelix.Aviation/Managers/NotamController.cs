@@ -9,7 +9,7 @@ namespace Garvelix.Aviation.Managers
 {
 	public static class NotamExtensions
 	{
-		public static NotamRepresentation CreateImplicitGraphicalRepresentation(Notam notam, out int requireCoordinates, out string warnings)
+		public static NotamRepresentation CreateImplicitGraphicalRepresentation(this Notam notam, out int requireCoordinates, out string warnings)
 		{
 			warnings = null;
 			requireCoordinates = 0;

@@ -55,7 +55,7 @@ namespace Garvelix.Aviation.Weather
                 string dr = rvr.Substring(rvr.IndexOf('V') + 1);
                 if (dr.StartsWith("P") || dr.StartsWith("M"))
                 {
-                    valueQuantifier = (dr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.GreaterThanMaxValue : RunwayVisualRangeValueQuantifier.LessThanMinValue);
+                    valueQuantifier = (dr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan);
                     dr = dr.Substring(1);
                 }
 
@@ -69,7 +69,7 @@ namespace Garvelix.Aviation.Weather
             RunwayVisualRangeValueQuantifier upperValueQuantifier = RunwayVisualRangeValueQuantifier.Exactly;
             if (rvr.StartsWith("P") || rvr.StartsWith("M"))
             {
-                upperValueQuantifier = rvr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.GreaterThanMaxValue : RunwayVisualRangeValueQuantifier.LessThanMinValue;
+                upperValueQuantifier = rvr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan;
                 rvr = rvr.Substring(1);
             }
 

@@ -896,7 +896,7 @@ Reschen,1504,465053N 0103018E,0,";
         if (filename.EndsWith(".POINTS.SKG", StringComparison.InvariantCultureIgnoreCase)) {
           package = PointGeographyLoader.ReadBinaryGeography(filename, stream, SphereRegion.Empty, loadingEnvironment);
         } else if (filename.EndsWith(".SHAPES.SKG", StringComparison.InvariantCultureIgnoreCase)) {
-          package = ShapeGeographyLoader.ReadBinaryGeography(filename, stream, SphereRegion.Empty, float.NaN /*no lowest lod*/, loadingEnvironment, generateExpensiveLods: false);
+          package = ShapeGeographyLoader.ReadBinaryGeography(filename, stream, SphereRegion.Empty, float.NaN /*no lowest lod*/, loadingEnvironment, tileOptimized: false);
         } else if (filename.EndsWith(".SKG", StringComparison.InvariantCultureIgnoreCase) || filename.EndsWith(".SKG2", StringComparison.InvariantCultureIgnoreCase)) {
           package = SkgLoader.LoadGeography(filename, stream, loadingEnvironment);
         } else if (filename.EndsWith(".SPOTELEVATIONS2", StringComparison.InvariantCultureIgnoreCase)) {

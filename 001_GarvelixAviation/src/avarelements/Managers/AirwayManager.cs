@@ -38,11 +38,11 @@ namespace Garvelix.Aviation.Managers
 		{
 			foreach(Airway airway in this)
 			{
-				if(airway.Sections[0].Type == AirwaySectionType.HugeAirway ||
-					airway.Sections[0].Type == AirwaySectionType.HugeAirwayHiGram ||
-					airway.Sections[0].Type == AirwaySectionType.HugeAirwayLowGram ||
-					airway.Sections[0].Type == AirwaySectionType.HugeNavtrack ||
-					airway.Sections[0].Type == AirwaySectionType.HugeNavtrackhigram)
+				if(airway.Sections[0].Type == AirwayType.HugeAirway ||
+					airway.Sections[0].Type == AirwayType.HugeAirwayHiGram ||
+					airway.Sections[0].Type == AirwayType.HugeAirwayLowGram ||
+					airway.Sections[0].Type == AirwayType.HugeNavtrack ||
+					airway.Sections[0].Type == AirwayType.HugeNavtrackhigram)
 					continue;
 
 				if (airway.Identifier != designator)
@@ -62,7 +62,7 @@ namespace Garvelix.Aviation.Managers
 			{
 				foreach(var section in airway.Sections)
 				{
-					if (section.Type < AirwaySectionType.LongAirwayUnmapped)
+					if (section.Type < AirwayType.LongAirwayUnmapped)
 						continue;
 
 					sectionBuffer.Add(section);

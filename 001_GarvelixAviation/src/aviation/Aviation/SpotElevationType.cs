@@ -14,4 +14,9 @@ public enum SpotElevationType : byte
 	/// The elevation of the point was derived from nearby data.
 	/// </summary>
 	Derived,
+
+	/// <summary>
+	/// The point is a mountain summit.
+	/// </summary>
+	Mountain,
 }

@@ -8,4 +8,5 @@ public enum TerrainClipping : byte
 	LocalViewOnly,
 	WorldViewOnly,
 	AllViews,
+	DoNotDisplayOnWorldView,
 }

@@ -39,4 +39,14 @@ public enum TownImportance : byte
 	/// Show towns below 100 thousand people.
 	/// </summary>
 	ShowBelow100k,
+
+	/// <summary>
+	/// A major local place; this and all more important towns are always offered as waypoints.
+	/// </summary>
+	MajorLocal,
+
+	/// <summary>
+	/// A village or hamlet, the least important kind of place.
+	/// </summary>
+	VillageHamlet,
 }

@@ -29,4 +29,14 @@ public enum VerticalNavigationLabel
 	/// Bottom of descent.
 	/// </summary>
 	BottomOfDescent,
+
+	/// <summary>
+	/// A climb from one cruising level to a higher one.
+	/// </summary>
+	IncreaseAltitude,
+
+	/// <summary>
+	/// A descent from one cruising level to a lower one.
+	/// </summary>
+	DecreaseAltitude,
 }

@@ -97,7 +97,7 @@ namespace Garvelix.Aviation
 			// Create a list with route data instances.
 			List<CourseBase> rhumbLines = new List<CourseBase>(journey.Legs.Count + 3);
 
-			if (journey.Legs[0].CourseType == CourseType.Rhumbline)
+			if (journey.Legs[0].CourseType == CourseType.RhumbLine)
 			{
 				rhumbLines.Add(new RhumbLine(
 					RhumbLine.CalculatePosition(journey.Start.Position, journey.Legs[0].Track - 180, distance),
@@ -121,7 +121,7 @@ namespace Garvelix.Aviation
 				rhumbLines.Add(journey.Alternate.CreateCourse());
 
 			RhumbLineLeg finalLeg = journey.HasAlternate ? journey.Alternate : journey.Legs[journey.Legs.Count - 1];
-			if (finalLeg.CourseType == CourseType.Rhumbline)
+			if (finalLeg.CourseType == CourseType.RhumbLine)
 			{
 				rhumbLines.Add(new RhumbLine(finalLeg.Finish.Position, RhumbLine.CalculatePosition(
 					finalLeg.Finish.Position, finalLeg.Track, distance)));

@@ -1,0 +1,13 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// An airfield detail that carries a text, which the aerodrome files store with it.
+    /// </summary>
+    public interface IAirfieldDetailText
+    {
+        /// <summary>
+        /// Gets the text shown with the detail.
+        /// </summary>
+        string Text { get; }
+    }
+}

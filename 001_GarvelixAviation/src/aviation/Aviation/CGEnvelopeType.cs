@@ -1,0 +1,8 @@
+namespace Garvelix.Aviation;
+
+/// <summary>
+/// The kind of centre of gravity envelope of an aircraft.
+/// </summary>
+public enum CGEnvelopeType
+{
+}
