@@ -625,6 +625,8 @@ namespace Garvelix.Aviation.Loaders
 					return AirspaceClassification.E;
 				case "F":
 					return AirspaceClassification.F;
+				case "G":
+					return AirspaceClassification.G;
 				default:
 					return AirspaceClassification.Unknown;
 			}

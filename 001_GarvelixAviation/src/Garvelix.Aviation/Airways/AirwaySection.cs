@@ -183,7 +183,7 @@ namespace Garvelix.Aviation {
 			if (mgr != null) {
 				if (this.Type == AirwayType.AtsRoute) {
 					MagneticDeclinationWarning warning;
-					float mv = mgr.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)this.Geometry.Points[0].LatitudeInDegrees, (int)this.Geometry.Points[0].LongitudeInDegrees, 0, out warning);
+					float mv = mgr.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)this.Geometry.Points[0].LatitudeInDegrees, (float)this.Geometry.Points[0].LongitudeInDegrees, 0, out warning);
 					string mt = string.Empty;
 					if (this.Direction == AirwayDirection.Unidirectional || this.Direction == AirwayDirection.Forwards) {
 						mt += FormattingOptions.Default.FormatAngle(GreatCircle.CalculateHeading(this.Geometry.Points[0], this.Geometry.Points[this.Geometry.Points.Length - 1]) - mv);

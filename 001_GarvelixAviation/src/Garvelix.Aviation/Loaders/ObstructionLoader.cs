@@ -65,8 +65,8 @@ namespace Garvelix.Aviation.Loaders
                 foreach (Obstruction obst in obstructions)
                 {
                     writer.Write(obst.Name);
-                    writer.Write(obst.Position.LatitudeInDegrees);
-                    writer.Write(obst.Position.LongitudeInDegrees);
+                    writer.Write((double)obst.Position.LatitudeInDegrees);
+                    writer.Write((double)obst.Position.LongitudeInDegrees);
                     writer.Write((int)(byte)obst.Type);
                     writer.Write(obst.Count);
                     writer.Write((int)(byte)obst.Lit);

@@ -250,8 +250,8 @@ namespace Garvelix.Aviation.Loaders
 					BinaryWriter vertexDataWriter = new BinaryWriter(vertexDataStream);
 					foreach (PointGeography pg in data)
 					{
-						vertexDataWriter.Write(pg.Position.LatitudeInDegrees);
-						vertexDataWriter.Write(pg.Position.LongitudeInDegrees);
+						vertexDataWriter.Write((double)pg.Position.LatitudeInDegrees);
+						vertexDataWriter.Write((double)pg.Position.LongitudeInDegrees);
 						if (type == PointGeographyType.RailwayTunnelEntrance || type == PointGeographyType.RoadTunnelEntrance)
 						{
 							TunnelEntrance te = (TunnelEntrance)pg;

@@ -240,8 +240,8 @@ namespace Garvelix.Aviation.Loaders
 				{
 					writer.Write(String.Empty);     // unique identifier
 					writer.Write(((Entity)airfield).Name);
-					writer.Write(airfield.Position.LongitudeInDegrees);
-					writer.Write(airfield.Position.LatitudeInDegrees);
+					writer.Write((double)airfield.Position.LongitudeInDegrees);
+					writer.Write((double)airfield.Position.LatitudeInDegrees);
 					writer.Write(airfield.IcaoEntity != null ? airfield.IcaoEntity.Identifier : String.Empty);
 					writer.Write(airfield.LocalIdentifier);
 					writer.Write(airfield.Elevation);
@@ -635,8 +635,8 @@ namespace Garvelix.Aviation.Loaders
 		private static void SerializeRunwayEndToBinary(BinaryWriter writer, RunwayEnd re)
 		{
 			writer.Write(re.Identifier);
-			writer.Write(re.ThresholdPosition.LongitudeInDegrees);
-			writer.Write(re.ThresholdPosition.LatitudeInDegrees);
+			writer.Write((double)re.ThresholdPosition.LongitudeInDegrees);
+			writer.Write((double)re.ThresholdPosition.LatitudeInDegrees);
 			writer.Write(re.ThresholdElevation);
 			writer.Write(re.TrueBearing);
             writer.Write((byte)re.Runway.Accuracy);

@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Garvelix.Aviation
+{
+	/// <summary>
+	/// A base class for options which raises <see cref="OptionsChanged"/> when an option changes, once for all the
+	/// changes made between <see cref="BeginChanges"/> and <see cref="EndChanges"/>.
+	/// </summary>
+	public abstract class BufferedOptions
+	{
+		private int changesDepth;
+		private bool changed;
+
+		/// <summary>
+		/// Occurs when the options changed.
+		/// </summary>
+		public event EventHandler OptionsChanged;
+
+		/// <summary>
+		/// Starts a batch of changes: <see cref="OptionsChanged"/> is held back until the matching <see cref="EndChanges"/>.
+		/// Batches may be nested.
+		/// </summary>
+		protected void BeginChanges()
+		{
+			changesDepth++;
+		}
+
+		/// <summary>
+		/// Ends a batch of changes, raising <see cref="OptionsChanged"/> once if the outermost batch changed an option.
+		/// </summary>
+		protected void EndChanges()
+		{
+			changesDepth--;
+			if (changesDepth == 0 && changed)
+			{
+				changed = false;
+				OptionsChanged?.Invoke(this, EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// Notes that an option changed: raises <see cref="OptionsChanged"/> at once, or at the end of the current batch.
+		/// </summary>
+		/// <param name="propertyName">The name of the option that changed.</param>
+		protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			if (changesDepth != 0)
+				changed = true;
+			else
+				OptionsChanged?.Invoke(this, EventArgs.Empty);
+		}
+	}
+}
