@@ -790,7 +790,12 @@ Reschen,1504,465053N 0103018E,0,";
       }
 
       // perform the chart loaders
-      if (ChartLoader.PerformChartLoad(loadingEnvironment)) {
+      bool chartsChanged = ChartLoader.PerformChartLoad(loadingEnvironment);
+      // perform the custom data loaders
+      if (initial && customDataPath.Length != 0 && FileSystem.DirectoryExists(customDataPath))
+        LoadCustomData(customDataPath);
+
+      if (chartsChanged || initial) {
         host.EnqueueOperation(delegate {
           if (PerformPostLoadTasks())
             MapData.RaiseMappedEntitiesChanged();
@@ -799,9 +804,6 @@ Reschen,1504,465053N 0103018E,0,";
           OnChartsChanged(EventArgs.Empty);
         });
       }
-      // perform the custom data loaders
-      if (initial && customDataPath.Length != 0 && FileSystem.DirectoryExists(customDataPath))
-        LoadCustomData(customDataPath);
 
       BackgroundLoadStatusFinish();
 
