@@ -462,6 +462,7 @@ Reschen,1504,465053N 0103018E,0,";
           throw new ArgumentNullException("value");
         magneticDeclination = value;
         RadioAid.SetMagneticDeclinationCalculator(magneticDeclination);
+        AerodromeLoader.SetMagneticDeclinationCalculator(magneticDeclination);
       }
     }
 
