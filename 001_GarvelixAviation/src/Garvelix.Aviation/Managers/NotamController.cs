@@ -45,7 +45,7 @@ namespace Garvelix.Aviation.Managers
 					matches = ScrapingUtilities.FindCleanCoordinateMatches(cleanItemE);
 					if (matches.Length >= 3)
 					{
-						if (IsLikelyRoute(matches, notam.ItemE))
+						if (IsLikelyRoute(matches, cleanItemE))
 						{
 							return new NotamAlternateGeometryRepresentation(notam, new Geometry[] { new DirectionalPolylineGeometry(ScrapingUtilities.ConvertCoordinateMatches(matches), 0.5f) }, GraphicalNotamOriginalAction.HideOriginal);
 						}
@@ -156,7 +156,7 @@ namespace Garvelix.Aviation.Managers
 				{
 					return new NotamAlternateGeometryRepresentation(notam, PositionGeometry.CreateForPositions(ScrapingUtilities.ConvertCoordinateMatches(coordinateMatches)), GraphicalNotamOriginalAction.ShowOutlineOnly);
 				}
-				if (IsLikelyRoute(coordinateMatches, notam.ItemE))
+				if (IsLikelyRoute(coordinateMatches, cleanItemE))
 				{
 					// Probably routes (but not along lines which are the main exception).
 					return new NotamAlternateGeometryRepresentation(notam, new Geometry[] { new PolylineGeometry(ScrapingUtilities.ConvertCoordinateMatches(coordinateMatches)) }, GraphicalNotamOriginalAction.HideOriginal);
@@ -196,7 +196,7 @@ namespace Garvelix.Aviation.Managers
 		private static NotamAlternateGeometryRepresentation CreatePreciseCircleRepresentation(CoordinateScrapingMatch coordinateMatch, Notam notam)
 		{
 			string distancePattern = @"\b((RADIUS|WITHIN)?\s+)?" + ScrapingUtilities.distanceMatch + @"(\s+(RADIUS|CENTERED|AROUND)?)?\b";
-			MatchCollection matches = Regex.Matches(notam.ItemE, distancePattern, RegexOptions.IgnoreCase);
+			MatchCollection matches = Regex.Matches(CleanItemE(notam.ItemE), distancePattern, RegexOptions.IgnoreCase);
 			List<double> postulatedDistances = new List<double>();
 			foreach (Match match in matches)
 			{

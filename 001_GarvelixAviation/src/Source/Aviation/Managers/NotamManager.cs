@@ -492,6 +492,7 @@ namespace Garvelix.Aviation.Managers
 
             foreach (Notam notam in package.Notams)
                 notam.manager = this;
+            foreach (Notam notam in package.Notams) notam.ParentBriefing = package;
 
             firBriefings.Add(package);
             RemoveHiddenNotamsBasedOnNewBriefing(package);
