@@ -18,7 +18,7 @@ namespace Garvelix.Aviation
 			DateTime airac = DateTime.SpecifyKind(new DateTime(2011, 3, 10), DateTimeKind.Utc);
 
 			// Step forward until we're within the 28 day limit
-			while (epoch >= airac.AddDays(28))
+			while (epoch.Date >= airac.AddDays(28))
 			{
 				airac = airac.AddDays(28);
 			}
@@ -38,7 +38,7 @@ namespace Garvelix.Aviation
 		public static DateTime GetAiracPeriodEndDate(DateTime epoch)
 		{
 			DateTime start = GetAiracPeriodStartDate(epoch);
-			if (start == epoch)
+			if (start == epoch.Date)
 			{
 				// Oh, lucky, it actually starts today... in that case simply
 				// return the current date.

@@ -62,7 +62,7 @@ namespace Garvelix.Aviation
 			{
 				if (value != EarthPosition.Unknown)
 				{
-					if (value.LatitudeInDegrees > 90 || (value.LatitudeInDegrees < -90 && value.LongitudeInDegrees > 180 || value.LongitudeInDegrees < -180))
+					if (value.LatitudeInDegrees > 90 || value.LatitudeInDegrees < -90 || value.LongitudeInDegrees > 180 || value.LongitudeInDegrees < -180)
 						throw new ArgumentException("Invalid position: " + value.ToPlainString());
 				}
 				else

@@ -1435,9 +1435,9 @@ namespace Garvelix.Aviation
 			glideRatio = 12;
 			glideAirspeed = 76;
 
-			climbProfile = new FlightPerformanceClimbProfile("Default",  79, 660, 100, 40, 40);
-			AddPerformanceProfile(new CruiseProfile("2400 RPM", AirspeedType.Indicated, new CruiseProfileEntry(VerticalPosition.Altitude(1000), 108, 35)));
-			descentProfile = new FlightPerformanceDescentProfile("Default", 95,20, -1000);
+			ClimbProfile = new FlightPerformanceClimbProfile("Default",  79, 660, 100, 40, 40);
+			AddPerformanceProfile(new CruiseProfile("2400 RPM", AirspeedType.Indicated, new[] { new CruiseProfileEntry(VerticalPosition.Altitude(1000), 108, 35) }));
+			DescentProfile = new FlightPerformanceDescentProfile("Default", 95,20, -1000);
 		}
 		#endregion
 	}
