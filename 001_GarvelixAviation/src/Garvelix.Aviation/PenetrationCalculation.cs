@@ -761,7 +761,7 @@ namespace Garvelix.Aviation
                             }
                             infringesVerticalObstacleClearance = infringesHorizontalObstableClearance && aircraftAltitudeFeet < entityIsObstruction.Altitude + thresholdOptions.VerticalObstacleClearance;
                         }
-                        passingSpotEntities.Add(new PassedPositionedEntity(entity, distanceAlongTrack, crossTrackError, passingSide, route.Finish, infringesVerticalObstacleClearance));
+                        passingSpotEntities.Add(new PassedPositionedEntity(entity, distanceAlongTrack, Math.Abs(crossTrackError), passingSide, route.Finish, infringesVerticalObstacleClearance));
                     }
                     baseDistanceAlongSector += route.Distance;
 
