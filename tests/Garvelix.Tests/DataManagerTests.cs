@@ -37,13 +37,16 @@ namespace Garvelix.Tests
         private string Charts => Path.Combine(root, "charts");
         private string Custom => Path.Combine(root, "custom");
 
-        [Fact]
-        public void InitialLoadPutsChartAndCustomEntitiesInTheManagers()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void InitialLoadPutsChartAndCustomEntitiesInTheManagers(bool withChart)
         {
-            WriteChart(Path.Combine(Charts, "south.gxchart"),
-                ("south.airfields.bin", Airfields(new Aerodrome("Testfield", Field, null, "XTST"))),
-                ("south.obstructions.csv", Obstructions(new Obstruction("MAST", Field, (ObstructionType)1, 1, ObstructionLit.Yes, 1200, 900))),
-                ("south.airspace", Airspace()));
+            if (withChart)
+                WriteChart(Path.Combine(Charts, "south.gxchart"),
+                    ("south.airfields.bin", Airfields(new Aerodrome("Testfield", Field, null, "XTST"))),
+                    ("south.obstructions.csv", Obstructions(new Obstruction("MAST", Field, (ObstructionType)1, 1, ObstructionLit.Yes, 1200, 900))),
+                    ("south.airspace", Airspace()));
             File.WriteAllText(Path.Combine(Custom, "mine.radioaids.csv"), RadioAidCsv);
 
             var (dataManager, host) = Create();
@@ -52,23 +55,13 @@ namespace Garvelix.Tests
             LoadInitially(dataManager, host);
 
             Assert.Equal(1, chartsChanged);
-            Assert.Equal("Testfield", Assert.Single(dataManager.WaypointManager.SearchByIdentifier("XTST")).Name);
-            Assert.Equal(1200, Assert.Single(dataManager.ObstructionManager).Altitude);
-            Assert.Single(dataManager.AirspaceManager.FindAirspacesByIdentifier("EGD999"));
             Assert.IsType<RadioAid>(Assert.Single(dataManager.WaypointManager.SearchByIdentifier("MID")));
-        }
-
-        [Fact]
-        public void InitialLoadOfCustomDataAloneRaisesChartsChanged()
-        {
-            File.WriteAllText(Path.Combine(Custom, "mine.radioaids.csv"), RadioAidCsv);
-
-            var (dataManager, host) = Create();
-            int chartsChanged = 0;
-            dataManager.ChartsChanged += delegate { chartsChanged++; };
-            LoadInitially(dataManager, host);
-
-            Assert.Equal(1, chartsChanged);
+            if (withChart)
+            {
+                Assert.Equal("Testfield", Assert.Single(dataManager.WaypointManager.SearchByIdentifier("XTST")).Name);
+                Assert.Equal(1200, Assert.Single(dataManager.ObstructionManager).Altitude);
+                Assert.Single(dataManager.AirspaceManager.FindAirspacesByIdentifier("EGD999"));
+            }
         }
 
         [Fact]

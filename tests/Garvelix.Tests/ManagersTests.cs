@@ -26,7 +26,8 @@ namespace Garvelix.Tests
                 "N505000.00 W0001000.00,Brighton Marina,BMAR,VisualReportingPoint,\"EGKA,EGKK\"\n" +
                 "N505300.00 W0003000.00,Lancing College,LANC,Mandatory\n")), false);
             waypoints.RadioAidManager.AddPackage(RadioAidLoader.LoadRadioAids(Text("Seaford,SFD,117.000,,N504538.00 E0000718.00,VOR/DME,2.00W,\n"), null), false);
-            waypoints.TownManager.AddPackage(new EntityPackage<Town>(new[] { new Town("Brighton", new EarthPosition(-0.14, 50.82), TownImportance.ShowBelow500k) }), false);
+            var village = new Town("Upper Beeding", new EarthPosition(-0.30, 50.88), TownImportance.VillageHamlet);
+            waypoints.TownManager.AddPackage(new EntityPackage<Town>(new[] { village, new Town("Brighton", new EarthPosition(-0.14, 50.82), TownImportance.ShowBelow500k) }), false);
             waypoints.AerodromeManager.AddPackage(new EntityPackage<Aerodrome>(new[] { new Aerodrome("Shoreham", Shoreham, IcaoEntity.GetIcaoEntity("EGKA"), string.Empty) }), false);
 
             Assert.Equal(new[] { "Brighton Marina", "Brighton" }, waypoints.Search("Brighton", EarthPosition.Unknown, new CancellationToken()).Select(w => w.Name));
@@ -37,36 +38,7 @@ namespace Garvelix.Tests
             Assert.Equal("Shoreham", waypoints.GetPositionName(Shoreham));
             Assert.Equal("Shoreham", waypoints.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity("EGKA")).Name);
             Assert.Null(waypoints.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity("EGKK")));
-        }
-
-        [Fact]
-        public void VillagesComeAfterTownsAndAreNotUsedForPositionReports()
-        {
-            var waypoints = new WaypointManager(new MapDataManager());
-            var village = new Town("Upper Beeding", new EarthPosition(-0.30, 50.88), TownImportance.VillageHamlet);
-            var town = new Town("Steyning", new EarthPosition(-0.33, 50.89), TownImportance.MajorLocal);
-            var city = new Town("Brighton", new EarthPosition(-0.14, 50.82), TownImportance.ShowBelow500k);
-            waypoints.TownManager.AddPackage(new EntityPackage<Town>(new[] { village, town, city }), false);
-
-            Assert.Equal(new Waypoint[] { town, city, village }, waypoints.AllWaypoints);
-            Assert.Equal(new[] { town, city }, waypoints.TownManager.GetTownsForVirtualRadar());
-            Assert.True(waypoints.PositionReport(new EarthPosition(-0.30, 50.87), false, false, out Waypoint reported, out _, out _));
-            Assert.Same(town, reported);
-        }
-
-        [Fact]
-        public void HighestSpotElevationIsTakenWithinTheRegion()
-        {
-            var spots = new SpotElevation2Manager(new MapDataManager());
-            spots.AddPackage(new EntityPackage<SpotElevation>(new[]
-            {
-                new SpotElevation(new EarthPosition(-0.5, 50.9), "Chanctonbury", 783, SpotElevationType.Surveyed),
-                new SpotElevation(new EarthPosition(-0.6, 50.9), "Barrow", 650, SpotElevationType.Surveyed),
-                new SpotElevation(new EarthPosition(-3.9, 52.0), "Far Away", 2900, SpotElevationType.Surveyed),
-            }), false);
-
-            Assert.Equal("Chanctonbury", spots.GetHighestSpotElevation(SphereRegion.FromSpan(-1, 1, 50.5, 51)).Name);
-            Assert.Null(spots.GetHighestSpotElevation(SphereRegion.FromSpan(10, 1, 50.5, 51)));
+            Assert.Equal("Brighton", Assert.Single(waypoints.TownManager.GetTownsForVirtualRadar()).Name);
         }
 
         [Fact]

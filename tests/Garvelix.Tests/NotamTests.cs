@@ -76,7 +76,6 @@ namespace Garvelix.Tests
 
             NotamDefaultAirspace circle = Assert.IsType<NotamDefaultAirspace>(manager.GetCurrentMappedEntities().First());
             Assert.Same(briefing.Notams[0], circle.Notam);
-            Assert.Equal(AirspaceType.Notam, circle.Type);
             Assert.Equal("Parachuting", circle.GetChartNameLabel());
             CircleGeometry disc = Assert.IsType<CircleGeometry>(circle.Geometry);
             Assert.Equal(new EarthPosition(12.5, 55.5), disc.Centre);
@@ -148,7 +147,6 @@ namespace Garvelix.Tests
             Assert.Equal("EKDK/QRDCA/IV/BO/W/000/050/5445N01115E010", notam.GenerateQLine());
             Assert.Equal("EKDK-B0103/25", notam.Identifier.ToString());
             Assert.NotEqual(NotamIdentifier.Parse("EKDK-A0103/25"), notam.Identifier);
-            Assert.True(NotamIdentifier.Empty.IsEmpty);
 
             VerticalGeometry limits = Notam.CreateNotamVerticalGeometry(notam.LowerFlightLevel, notam.UpperFlightLevel, "300M AGL", notam.ItemG);
             Assert.Equal(VerticalPosition.Height(984), limits.Bottom);

@@ -9,7 +9,7 @@ using Xunit;
 namespace Garvelix.Tests
 {
 	/// <summary>
-	/// F6: airspace penetrations, passed points, MSA and terrain along a route, with the data loaded by the DataManager.
+	/// Airspace penetrations, passed points, MSA and terrain along a route, with the data loaded by the DataManager.
 	/// </summary>
 	public class PenetrationTests : IDisposable
 	{

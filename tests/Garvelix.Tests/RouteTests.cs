@@ -132,14 +132,6 @@ namespace Garvelix.Tests
 			journey.ReferencedAirfields.Resolve(aerodromes);
 			Assert.Equal(new[] { shoreham, strip }, journey.ReferencedAirfields.ResolvedAirfields);
 			Assert.Equal(1, conditionChanges);
-
-			StringBuilder text = new StringBuilder();
-			using (XmlWriter writer = XmlWriter.Create(text))
-			{
-				Journey.Serialize(journey, writer, "Journey");
-			}
-			XElement airfield = XElement.Parse(text.ToString()).Element("ReferencedAirfields").Element("Airfield");
-			Assert.Equal("EGKA", (string)airfield.Attribute("ICAO"));
 		}
 
 		[Fact]
@@ -153,6 +145,7 @@ namespace Garvelix.Tests
 			journey.Alternate = new RhumbLineLeg(new Turningpoint(C));
 			LoadingPointBase pilot = trip.Aircraft.LoadingPoints[1];
 			journey.WeightBalanceFuel.SetLoadingPointValue(pilot, 85);
+			journey.ReferencedAirfields.Add(new WeakAirfieldReference(IcaoEntity.GetIcaoEntity("EGKA"), C));
 
 			StringBuilder text = new StringBuilder();
 			using (XmlWriter writer = XmlWriter.Create(text))
@@ -170,7 +163,7 @@ namespace Garvelix.Tests
 			Assert.Equal("Bravo", (string)leg.Attribute("UserName"));
 			Assert.Equal(C.ToPlainString(), (string)xml.Element("Alternate").Attribute("To"));
 			Assert.Equal(new[] { "120.00", "85.00", "0.00" }, xml.Element("WeightBalance").Elements("LoadingPoint").Take(3).Select(p => (string)p.Attribute("Weight")));
-			Assert.Empty(xml.Element("ReferencedAirfields").Elements());
+			Assert.Equal("EGKA", (string)xml.Element("ReferencedAirfields").Element("Airfield").Attribute("ICAO"));
 
 			// the fuel left on landing follows the route
 			double landing = journey.WeightBalanceFuel.FuelAtLanding;

@@ -76,8 +76,10 @@ namespace Garvelix.Tests
             var aerodrome = new Aerodrome("Testfield", new EarthPosition(0.375, 50.125), null, "XTST") { Elevation = float.NaN };
             Assert.Equal(3280, aerodrome.GetElevation(terrain));
 
+            data.SpotElevationManager.AddPackage(new EntityPackage<SpotElevation>(new[] { new SpotElevation(new EarthPosition(10.5, 50.2), "Peak", 5000, SpotElevationType.Surveyed) }), false);
             Assert.Equal(1000 * FeetPerMetre + 300, data.MefService.GetMaximumObstruction(0, 50), 2);
-            Assert.True(float.IsNaN(data.MefService.GetMaximumObstruction(10, 50)));
+            Assert.Equal(5300, data.MefService.GetMaximumObstruction(10, 50));
+            Assert.True(float.IsNaN(data.MefService.GetMaximumObstruction(20, 50)));
         }
 
         [Fact]

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 namespace Garvelix.Aviation.Weather
 {
     /// <summary>
-    /// Helpers shared by the decoders of weather reports (METAR and TAF).
+    /// Decodes the groups that weather reports (METAR and TAF) share.
     /// </summary>
     public static class MetarDecode
     {
@@ -33,12 +33,9 @@ namespace Garvelix.Aviation.Weather
         /// </summary>
         /// <param name="token">The day, hour and minute, e.g. "120520".</param>
         /// <returns>The UTC date/time of the report.</returns>
-        /// <exception cref="ArgumentOutOfRangeException">The token is not six digits or holds no valid day/time.</exception>
+        /// <exception cref="ArgumentOutOfRangeException">The token holds no valid day/time.</exception>
         public static DateTime ParseWeatherReportMonthHourMinute(string token)
         {
-            if (token == null || !Regex.IsMatch(token, "^[0-9]{6}$"))
-                throw new ArgumentOutOfRangeException("token");
-
             int hour = int.Parse(token.Substring(2, 2), CultureInfo.InvariantCulture);
             int minute = int.Parse(token.Substring(4, 2), CultureInfo.InvariantCulture);
             if (hour > 23 || minute > 59)
@@ -52,12 +49,9 @@ namespace Garvelix.Aviation.Weather
         /// </summary>
         /// <param name="token">The day of month, e.g. "12".</param>
         /// <returns>The UTC date (at midnight) of that day.</returns>
-        /// <exception cref="ArgumentOutOfRangeException">The token is not two digits or holds no valid day.</exception>
+        /// <exception cref="ArgumentOutOfRangeException">The token holds no valid day.</exception>
         public static DateTime ParseWeatherReportMonth(string token)
         {
-            if (token == null || !Regex.IsMatch(token, "^[0-9]{2}$"))
-                throw new ArgumentOutOfRangeException("token");
-
             return GetNearestDay(int.Parse(token, CultureInfo.InvariantCulture));
         }
 

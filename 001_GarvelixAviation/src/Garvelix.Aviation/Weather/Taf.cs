@@ -8,7 +8,6 @@ namespace Garvelix.Aviation.Weather
     public class Taf
     {
         private DateTime forecast;
-        private string rawBulletin;
         private TafDecode decode;
 
         /// <summary>
@@ -18,7 +17,6 @@ namespace Garvelix.Aviation.Weather
         /// <param name="forecast">The date/time at which the TAF was issued. Unspecified times are taken as UTC.</param>
         public Taf(string rawBulletin, DateTime forecast)
         {
-            this.rawBulletin = rawBulletin;
             this.forecast = forecast.Kind == DateTimeKind.Local ? forecast.ToUniversalTime() : DateTime.SpecifyKind(forecast, DateTimeKind.Utc);
             this.decode = new TafDecode();
             this.decode.HydrateFrom(this, rawBulletin);
@@ -30,14 +28,6 @@ namespace Garvelix.Aviation.Weather
         public DateTime Forecast
         {
             get { return this.forecast; }
-        }
-
-        /// <summary>
-        /// Gets the TAF as issued.
-        /// </summary>
-        public string RawBulletin
-        {
-            get { return this.rawBulletin; }
         }
 
         /// <summary>

@@ -4,17 +4,13 @@ namespace Garvelix.Aviation {
   /// </summary>
   public class ChartFileEmbeddedFile {
     private LoadedChartFile chart;
-    private string name;
-    private long length;
     private long contentOffset;
 
     /// <summary>
     ///   Constructor.
     /// </summary>
-    public ChartFileEmbeddedFile(LoadedChartFile chart, string name, long length, long contentOffset) {
+    public ChartFileEmbeddedFile(LoadedChartFile chart, long contentOffset) {
       this.chart = chart;
-      this.name = name;
-      this.length = length;
       this.contentOffset = contentOffset;
     }
 
@@ -24,24 +20,6 @@ namespace Garvelix.Aviation {
     public LoadedChartFile Chart {
       get {
         return chart;
-      }
-    }
-
-    /// <summary>
-    ///   Gets the name of the file, whose suffix tells its format.
-    /// </summary>
-    public string Name {
-      get {
-        return name;
-      }
-    }
-
-    /// <summary>
-    ///   Gets the length of the file in bytes.
-    /// </summary>
-    public long Length {
-      get {
-        return length;
       }
     }
 

@@ -76,11 +76,11 @@ namespace Garvelix.Aviation {
 
           long contentOffset = stream.Position;
           for (int i = 0; i < names.Length; i++) {
-            var file = new ChartFileEmbeddedFile(chart, names[i], lengths[i], contentOffset);
+            var file = new ChartFileEmbeddedFile(chart, contentOffset);
             contentOffset += lengths[i];
 
             using (var content = new MemoryStream(reader.ReadBytes((int)lengths[i]), false)) {
-              var package = dataManager.LoadDataFileContents(file, file.Name, content, loadingEnvironment, false);
+              var package = dataManager.LoadDataFileContents(file, names[i], content, loadingEnvironment, false);
               if (package != null) {
                 chart.EntityPackages.Add(package);
                 dataManager.LoadOrUnloadEntityPackage(package, true);

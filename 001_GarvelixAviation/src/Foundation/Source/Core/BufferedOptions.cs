@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace Garvelix.Aviation
 {
@@ -42,8 +41,7 @@ namespace Garvelix.Aviation
 		/// <summary>
 		/// Notes that an option changed: raises <see cref="OptionsChanged"/> at once, or at the end of the current batch.
 		/// </summary>
-		/// <param name="propertyName">The name of the option that changed.</param>
-		protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
+		protected void NotifyPropertyChanged()
 		{
 			if (changesDepth != 0)
 				changed = true;

@@ -23,13 +23,5 @@ namespace Garvelix.Aviation
 		{
 			return new AircraftEquipmentList { "C" };
 		}
-
-		/// <summary>
-		/// Returns the codes as written in the flight plan, e.g. 'SDFGY'.
-		/// </summary>
-		public override string ToString()
-		{
-			return string.Concat(this);
-		}
 	}
 }
