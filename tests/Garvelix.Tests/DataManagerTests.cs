@@ -177,7 +177,7 @@ namespace Garvelix.Tests
         /// <summary>
         /// A host whose queued operations run on the test thread while it waits.
         /// </summary>
-        private sealed class TestHost : IDataManagerHost
+        internal sealed class TestHost : IDataManagerHost
         {
             private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 

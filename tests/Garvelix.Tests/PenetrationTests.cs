@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using Garvelix.Aviation;
@@ -127,7 +126,7 @@ namespace Garvelix.Tests
 		/// </summary>
 		PenetrationCalculationResults Calculate(WarningThresholdOptions options)
 		{
-			var host = new QueueHost();
+			var host = new DataManagerTests.TestHost();
 			var dataManager = new DataManager(host, root, Path.Combine(root, "charts"), Path.Combine(root, "custom"));
 			try
 			{
@@ -147,27 +146,6 @@ namespace Garvelix.Tests
 			finally
 			{
 				((IDisposable)dataManager).Dispose();
-			}
-		}
-
-		/// <summary>
-		/// A host whose queued operations run on the test thread while it waits.
-		/// </summary>
-		sealed class QueueHost : IDataManagerHost
-		{
-			readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
-
-			public void EnqueueOperation(Action operation) => queue.Add(operation);
-
-			public void RunUntil(Func<bool> done)
-			{
-				DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-				while (!done() || queue.Count != 0)
-				{
-					Assert.True(DateTime.UtcNow < deadline, "the data manager did not finish loading");
-					if (queue.TryTake(out Action operation, 50))
-						operation();
-				}
 			}
 		}
 	}
