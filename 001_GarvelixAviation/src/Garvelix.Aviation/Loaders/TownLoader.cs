@@ -1,7 +1,5 @@
 using Garvelix.Mapping;
-using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Garvelix.Aviation.Loaders
@@ -20,28 +18,17 @@ namespace Garvelix.Aviation.Loaders
         public static EntityPackage<Town> LoadTowns(Stream stream, ChartLoadingEnvironment loadingEnvironment)
         {
             BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
-            int key = reader.ReadInt32();
-            if (key != BINARYKEY)
-            {
-                throw new NotSupportedException();
-            }
+            EarthPosition[] positions = VisualReportingPointLoader.ReadBinaryPositions(reader, BINARYKEY, loadingEnvironment);
 
-            int length = reader.ReadInt32();
-
-            byte[] pointsArray = loadingEnvironment.ByteArrayCache.Rent(length * 2 * sizeof(double));
-            stream.ReadExactly(pointsArray, 0, pointsArray.Length);
-            ReadOnlySpan<double> points = MemoryMarshal.Cast<byte, double>(pointsArray);
-
-            Town[] towns = new Town[length];
-            for (int i = 0; i < length; i++)
+            Town[] towns = new Town[positions.Length];
+            for (int i = 0; i < positions.Length; i++)
             {
                 string name = reader.ReadString();
                 TownImportance importance = (TownImportance)reader.ReadByte();
 
-                towns[i] = new Town(name, new EarthPosition(points[i * 2], points[i * 2 + 1]), importance);
+                towns[i] = new Town(name, positions[i], importance);
             }
 
-            loadingEnvironment.ByteArrayCache.Return(pointsArray);
             return new EntityPackage<Town>(towns);
         }
     }

@@ -60,8 +60,30 @@ namespace Garvelix.Aviation.Loaders
         public static EntityPackage<VisualReportingPoint> LoadVrpsFromBinary(Stream stream, ChartLoadingEnvironment loadingEnvironment)
         {
             BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
+            EarthPosition[] positions = ReadBinaryPositions(reader, BINARYKEY, loadingEnvironment);
+
+            VisualReportingPoint[] vrps = new VisualReportingPoint[positions.Length];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                string name = reader.ReadString();
+                string identifier = reader.ReadString();
+                int details = reader.ReadInt32();
+                string associatedEntity = reader.ReadString();
+
+                vrps[i] = new VisualReportingPoint(positions[i], name, identifier, details, associatedEntity);
+            }
+
+            return new EntityPackage<VisualReportingPoint>(vrps);
+        }
+
+        /// <summary>
+        /// Reads the start of a binary point file: the key, the number of points, then the longitude and latitude of
+        /// every point as doubles.
+        /// </summary>
+        internal static EarthPosition[] ReadBinaryPositions(BinaryReader reader, int binaryKey, ChartLoadingEnvironment loadingEnvironment)
+        {
             int key = reader.ReadInt32();
-            if (key != BINARYKEY)
+            if (key != binaryKey)
             {
                 throw new NotSupportedException();
             }
@@ -69,22 +91,17 @@ namespace Garvelix.Aviation.Loaders
             int length = reader.ReadInt32();
 
             byte[] pointsArray = loadingEnvironment.ByteArrayCache.Rent(length * 2 * sizeof(double));
-            stream.ReadExactly(pointsArray, 0, pointsArray.Length);
+            reader.BaseStream.ReadExactly(pointsArray, 0, pointsArray.Length);
             ReadOnlySpan<double> points = MemoryMarshal.Cast<byte, double>(pointsArray);
 
-            VisualReportingPoint[] vrps = new VisualReportingPoint[length];
+            EarthPosition[] positions = new EarthPosition[length];
             for (int i = 0; i < length; i++)
             {
-                string name = reader.ReadString();
-                string identifier = reader.ReadString();
-                int details = reader.ReadInt32();
-                string associatedEntity = reader.ReadString();
-
-                vrps[i] = new VisualReportingPoint(new EarthPosition(points[i * 2], points[i * 2 + 1]), name, identifier, details, associatedEntity);
+                positions[i] = new EarthPosition(points[i * 2], points[i * 2 + 1]);
             }
 
             loadingEnvironment.ByteArrayCache.Return(pointsArray);
-            return new EntityPackage<VisualReportingPoint>(vrps);
+            return positions;
         }
     }
 }
