@@ -97,10 +97,12 @@ namespace Garvelix.Tests
             File.WriteAllText(custom, RadioAidCsv);
 
             var (dataManager, host) = Create();
-            int chartsChanged = 0;
+            int chartsChanged = 0, mapChanged = 0;
             dataManager.ChartsChanged += delegate { chartsChanged++; };
+            dataManager.MapData.MappedEntitiesChanged += delegate { mapChanged++; };
             LoadInitially(dataManager, host);
             Assert.Single(dataManager.ObstructionManager);
+            Assert.Equal(1, mapChanged);
 
             File.Delete(first);
             dataManager.NotifyChartFilesChanged();
@@ -112,6 +114,7 @@ namespace Garvelix.Tests
             dataManager.NotifyCustomDataChanged();
             Assert.Empty(dataManager.WaypointManager.RadioAidManager);
             Assert.Equal(3, chartsChanged);
+            Assert.Equal(3, mapChanged);
         }
 
         private (DataManager, TestHost) Create()

@@ -83,7 +83,7 @@ namespace Garvelix.Aviation.Managers
 			if (wasDirty)
 				OnAirwaysChanged(EventArgs.Empty);
 
-			return false;
+			return wasDirty;
 		}
 
 		public void AddPackage(ExtraDataPackage<Airway> airwayPackage, bool backgroundLoading)

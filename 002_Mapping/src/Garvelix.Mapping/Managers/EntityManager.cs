@@ -89,7 +89,7 @@ namespace Garvelix.Mapping.Managers
 			if (result)
 				OnEntitiesChanged(EventArgs.Empty);
 
-			return false;
+			return result;
 		}
 
 		/// <summary>
