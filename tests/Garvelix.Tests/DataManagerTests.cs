@@ -95,6 +95,7 @@ namespace Garvelix.Tests
             WriteChart(Path.Combine(Charts, "second.gxchart"), ("second.airspace", Airspace()));
             string custom = Path.Combine(Custom, "mine.radioaids.csv");
             File.WriteAllText(custom, RadioAidCsv);
+            File.WriteAllText(Path.Combine(Custom, "mine.airspace"), "TYPE=CTR\nCLASS=D\nTITLE=GATWICK CTR\nRADIO=Gatwick Director 126.825\nBASE=SFC\nTOPS=2500\nCIRCLE RADIUS=5 CENTRE=N510900.00 W0001125.00\n");
 
             var (dataManager, host) = Create();
             int chartsChanged = 0, mapChanged = 0;
@@ -115,6 +116,8 @@ namespace Garvelix.Tests
             Assert.Empty(dataManager.WaypointManager.RadioAidManager);
             Assert.Equal(3, chartsChanged);
             Assert.Equal(3, mapChanged);
+            var station = Assert.Single(dataManager.AirspaceManager.First(a => a.Name == "GATWICK CTR").RadioStations);
+            Assert.Equal("Gatwick Director", station.Callsign);
         }
 
         private (DataManager, TestHost) Create()

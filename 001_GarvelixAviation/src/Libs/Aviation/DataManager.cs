@@ -609,6 +609,7 @@ Reschen,1504,465053N 0103018E,0,";
       if (mapChanged) {
         if (PerformPostLoadTasks())
           MapData.RaiseMappedEntitiesChanged();
+        AirspaceManager.PopulateRadioServices(WaypointManager.AerodromeManager);
         OnChartsChanged(EventArgs.Empty);
       }
     }
