@@ -47,6 +47,8 @@ namespace Garvelix.Tests
                     ("south.airfields.bin", Airfields(new Aerodrome("Testfield", Field, null, "XTST"))),
                     ("south.obstructions.csv", Obstructions(new Obstruction("MAST", Field, (ObstructionType)1, 1, ObstructionLit.Yes, 1200, 900))),
                     ("south.airspace", Airspace()));
+            if (withChart)
+                File.WriteAllBytes(Path.Combine(Charts, "truncated.gxchart"), File.ReadAllBytes(Path.Combine(Charts, "south.gxchart")).Take(30).ToArray());
             File.WriteAllText(Path.Combine(Custom, "mine.radioaids.csv"), RadioAidCsv);
 
             var (dataManager, host) = Create();

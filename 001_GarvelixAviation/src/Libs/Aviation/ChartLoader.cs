@@ -61,31 +61,35 @@ namespace Garvelix.Aviation {
     private void LoadChart(string filename, ChartLoadingEnvironment loadingEnvironment) {
       var chart = new LoadedChartFile(filename);
       loadedCharts.Add(filename, chart);
-      using (var stream = FileSystem.OpenReadStream(filename))
-      using (var reader = new BinaryReader(stream, Encoding.UTF8)) {
-        if (reader.ReadInt32() != Signature)
-          return;
+      try {
+        using (var stream = FileSystem.OpenReadStream(filename))
+        using (var reader = new BinaryReader(stream, Encoding.UTF8)) {
+          if (reader.ReadInt32() != Signature)
+            return;
 
-        var names = new string[reader.ReadInt32()];
-        var lengths = new long[names.Length];
-        for (int i = 0; i < names.Length; i++) {
-          names[i] = reader.ReadString();
-          lengths[i] = reader.ReadInt64();
-        }
+          var names = new string[reader.ReadInt32()];
+          var lengths = new long[names.Length];
+          for (int i = 0; i < names.Length; i++) {
+            names[i] = reader.ReadString();
+            lengths[i] = reader.ReadInt64();
+          }
 
-        long contentOffset = stream.Position;
-        for (int i = 0; i < names.Length; i++) {
-          var file = new ChartFileEmbeddedFile(chart, contentOffset);
-          contentOffset += lengths[i];
+          long contentOffset = stream.Position;
+          for (int i = 0; i < names.Length; i++) {
+            var file = new ChartFileEmbeddedFile(chart, contentOffset);
+            contentOffset += lengths[i];
 
-          using (var content = new MemoryStream(reader.ReadBytes((int)lengths[i]), false)) {
-            var package = dataManager.LoadDataFileContents(file, names[i], content, loadingEnvironment, false);
-            if (package != null) {
-              chart.EntityPackages.Add(package);
-              dataManager.LoadOrUnloadEntityPackage(package, true);
+            using (var content = new MemoryStream(reader.ReadBytes((int)lengths[i]), false)) {
+              var package = dataManager.LoadDataFileContents(file, names[i], content, loadingEnvironment, false);
+              if (package != null) {
+                chart.EntityPackages.Add(package);
+                dataManager.LoadOrUnloadEntityPackage(package, true);
+              }
             }
           }
         }
+      } catch (IOException) {
+        // a truncated or unreadable chart keeps the data files read so far
       }
     }
 
