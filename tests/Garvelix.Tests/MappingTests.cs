@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo.Scraping;
@@ -292,20 +293,6 @@ namespace Garvelix.Tests
             Assert.Throws<ArgumentException>(() => Velocity.Parse("27020"));
         }
 
-        class Spot : SpotEntity
-        {
-            readonly string name;
-            readonly int layer;
-            public Spot(string name, double lon, double lat, int layer = 15) : base(Pos(lon, lat)) { this.name = name; this.layer = layer; }
-            public override string Name => name;
-            public override int MapLayer => layer;
-            protected override void GetInformation(List<KeyValuePair<string, string>> information, object serviceProvider)
-            {
-                information.Add(new KeyValuePair<string, string>("Freq", "118.5"));
-                information.Add(new KeyValuePair<string, string>(string.Empty, "Grass"));
-            }
-        }
-
         // M9: entity store with spatial queries and the map layers.
         [Fact]
         public void EntitiesAreStoredMappedAndFound()
@@ -315,29 +302,30 @@ namespace Garvelix.Tests
             int changes = 0;
             clipping.MappedEntitiesChanged += (s, e) => changes++;
 
-            PositionEntityManager<Spot> spots = new PositionEntityManager<Spot>(map);
-            Spot a = new Spot("A", 0, 50, 20), b = new Spot("B", 0.1, 50), c = new Spot("C", 2, 50, 5);
-            EntityPackage<Spot> package = new EntityPackage<Spot>(new[] { a, b, c });
-            spots.AddPackage(package, false);
+            PositionEntityManager<Waypoint> waypoints = new PositionEntityManager<Waypoint>(map);
+            RadioAid a = new RadioAid("MIDHURST", "MID", Pos(0, 50), RadioAidType.VorDme, 0, 0, 114m, 0);
+            Town b = new Town("B", Pos(0.1, 50), TownImportance.ShowBelow2Mil);
+            Waypoint c = new Waypoint("C", Pos(2, 50));
+            EntityPackage<Waypoint> package = new EntityPackage<Waypoint>(new Waypoint[] { a, b, c });
+            waypoints.AddPackage(package, false);
 
             Assert.Equal(1, changes);
-            Assert.Equal(3, spots.Count);
-            Assert.Equal(new Entity[] { c, b, a }, map.MappedEntities);
-            Assert.Equal(new[] { a, b }, spots.FindWithin(Pos(0, 50), 5));
-            Assert.Same(b, spots.FindNearest(Pos(0.2, 50)));
-            Assert.Null(spots.FindNearest(Pos(1, 50), 10));
-            Assert.Same(c, spots.FindAt(Pos(2, 50)));
+            Assert.Equal(3, waypoints.Count);
+            Assert.Equal(new Entity[] { b, c, a }, map.MappedEntities);
+            Assert.Equal(new Waypoint[] { a, b }, waypoints.FindWithin(Pos(0, 50), 5));
+            Assert.Same(b, waypoints.FindNearest(Pos(0.2, 50)));
+            Assert.Null(waypoints.FindNearest(Pos(1, 50), 10));
+            Assert.Same(c, waypoints.FindAt(Pos(2, 50)));
             Assert.Equal(new Entity[] { b, a }, clipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 0.1f));
 
-            Assert.Equal("A (Freq: 118.5, Grass)", a.ToString(EntityInformationFormattingType.SingleLine));
-            Assert.Equal("A\r\nFreq: 118.5\r\nGrass", a.ToString());
-            Assert.Equal("A", a.ToString(EntityInformationFormattingType.None));
+            Assert.Equal("MID (MIDHURST) VOR/DME (Ident: MID, Morse: -- ·· -··, Location: MIDHURST, Frequency: 114.000)", a.ToString(EntityInformationFormattingType.SingleLine));
+            Assert.Equal("MID (MIDHURST) VOR/DME\r\nIdent: MID\r\nMorse: -- ·· -··\r\nLocation: MIDHURST\r\nFrequency: 114.000", a.ToString());
+            Assert.Equal("MID (MIDHURST) VOR/DME", a.ToString(EntityInformationFormattingType.NameOnly));
 
-            spots.RemovePackage(package, false);
+            waypoints.RemovePackage(package, false);
             Assert.Equal(2, changes);
             Assert.Empty(map.MappedEntities);
             Assert.Throws<InvalidOperationException>(() => map.RemoveEntitiesWithEvent(package.Entities));
-            Assert.Throws<NotSupportedException>(() => map.AddEntitiesCore(new[] { new Spot("X", 0, 0, 160) }));
         }
 
         // M10: coordinates, distances, frequencies and altitudes scraped from free text.

@@ -19,10 +19,6 @@ namespace Garvelix.Mapping
 		/// and the first and second optional strings on subsequent lines, if they're 
 		/// available.
 		/// </summary>
-		MultipleLine,
-		/// <summary>
-		/// Only the name will be returned, without any extra information.
-		/// </summary>
-		None
+		MultipleLine
 	}
 }

@@ -76,7 +76,7 @@ namespace Garvelix.Mapping
 		public static string GetDescription(string name, List<KeyValuePair<string, string>> information, EntityInformationFormattingType formatting)
 		{
 			string desc = name;
-			if (formatting == EntityInformationFormattingType.None)
+			if (formatting == EntityInformationFormattingType.NameOnly)
 			{
 				return desc;
 			}
