@@ -18,7 +18,7 @@ namespace Garvelix.Aviation
 			DateTime airac = DateTime.SpecifyKind(new DateTime(2011, 3, 10), DateTimeKind.Utc);
 
 			// Step forward until we're within the 28 day limit
-			while (epoch.Date >= airac.AddDays(28))
+			while (epoch >= airac.AddDays(28))
 			{
 				airac = airac.AddDays(28);
 			}
