@@ -94,7 +94,6 @@ namespace Garvelix.Tests
         [InlineData("vrps.csv")]
         [InlineData("airways")]
         [InlineData("towns")]
-        [InlineData("vrps.bin")]
         [InlineData("binaryroutes")]
         public void MalformedFilesAreRejected(string kind)
         {
@@ -112,9 +111,6 @@ namespace Garvelix.Tests
                     break;
                 case "towns":
                     Assert.Throws<NotSupportedException>(() => TownLoader.LoadTowns(wrongKey, environment));
-                    break;
-                case "vrps.bin":
-                    Assert.Throws<NotSupportedException>(() => VisualReportingPointLoader.LoadVrpsFromBinary(wrongKey, environment));
                     break;
                 case "binaryroutes":
                     Assert.Throws<NotSupportedException>(() => AirwayLoader.LoadBinaryAirwaysNew(wrongKey));

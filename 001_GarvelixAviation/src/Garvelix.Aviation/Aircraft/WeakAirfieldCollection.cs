@@ -39,7 +39,8 @@ public class WeakAirfieldCollection
 		foreach (WeakAirfieldReference airfieldReference in airfieldReferences)
 		{
 			Aerodrome aerodrome = (airfieldReference.Icao != null) ? aerodromeManager.FindByIcao(airfieldReference.Icao) : null;
-			aerodrome ??= aerodromeManager.FindNearest(airfieldReference.Position, 1.0);
+			if (aerodrome == null)
+				aerodrome = aerodromeManager.FindNearest(airfieldReference.Position, 1.0);
 			if (aerodrome != null)
 			{
 				airfields.Add(aerodrome);
@@ -48,7 +49,8 @@ public class WeakAirfieldCollection
 		if (!airfields.SequenceEqual(resolvedAirfields))
 		{
 			resolvedAirfields = airfields;
-			ResolvedAirfieldsChanged?.Invoke(this, EventArgs.Empty);
+			if (ResolvedAirfieldsChanged != null)
+				ResolvedAirfieldsChanged(this, EventArgs.Empty);
 		}
 	}
 }

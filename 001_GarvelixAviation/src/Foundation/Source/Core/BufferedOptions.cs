@@ -34,7 +34,8 @@ namespace Garvelix.Aviation
 			if (changesDepth == 0 && changed)
 			{
 				changed = false;
-				OptionsChanged?.Invoke(this, EventArgs.Empty);
+				if (OptionsChanged != null)
+					OptionsChanged(this, EventArgs.Empty);
 			}
 		}
 
@@ -45,8 +46,8 @@ namespace Garvelix.Aviation
 		{
 			if (changesDepth != 0)
 				changed = true;
-			else
-				OptionsChanged?.Invoke(this, EventArgs.Empty);
+			else if (OptionsChanged != null)
+				OptionsChanged(this, EventArgs.Empty);
 		}
 	}
 }

@@ -122,6 +122,7 @@ namespace Garvelix.Aviation.Managers
             private readonly string file;
             private readonly float noData = -9999;
             private readonly int headerLines;
+            private readonly object sync = new object();
             private float[] values;
 
             public Grid(string file)
@@ -164,7 +165,7 @@ namespace Garvelix.Aviation.Managers
             public float GetValue(int row, int column)
             {
                 if (values == null)
-                    lock (this)
+                    lock (sync)
                         if (values == null)
                             values = ReadValues();
                 float value = values[row * Columns + column];
