@@ -75,7 +75,7 @@ namespace Garvelix.Aviation.Managers
 
         public override int GetHashCode()
         {
-            return (nof != null ? nof.GetHashCode() : 0) ^ series.GetHashCode() ^ number.GetHashCode() ^ year.GetHashCode();
+            return (IsEmpty ? 0 : nof.GetHashCode()) ^ series.GetHashCode() ^ number.GetHashCode() ^ year.GetHashCode();
         }
 
         public static bool operator ==(NotamIdentifier left, NotamIdentifier right)
