@@ -92,6 +92,15 @@ namespace Garvelix.Tests
 			StringWriter writer = new StringWriter();
 			Csv.WriteCsvColumns(writer, new[] { "a;b", "c" }, ';');
 			Assert.Equal(new[] { "a;b", "c" }, Assert.Single(Csv.ParseCsv(writer.ToString(), ';')));
+
+			string[][] streamed = Csv.ParseCsvStream(new StringReader("a,\"multi\n\"\"line\"\"\",b\n")).ToArray();
+			Assert.Equal(new[] { "a", "multi" + Environment.NewLine + "\"line\"", "b" }, Assert.Single(streamed));
+
+			string[][] unclosed = null;
+			System.Threading.Thread parser = new System.Threading.Thread(() => unclosed = Csv.ParseCsvStream(new StringReader("EGKA,Shoreham\nEGMD,\"Lydd")).ToArray()) { IsBackground = true };
+			parser.Start();
+			Assert.True(parser.Join(TimeSpan.FromSeconds(10)));
+			Assert.Equal(new[] { "EGKA", "EGMD" }, unclosed.Select(row => row[0]));
 		}
 
 		[Fact]

@@ -220,6 +220,7 @@ namespace Garvelix.Aviation.Loaders
 
                     processData.Invoke(columns, state);
                     columns.Clear();
+                    lastDelimiter = false;
                 }
                 else if (csv[startPos] == '\0')
                 {
@@ -334,7 +335,7 @@ namespace Garvelix.Aviation.Loaders
                         if (closingQuotePos != -1)
                         {
                             // Extract the value, removing escaped quotes.
-                            string value = line.Substring(index + 1, closingQuotePos - index - 1).Replace("\"\"", "\"");
+                            string value = line.Substring(index + 1, closingQuotePos - index - 1).Replace(new string(quoteCharacter, 2), quoteCharacter.ToString());
                             columns.Add(value);
 
                             // Find the next delimiter.
@@ -371,7 +372,13 @@ namespace Garvelix.Aviation.Loaders
                                 }
                             }
 
-                            columns.Add(builder.ToString());
+                            if (closingQuotePos == -1)
+                            {
+                                // The closing quote was never found, the value runs to the end of the input.
+                                index = line.Length;
+                            }
+
+                            columns.Add(builder.ToString().Replace(new string(quoteCharacter, 2), quoteCharacter.ToString()));
                         }
                     }
                     else if (line[index] == '\0')
