@@ -799,8 +799,6 @@ namespace Garvelix.Aviation.Loaders
 
 				steps.Clear();
 
-				ignore = false;
-
 				geometryType = GeometryType.Polygon;
 				title = String.Empty;
 				identifier = String.Empty;
