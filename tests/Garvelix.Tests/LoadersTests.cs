@@ -90,6 +90,38 @@ namespace Garvelix.Tests
             Assert.Equal(new EarthPosition(-1, 52), section.FinishPosition);
         }
 
+        [Fact]
+        public void TextAirspaceOfAnUnknownTypeIsSkippedUpToTheNextType()
+        {
+            var airspaces = AirspaceLoader.LoadData(Text(
+                "TYPE=DANGER\nTITLE=Lydd Ranges\nBASE=SFC\nTOPS=3200\nCIRCLE RADIUS=2 CENTRE=N505000.00 E0005000.00\n" +
+                "TYPE=BALLOON\nTITLE=Ashford\nBASE=SFC\nTOPS=2000\nCIRCLE RADIUS=2 CENTRE=N510800.00 E0005200.00\n" +
+                "TITLE=Tenterden\nBASE=SFC\nTOPS=2000\nCIRCLE RADIUS=2 CENTRE=N510400.00 E0004100.00\n" +
+                "TITLE=Rye\nBASE=SFC\nTOPS=2000\nCIRCLE RADIUS=2 CENTRE=N505700.00 E0004400.00\n" +
+                "TYPE=ATZ\nTITLE=Shoreham\nBASE=SFC\nTOPS=2000\nCIRCLE RADIUS=2 CENTRE=N505000.00 W0001800.00\n")).Entities;
+
+            Assert.Equal(new[] { ("Lydd Ranges", AirspaceType.DangerArea), ("Shoreham", AirspaceType.Atz) }, airspaces.Select(a => (a.Name, a.Type)));
+        }
+
+        [Fact]
+        public void SkgGeographyAndFloatsAreReadBackAsWritten()
+        {
+            var environment = new ChartLoadingEnvironment();
+            var skg = new MemoryStream();
+            SkgLoader.WriteGeography(skg, new GeographyEntity[0]);
+            skg.Position = 0;
+            Assert.Empty(SkgLoader.LoadGeography("WORLD.SKG", skg, environment).Entities);
+
+            var bytes = new byte[8];
+            BitConverter.GetBytes(1.5f).CopyTo(bytes, 0);
+            BitConverter.GetBytes(2.5f).CopyTo(bytes, 4);
+            ReadOnlySpan<float> floats = environment.ReadFloatsFromStream(new MemoryStream(bytes), 2);
+            Array.Fill(environment.ByteArrayCache.Rent(8), (byte)0xFF);
+            Assert.Equal(1.5f, floats[0]);
+            Assert.Equal(2.5f, floats[1]);
+            Assert.Throws<EndOfStreamException>(() => { environment.ReadFloatsFromStream(new MemoryStream(bytes, 0, 4), 2); });
+        }
+
         [Theory]
         [InlineData("vrps.csv")]
         [InlineData("airways")]

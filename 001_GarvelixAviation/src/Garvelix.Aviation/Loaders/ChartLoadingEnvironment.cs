@@ -23,11 +23,10 @@ namespace Garvelix.Aviation.Loaders
         public ReadOnlySpan<float> ReadFloatsFromStream(System.IO.Stream stream, int count)
         {
             var buffer = ByteArrayCache.Rent(count * 4);
-            stream.Read(buffer, 0, count * 4);
+            stream.ReadExactly(buffer, 0, count * 4);
 
             var span = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(buffer.AsSpan());
 
-            ByteArrayCache.Return(buffer);
             return span;
         }
 

@@ -174,6 +174,7 @@ namespace Garvelix.Aviation.Loaders
 			if(firstEntity == null)
 			{
 				output.Write(BINARYKEY);
+				output.Write((int)-2);
 				output.Write((int)0);
 				output.Write((int)0);
 				Console.WriteLine("No entities found!");
@@ -504,7 +505,7 @@ namespace Garvelix.Aviation.Loaders
 					{
 						reader.BaseStream.Seek(spherelimitsOffset, SeekOrigin.Begin);
 						int count0 = Math.Min(entityCount - i, 512);
-						reader.BaseStream.Read(sharedChunk, 0, count0 * 4 * 4);
+						reader.BaseStream.ReadExactly(sharedChunk, 0, count0 * 4 * 4);
 						sphereLimits = MemoryMarshal.Cast<byte, float>(sharedChunk);
 						sphereLimitsCounter = 0;
 					}
@@ -515,7 +516,7 @@ namespace Garvelix.Aviation.Loaders
 					{
 						reader.BaseStream.Seek(mainEntityDataOffset1, SeekOrigin.Begin);
 						int count1 = Math.Min(entityCount - i, 512);
-						reader.BaseStream.Read(indicesInSmallChunk, 0, count1 * 4);
+						reader.BaseStream.ReadExactly(indicesInSmallChunk, 0, count1 * 4);
 						entityDataIndices1 = MemoryMarshal.Cast<byte, int>(indicesInSmallChunk);
 						entityDataIndices1Counter = 0;
 					}
@@ -580,13 +581,13 @@ namespace Garvelix.Aviation.Loaders
 			if(format == 2)
 			{
 				byte[] bedLimitsBytes = loadingEnvironment.ByteArrayCache.Rent(entityCount * 4 * 4);
-				reader.BaseStream.Read(bedLimitsBytes, 0, entityCount * 4 * 4);
+				reader.BaseStream.ReadExactly(bedLimitsBytes, 0, entityCount * 4 * 4);
 				var bedLimits = MemoryMarshal.Cast<byte, float>(bedLimitsBytes);
 
 				reader.BaseStream.Seek(entityCount * 8, SeekOrigin.Current);
 				int bufferLength = reader.ReadInt32();
 				byte[] buffer = loadingEnvironment.ByteArrayCache.Rent(bufferLength);
-				reader.BaseStream.Read(buffer, 0, bufferLength);
+				reader.BaseStream.ReadExactly(buffer, 0, bufferLength);
 				ReadOnlySpan<float> bufferOfFloats = MemoryMarshal.Cast<byte, float>(buffer);
 
 				GeographyEntity[] result = new GeographyEntity[entityCount];
@@ -647,7 +648,7 @@ namespace Garvelix.Aviation.Loaders
 		public static EarthPosition[] ReadPoints(Stream stream, int pointCount, ChartLoadingEnvironment loadingEnvironment)
 		{
 			byte[] terrainBytes = loadingEnvironment.ByteArrayCache.Rent(pointCount * 8 * 2);
-			stream.Read(terrainBytes, 0, pointCount * 8 * 2);
+			stream.ReadExactly(terrainBytes, 0, pointCount * 8 * 2);
 			var ogldPoints = MemoryMarshal.Cast<byte, double>(terrainBytes);
 
 			EarthPosition[] enPoints = new EarthPosition[pointCount];

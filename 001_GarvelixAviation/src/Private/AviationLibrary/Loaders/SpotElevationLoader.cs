@@ -69,12 +69,12 @@ namespace Garvelix.Aviation.Loaders
 
 			// Points first
 			byte[] terrainBytes = loadingEnvironment.ByteArrayCache.Rent((cleverCount + namedCount) * 2 * 8);
-			stream.Read(terrainBytes, 0, (cleverCount + namedCount) * 2 * 8);
+			stream.ReadExactly(terrainBytes, 0, (cleverCount + namedCount) * 2 * 8);
 			var doublePoints = MemoryMarshal.Cast<byte, double>(terrainBytes);
 
 			// Elevations second
 			byte[] elevationBytes = loadingEnvironment.ByteArrayCache.Rent((cleverCount + namedCount) * 4);
-			stream.Read(elevationBytes, 0, (cleverCount + namedCount) * 4);
+			stream.ReadExactly(elevationBytes, 0, (cleverCount + namedCount) * 4);
 			var uintElevations = MemoryMarshal.Cast<byte, uint>(elevationBytes);
 
 			int count = 0;
