@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
@@ -19,7 +20,7 @@ namespace Garvelix.Tests
             string d0 = issued.Day.ToString("00"), d1 = issued.AddDays(1).Day.ToString("00");
             string raw = $"TAF EGLL {d0}0500Z {d0}06/{d1}12 24010G25KT 9999 SCT030\n" +
                 $"TEMPO {d0}12/{d0}18 4000 RA BKN012 BECMG {d0}18/{d0}20 30015KT\n" +
-                $"PROB30 TEMPO {d1}00/{d1}06 1 1/2SM +TSRA BKN008CB RMK NXT FCST BY 11Z";
+                $"PROB30 TEMPO {d1}00/{d1}06 1 1/2SM +TSRA BLPY BKN008CB FM{d1}0830 20005KT RMK NXT FCST BY 11Z";
 
             TafDecode taf = new Taf(raw, issued).Decode;
 
@@ -29,7 +30,8 @@ namespace Garvelix.Tests
             Assert.Equal(issued.AddHours(1), taf.FromDate);
             Assert.Equal(issued.AddHours(31), taf.ToDate);
             Assert.Equal("NXT FCST BY 11Z", taf.Remarks);
-            Assert.Equal(3, taf.Parts.Count);
+            Assert.Equal(4, taf.Parts.Count);
+            Assert.Equal(issued.AddHours(27.5), taf.Parts.Last().FromDate);
 
             TafPart part = taf.GetPart(issued.AddHours(9), out List<TafPart> tempos);
             Assert.Same(taf, part);
@@ -53,12 +55,17 @@ namespace Garvelix.Tests
         }
 
         [Fact]
-        public void TafReportsBadDateGroupsAndCloudParseRejectsOtherGroups()
+        public async Task TafReportsBadDateGroupsAndCloudParseRejectsOtherGroups()
         {
             DateTime issued = DateTime.UtcNow.Date;
             TafDecode taf = new Taf($"TAF EGLL 322500Z {issued.Day:00}00/{issued.Day:00}12 24010KT", issued).Decode;
 
             Assert.Equal("322500Z", taf.ParsingErrors);
+            string badFrom = $"FM{issued.Day:00}2500 30015KT";
+            Task<TafDecode> decoding = Task.Run(() => new Taf($"TAF EGLL {issued.Day:00}0000Z {issued.Day:00}00/{issued.Day:00}12 24010KT {badFrom}", issued).Decode);
+            TafDecode bad = await decoding.WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Equal(badFrom, bad.ParsingErrors);
+            Assert.Equal(10, bad.Wind.Speed);
             Assert.Throws<ArgumentOutOfRangeException>(() => MetarDecode.ParseWeatherReportMonth("00"));
             Assert.Null(CloudInformation.Parse("24010KT"));
         }
@@ -76,6 +83,7 @@ namespace Garvelix.Tests
         public void VisibilityGroup()
         {
             Assert.Equal(0.5f * 1609.344f, VisibilityInformation.Parse("1/2SM").Value, 0.01f);
+            Assert.Equal(0.25f * 1609.344f, VisibilityInformation.Parse("M1/4SM").Value, 0.01f);
             Assert.Throws<ArgumentException>(() => VisibilityInformation.Parse("800"));
         }
 
@@ -115,6 +123,10 @@ namespace Garvelix.Tests
             Assert.Equal(RunwaySurfaceContaminationExtent.Percent26to50, state.ContaminationExtent);
             Assert.Equal(12, state.DepositDepthExactMM);
             Assert.Equal(RunwaySurfaceBrakingConditionsType.Medium, state.BrakingConditionsType);
+            state = RunwaySurfaceConditions.Parse("R27/4512//");
+            Assert.Equal(RunwaySurfaceDepositType.DrySnow, state.DepositType);
+            Assert.Equal(RunwaySurfaceContaminationExtent.Percent26to50, state.ContaminationExtent);
+            Assert.Equal(12, state.DepositDepthExactMM);
             Assert.Null(RunwaySurfaceConditions.Parse("R27/4512"));
         }
 

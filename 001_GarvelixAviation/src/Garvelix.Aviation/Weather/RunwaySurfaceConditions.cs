@@ -108,7 +108,8 @@ namespace Garvelix.Aviation.Weather
 
 			i += 2;
 
-			if (int.TryParse(text.Substring(i, 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) result.brakingConditionsRaw = (byte)value;
+			if (text.Substring(i, 2) == "//") result.brakingConditionsRaw = 100;
+			else if (int.TryParse(text.Substring(i, 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) result.brakingConditionsRaw = (byte)value;
 			else return null;
 
 			return result;

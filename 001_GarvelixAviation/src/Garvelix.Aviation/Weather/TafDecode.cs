@@ -275,14 +275,24 @@ namespace Garvelix.Aviation.Weather
                         {
                             int hour = int.Parse(token.Substring(2, 2));
                             int minute = int.Parse(token.Substring(4, 2));
-                            fromDate = GetForwardDateTime(parent.Forecast, hour);
+                            if (hour == 24) hour = 0;
+                            fromDate = hour > 23 ? DateTime.MinValue : GetForwardDateTime(parent.Forecast, hour).AddMinutes(minute);
                         }
                         else
                         {
                             int day = int.Parse(token.Substring(2, 2));
                             int hour = int.Parse(token.Substring(4, 2));
                             int minute = int.Parse(token.Substring(6, 2));
-                            fromDate = GetForwardDateTime(parent.Forecast, day, hour);
+                            fromDate = day < 1 || day > 31 || hour > 24 ? DateTime.MinValue : GetForwardDateTime(parent.Forecast, day, hour).AddMinutes(minute);
+                        }
+
+                        if (fromDate == DateTime.MinValue)
+                        {
+                            for (int j = i; j < parts.Length; j++)
+                                this.AddParsingError(parts[j]);
+
+                            // The from-time is out of range
+                            return;
                         }
 
                         part = new TafPart(TafPartType.Becoming);

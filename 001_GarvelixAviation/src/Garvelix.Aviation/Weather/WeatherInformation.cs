@@ -108,6 +108,7 @@ namespace Garvelix.Aviation.Weather
 						else
 						{
 							System.Diagnostics.Debugger.Break();
+							i += 1;
 						}
 					}
 				}

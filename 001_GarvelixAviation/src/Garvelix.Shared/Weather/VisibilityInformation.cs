@@ -150,6 +150,9 @@ namespace Garvelix.Aviation.Weather
             {
                 VisibilityInformation vi2 = new VisibilityInformation();
 
+                if (visibilityData.StartsWith("M"))
+                    visibilityData = visibilityData.Substring(1);
+
                 if (visibilityData.StartsWith("P"))
                 {
                     vi2.value = 9999.0f;
