@@ -169,7 +169,7 @@ namespace Garvelix.Aviation.Weather
                             return;
                         }
 
-                        part.FromDate = DateTime.SpecifyKind(new DateTime(this.FromDate.Year, this.FromDate.Month, this.FromDate.Day, start, 0, 0), DateTimeKind.Utc);
+                        part.FromDate = GetForwardDateTime(this.FromDate, start);
                         part.ToDate = GetForwardDateTime(part.FromDate, end);
                     }
                     else if (Regex.IsMatch(token, "^([0-9]{4})/([0-9]{4})$"))
