@@ -11,6 +11,6 @@ namespace Garvelix.Aviation.Weather
 		Absent = 0,
 		Cavok,
 		NoSignificantCloud,
-		SkyClear,
+		SkyClear = 4,
 	}
 }
