@@ -251,7 +251,7 @@ namespace Garvelix.PelroZo.Scraping
 
 		public static string CleanCoordinate(string originalCoordinate)
 		{
-			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace(",", ".").Replace("N^", "N,");
+			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace("S,", "S^").Replace(",", ".").Replace("N^", "N,").Replace("S^", "S,");
 			bool lonLatFormat = originalCoordinate[2] == ' ';
 
 			string coordinate = String.Empty;
@@ -290,6 +290,7 @@ namespace Garvelix.PelroZo.Scraping
 			if (spaceIndex > 0 && coordinate[spaceIndex - 1] == '.')
 			{
 				coordinate = coordinate.Substring(0, spaceIndex - 1) + coordinate.Substring(spaceIndex);
+				spaceIndex--;
 			}
 
 			if (spaceIndex > 0)

@@ -279,7 +279,7 @@ namespace Garvelix.PelroZo.Scraping
                     between.IndexOf("FIR BDRY", StringComparison.InvariantCultureIgnoreCase) != -1 ||
                     between.IndexOf("TERRITORY DIVIDING", StringComparison.InvariantCultureIgnoreCase) != -1)
                 {
-                    var start = steps[steps.Count - 1].Point;
+                    var start = steps[steps.Count - 1].FinishPosition;
                     var previous = start;
                     var finish = toMatch.Position;
 
