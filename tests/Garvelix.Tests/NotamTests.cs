@@ -124,6 +124,8 @@ namespace Garvelix.Tests
         {
             NotamManager manager = CreateManager(out FirBriefing briefing);
             manager.HideNotam(briefing.Notams[1]);
+            // A NOTAM without an until date.
+            briefing.Notams.Add(Create("EKDK-A0106/25", "EKDK/QWPLW/V/BO/E/000/035/5530N01230E005", "EKRK", Now.AddDays(-1), DateTime.MinValue, "PJE"));
             var stream = new MemoryStream();
             manager.Serialize(stream, NotamManager.CURRENTVERSION);
 
@@ -136,7 +138,8 @@ namespace Garvelix.Tests
             Assert.Equal(briefing.ValidAt, copy.ValidAt);
             Assert.Equal(briefing.Notams, copy.Notams);
             Assert.Equal(briefing.Notams.Select(n => n.Identifier), copy.Notams.Select(n => n.Identifier));
-            Assert.Equal(new[] { false, true, false, false, false }, copy.Notams.Select(restored.IsNotamHidden));
+            Assert.Equal(new[] { false, true, false, false, false, false }, copy.Notams.Select(restored.IsNotamHidden));
+            Assert.False(copy.Notams[5].HasUntilDate);
         }
 
         // N5: the Q-line regenerated from the fields, the identifier's text form, and the limits from F)/G) or the Q-line.

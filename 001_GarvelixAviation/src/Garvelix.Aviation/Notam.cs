@@ -281,6 +281,10 @@ namespace Garvelix.Aviation
 				untilEstimated = true;
 				untilDate = untilDate.AddMilliseconds(-1.0);
 			}
+			if (untilDate == DateTime.FromFileTimeUtc(0))
+			{
+				untilDate = DateTime.MinValue;
+			}
 
 			var dRow = reader.ReadString();
 			var eRow = reader.ReadString();
@@ -427,7 +431,8 @@ namespace Garvelix.Aviation
 				temp = temp.AddMilliseconds(1.0);
 			}
 
-			writer.Write(temp.ToFileTimeUtc());
+			// No until date (DateTime.MinValue) comes before file times begin: it is written as file time 0, plus the 1 ms if estimated.
+			writer.Write(UntilDate == DateTime.MinValue ? temp.Ticks : temp.ToFileTimeUtc());
 			writer.Write(ItemD);
 			writer.Write(ItemE);
 			writer.Write(ItemF);
