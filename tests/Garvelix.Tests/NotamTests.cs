@@ -86,6 +86,11 @@ namespace Garvelix.Tests
             var exercise = Assert.IsType<NotamAlternateGeometryRepresentation>(manager.GetOrCreateRepresentation(briefing.Notams[1]));
             Assert.Equal(4, Assert.IsAssignableFrom<PolygonGeometry>(Assert.Single(exercise.AlternateGeometries)).Points.Length);
 
+            // A geometry clipped to the FIRs is built anew after the chart's airspace changed.
+            exercise.ClippedToFirs = true;
+            manager.NotifyAirspaceChanged();
+            Assert.IsType<NotamAlternateGeometryRepresentation>(manager.GetOrCreateRepresentation(briefing.Notams[1]));
+
             var mapData = new MapDataManager();
             var airspaceManager = new AirspaceManager(mapData);
             var dangerArea = new AirspaceEntity(AirspaceType.DangerArea, AirspaceClassification.Unknown, AirspaceActive.ByNotam,

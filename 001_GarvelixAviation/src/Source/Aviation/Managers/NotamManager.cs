@@ -395,6 +395,7 @@ namespace Garvelix.Aviation.Managers
                 if (notam.OverrideRepresentation is NotamAirspaceRepresentation airspaceRepresentation)
                 {
                     resultList.AddRange(airspaceRepresentation.Airspace);
+                    if (notam.Identifier.IsEmpty == false) done[notam.Identifier] = true;
                 }
                 else if (NotamPassesGeneralMappingFilters(notam))
                 {
@@ -551,7 +552,7 @@ namespace Garvelix.Aviation.Managers
                 }
 
                 foreach (Notam notam in remove)
-                    implicitRepresentations[notam] = null;
+                    implicitRepresentations.Remove(notam);
 
                 foreach (FirBriefing firBriefing in firBriefings)
                     foreach (Notam notam in firBriefing.Notams)
