@@ -102,6 +102,18 @@ namespace Garvelix.Tests
 			Assert.Empty(journey.Legs);
 			Assert.Equal(A, journey.Start.Position);
 			Assert.Null(leg.Journey);
+
+			// a minimum altitude between two flight levels raises the journey to the level above it
+			journey.Level = VerticalPosition.FlightLevel(45);
+			journey.ApplyMinimumAltitude(4550);
+			Assert.Equal(VerticalPositionType.FlightLevel, journey.Level.Type);
+			Assert.Equal(46, journey.Level.Value);
+
+			// removing the only journey leaves the trip a new one, selected
+			trip.RemoveJourney(journey);
+			Assert.Same(Assert.Single(trip.Journeys), trip.SelectedJourney);
+			Assert.NotSame(journey, trip.SelectedJourney);
+			Assert.Same(trip, trip.SelectedJourney.Trip);
 		}
 
 		[Fact]

@@ -136,7 +136,7 @@ namespace Garvelix.Aviation
 
 			if (this.selectedJourney == journey)
 			{
-				this.selectedJourney = this.journeys[0];
+				this.selectedJourney = this.journeys.Count != 0 ? this.journeys[0] : CreateJourney(null, false);
 				OnSelectedJourneyChanged(new RouteChangeEventArgs(this.selectedJourney, RouteChangeType.Geography));
 			}
 

@@ -996,9 +996,9 @@ public class Journey
 				Level = VerticalPosition.Altitude(value);
 			}
 		}
-		else if (Level.Type == VerticalPositionType.FlightLevel && Level.Value < value / 100)
+		else if (Level.Type == VerticalPositionType.FlightLevel && Level.Value < (value + 99) / 100)
 		{
-			Level = VerticalPosition.FlightLevel(value / 100);
+			Level = VerticalPosition.FlightLevel((value + 99) / 100);
 		}
 	}
 
