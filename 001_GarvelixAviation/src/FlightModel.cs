@@ -208,7 +208,7 @@ namespace Garvelix.Aviation
 			this.totalDistance = leg.Distance;
 			this.totalTime = TimeSpan.Zero;
 
-			this.totalFuel = leg.EffectiveCruiseProfile.GetFuelBurn(entries[0].Altitude) * leg.ExtraTimeAtStart.TotalHours;
+			this.totalFuel = leg.EffectiveCruiseProfile.GetFuelBurn(entries.Count != 0 ? entries[0].Altitude : leg.EffectiveLevel.GetAltitude(0)) * leg.ExtraTimeAtStart.TotalHours;
 
 			foreach (FlightModelPositionEntry entry in entries)
 			{
@@ -385,7 +385,7 @@ namespace Garvelix.Aviation
 			if (newDistanceAlongLeg > leg.Distance)
 			{
 				leg = entry2.Leg;
-				newDistanceAlongLeg -= leg.Distance;
+				newDistanceAlongLeg -= entry1.Leg.Distance;
 			}
 
 			return new FlightModelPositionEntry (leg, distanceAlongRoute, newDistanceAlongLeg);

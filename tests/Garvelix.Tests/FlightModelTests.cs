@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
@@ -49,6 +50,20 @@ namespace Garvelix.Tests
 			LegModelBase leg = journey.GetLegModel(journey.Legs[0]);
 			Assert.InRange(leg.GroundSpeed, leg.TrueAirspeed - 20.5, leg.TrueAirspeed - 19.5);
 			Assert.Equal(90, leg.TrueHeading, 3);
+
+			// a leg model without entries takes no time
+			RhumbLineLegFlightModel empty = new RhumbLineLegFlightModel(journey.Legs[0], new List<FlightModelPositionEntry>(), supply);
+			Assert.Equal(TimeSpan.Zero, empty.Time);
+			Assert.Equal(0, empty.FuelBurn);
+
+			// an entry placed past the end of the first leg lies that far along the second, a leg twice as long
+			Journey turning = CreateJourney(supply, new EarthPosition(0, 0), new EarthPosition(1, 0), new EarthPosition(1, 2));
+			RhumbLineLeg first = turning.Legs[0];
+			FlightModelPositionEntry before = new FlightModelPositionEntry(first, first.Distance - 1, first.Distance - 1);
+			FlightModelPositionEntry after = new FlightModelPositionEntry(turning.Legs[1], first.Distance + 1, 1);
+			FlightModelPositionEntry between = FlightModelPositionEntry.CreateIntermediate(before, after, first.Distance + 0.5);
+			Assert.Same(turning.Legs[1], between.Leg);
+			Assert.Equal(0.5, between.DistanceAlongLeg, 6);
 		}
 
 		[Fact]
