@@ -373,6 +373,7 @@ namespace Garvelix.Aviation
 								intermediateEntry.Fuel = previousClimbFuel * intermediateEntry.Time.TotalHours;
 								
 								entries.Insert(i, intermediateEntry);
+								roughTime -= entry.Time - intermediateEntry.Time; // the rest is added with the next entry
 								
 								entry = intermediateEntry;
 								

@@ -23,6 +23,12 @@ namespace Garvelix.Aviation
 				airac = airac.AddDays(28);
 			}
 
+			// Step back for dates before it
+			while (epoch < airac)
+			{
+				airac = airac.AddDays(-28);
+			}
+
 			return airac;
 		}
 

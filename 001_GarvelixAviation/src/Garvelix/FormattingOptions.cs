@@ -888,7 +888,7 @@ namespace Garvelix.Aviation
 				}
 				else if (elapsed.TotalMinutes >= 1)
 				{
-					return elapsed.TotalMinutes.ToString("n0") + " min";
+					return ((int)elapsed.TotalMinutes).ToString() + " min";
 				}
 				return elapsed.TotalSeconds.ToString("n0") + " sec";
 			}
@@ -901,7 +901,7 @@ namespace Garvelix.Aviation
 				}
 				else if (elapsed.TotalMinutes >= 1)
 				{
-					return elapsed.TotalMinutes.ToString("n0") + "m";
+					return ((int)elapsed.TotalMinutes).ToString() + "m";
 				}
 				return elapsed.TotalSeconds.ToString("n0") + "s";
 			}

@@ -57,7 +57,7 @@ namespace Garvelix.Aviation {
 				if(value.Length > 20) {
 					throw new ArgumentException("Colour of dinghies must be twenty characters or fewer.");
 				}
-				if(value.IndexOf("\r\n") != -1) {
+				if(value.IndexOfAny(new char[] { '\r', '\n' }) != -1) {
 					throw new ArgumentException("Colour of dinghies cannot contain newlines.");
 				}
 				colour = value.ToUpper(System.Globalization.CultureInfo.InvariantCulture);

@@ -330,7 +330,7 @@ namespace Garvelix.Aviation
 				{
 					EarthPosition pos = GetPositionAtFraction(0.5);
 					MagneticDeclinationWarning warning;
-					float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)pos.LatitudeInDegrees, (float)pos.LongitudeInDegrees, Level.GetAltitude(0), out warning);
+					float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)pos.LatitudeInDegrees, (float)pos.LongitudeInDegrees, EffectiveLevel.GetAltitude(0), out warning);
 					track += ", " + FormattingOptions.Default.FormatAngle(Track - declination) + "M";
 			   }
 				properties.Add(new KeyValuePair<string, string>("Track", track));

@@ -23,7 +23,7 @@ namespace Garvelix.Aviation
 				throw new ArgumentNullException();
 
 			if (routes.Length == 0)
-				throw new ArgumentNullException();
+				throw new ArgumentException("routes is empty");
 
 			for (int i = 0; i < routes.Length; i++)
 			{

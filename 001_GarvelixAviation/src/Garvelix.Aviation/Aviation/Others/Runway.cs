@@ -101,7 +101,7 @@ namespace Garvelix.Aviation
             set
             {
                 this.value &= ~0x3FFU; // Clear field
-                this.value |= value; // Write value
+                this.value |= value & 0x3FFU; // Write value
             }
         }
 
