@@ -80,6 +80,9 @@ namespace Garvelix.Tests
             Assert.Equal(1000 * FeetPerMetre + 300, data.MefService.GetMaximumObstruction(0, 50), 2);
             Assert.Equal(5300, data.MefService.GetMaximumObstruction(10, 50));
             Assert.True(float.IsNaN(data.MefService.GetMaximumObstruction(20, 50)));
+
+            data.ObstructionManager.AddPackage(new EntityPackage<Obstruction>(new[] { new Obstruction("MAST", new EarthPosition(10.5, 50.3), (ObstructionType)1, 1, ObstructionLit.Yes, 5600, 900) }), false);
+            Assert.Equal(5600, data.MefService.GetMaximumObstruction(10, 50));
         }
 
         [Fact]

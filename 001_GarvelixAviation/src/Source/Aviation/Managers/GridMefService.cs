@@ -57,7 +57,6 @@ namespace Garvelix.Aviation.Managers
                     if (highestObstruction != null)
                     {
                         result = float.IsNaN(result) ? highestObstruction.Altitude : Math.Max(result, highestObstruction.Altitude);
-                        result = -result;
                     }
 
                     maximumObstructions[address] = result;
