@@ -36,6 +36,7 @@ namespace Garvelix.Tests
             Assert.Equal(new[] { "EGKA", "EGKK" }, ((VisualReportingPoint)waypoints.SearchByIdentifier("BMAR").Single()).GetAssociatedEntities());
             Assert.Equal("SFD", Assert.Single(waypoints.SearchByIdentifier("SFD")).Identifier);
             Assert.Equal("Shoreham", waypoints.GetPositionName(Shoreham));
+            Assert.Equal("Shoreham", waypoints.ResolveOrFindCloseWaypoint(new EarthPosition(Shoreham.LongitudeInDegrees, Shoreham.LatitudeInDegrees + 14 / 3600.0)).Name);
             Assert.Equal("Shoreham", waypoints.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity("EGKA")).Name);
             Assert.Null(waypoints.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity("EGKK")));
             Assert.Equal("Brighton", Assert.Single(waypoints.TownManager.GetTownsForVirtualRadar()).Name);

@@ -255,8 +255,8 @@ namespace Garvelix.Aviation.Managers
 		public Waypoint ResolveOrFindCloseWaypoint(Mapping.EarthPosition position)
 		{
 			// Maximum distance between a waypoint coordinate and a turning point coordinate is 2+2+10 arc seconds, that
-			// is 14 arc seconds or 0.0039 arc degrees or 0.24 arc minutes or 0.055NM
-			return ResolveOrFindCloseWaypoint(position, 0.055);
+			// is 14 arc seconds or 0.0039 arc degrees or 0.24 arc minutes or 0.24NM
+			return ResolveOrFindCloseWaypoint(position, 0.24);
 		}
 
 		/// <summary>
