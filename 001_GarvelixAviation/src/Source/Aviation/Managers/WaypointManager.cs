@@ -526,13 +526,17 @@ namespace Garvelix.Aviation.Managers
 			if (searchText.Length == 0)
 				yield break;
 
+			List<Waypoint> nearby = new List<Waypoint>();
 			if (Mapping.EarthPosition.IsValid(currentPosition))
 			{
 				Mapping.SphereRegion region = new Mapping.SphereRegion(currentPosition, 60);
 				foreach (InstrumentReportingPoint irp in InstrumentReportingPointManager)
 				{
 					if (region.Contains(irp.Position) && irp.Identifier.StartsWith(searchText, StringComparison.InvariantCultureIgnoreCase) && Mapping.GreatCircle.CalculateDistance(irp.Position, currentPosition) < 60)
+					{
+						nearby.Add(irp);
 						yield return irp;
+					}
 				}
 			}
 
@@ -545,7 +549,8 @@ namespace Garvelix.Aviation.Managers
 			{
 				foreach (Waypoint waypoint in SearchByIdentifier(searchText))
 				{
-					yield return waypoint;
+					if (!nearby.Contains(waypoint))
+						yield return waypoint;
 
 					if (cancellationToken != null && cancellationToken.Cancelled)
 						break;
@@ -563,7 +568,7 @@ namespace Garvelix.Aviation.Managers
 					else if (waypoint is VisualReportingPoint && ((VisualReportingPoint)waypoint).Type == ReportingPointType.AirwaysReportingPoint)
 						isWaypoint = false;
 
-					if (isInstrumentPoint || (isWaypoint && ci.IndexOf(waypoint.Name, searchText, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) != -1))
+					if ((isInstrumentPoint || (isWaypoint && ci.IndexOf(waypoint.Name, searchText, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) != -1)) && !nearby.Contains(waypoint))
 						yield return waypoint;
 
 					if (cancellationToken != null && cancellationToken.Cancelled)
