@@ -171,23 +171,26 @@ namespace Garvelix.Aviation
         {
             string directory = Path.GetDirectoryName(file);
             string filename = Path.GetFileName(file);
-            List<DeletedFileEntry> currentFiles = new List<DeletedFileEntry>(GetDeletedFiles(directory));
-            bool found = false;
-            for (int i = currentFiles.Count - 1; i >= 0; i--)
+            lock (sync)
             {
-                if (StringComparer.InvariantCultureIgnoreCase.Compare(currentFiles[i].Filename, filename) == 0)
+                List<DeletedFileEntry> currentFiles = new List<DeletedFileEntry>(GetDeletedFiles(directory));
+                bool found = false;
+                for (int i = currentFiles.Count - 1; i >= 0; i--)
                 {
-                    currentFiles[i] = new DeletedFileEntry(filename, deletedTimestamp);
-                    found = true;
+                    if (StringComparer.InvariantCultureIgnoreCase.Compare(currentFiles[i].Filename, filename) == 0)
+                    {
+                        currentFiles[i] = new DeletedFileEntry(filename, deletedTimestamp);
+                        found = true;
+                    }
                 }
-            }
 
-            if (!found)
-            {
-                currentFiles.Add(new DeletedFileEntry(filename, deletedTimestamp));
-            }
+                if (!found)
+                {
+                    currentFiles.Add(new DeletedFileEntry(filename, deletedTimestamp));
+                }
 
-            SetDeletedFiles(directory, currentFiles);
+                SetDeletedFiles(directory, currentFiles);
+            }
         }
 
         /// <summary>
@@ -198,20 +201,23 @@ namespace Garvelix.Aviation
         {
             string directory = Path.GetDirectoryName(file);
             string filename = Path.GetFileName(file);
-            List<DeletedFileEntry> currentFiles = new List<DeletedFileEntry>(GetDeletedFiles(directory));
-            bool found = false;
-            for (int i = currentFiles.Count - 1; i >= 0; i--)
+            lock (sync)
             {
-                if (StringComparer.InvariantCultureIgnoreCase.Compare(currentFiles[i].Filename, filename) == 0)
+                List<DeletedFileEntry> currentFiles = new List<DeletedFileEntry>(GetDeletedFiles(directory));
+                bool found = false;
+                for (int i = currentFiles.Count - 1; i >= 0; i--)
                 {
-                    currentFiles.RemoveAt(i);
-                    found = true;
+                    if (StringComparer.InvariantCultureIgnoreCase.Compare(currentFiles[i].Filename, filename) == 0)
+                    {
+                        currentFiles.RemoveAt(i);
+                        found = true;
+                    }
                 }
-            }
 
-            if (found)
-            {
-                SetDeletedFiles(directory, currentFiles);
+                if (found)
+                {
+                    SetDeletedFiles(directory, currentFiles);
+                }
             }
         }
         #endregion
