@@ -290,6 +290,11 @@ namespace Garvelix.Tests
             Assert.Equal(100, Velocity.FindAirspeed(wind, 0, heading.Speed), 6);
 
             Assert.Equal(Velocity.Invalid, Velocity.FindHeadingAndGroundspeed(new Velocity(90, 120), 0, 100));
+
+            // Heading and airspeed plus the wind's drift give track and groundspeed.
+            Velocity sum = Velocity.Add(new Velocity(heading.Direction, 100), new Velocity(90, 20));
+            Assert.Equal(0, BearingUtilities.Normalize180(sum.Direction), 6);
+            Assert.Equal(heading.Speed, sum.Speed, 6);
             Assert.Throws<ArgumentException>(() => Velocity.Parse("27020"));
         }
 

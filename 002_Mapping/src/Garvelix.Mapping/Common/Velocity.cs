@@ -57,10 +57,10 @@ namespace Garvelix.Mapping
 			double iy = v1.Speed * Math.Sin(v1.Direction * (Math.PI / 180));
 			double jx = v2.Speed * Math.Cos(v2.Direction * (Math.PI / 180));
 			double jy = v2.Speed * Math.Sin(v2.Direction * (Math.PI / 180));
-			double kx = ix - jx;
-			double ky = iy - jy;
+			double kx = ix + jx;
+			double ky = iy + jy;
 
-			double newDir = Math.Atan2(-ky, -kx) * (180 / Math.PI);
+			double newDir = Math.Atan2(ky, kx) * (180 / Math.PI);
 			double newSpeed = Math.Sqrt(Math.Pow(kx, 2) + Math.Pow(ky, 2));
 
 			return new Velocity(newDir, newSpeed);
