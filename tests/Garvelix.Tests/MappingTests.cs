@@ -323,6 +323,14 @@ namespace Garvelix.Tests
             Assert.Same(c, waypoints.FindAt(Pos(2, 50)));
             Assert.Equal(new Entity[] { b, a }, clipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 0.1f));
 
+            // A 10 NM built-up area is shown while 1 NM details are, and culled once only 20 NM details are.
+            MapDataManager shapes = new MapDataManager();
+            EarthClippingManager shapeClipping = new EarthClippingManager(shapes);
+            BuiltUpGeography town = new BuiltUpGeography(new CircleGeometry(Pos(0, 50), 5));
+            shapes.AddEntitiesWithEvent(new Entity[] { town });
+            Assert.Equal(new Entity[] { town }, shapeClipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 1f));
+            Assert.Empty(shapeClipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 20f));
+
             Assert.Equal("MID (MIDHURST) VOR/DME (Ident: MID, Morse: -- ·· -··, Location: MIDHURST, Frequency: 114.000)", a.ToString(EntityInformationFormattingType.SingleLine));
             Assert.Equal("MID (MIDHURST) VOR/DME\r\nIdent: MID\r\nMorse: -- ·· -··\r\nLocation: MIDHURST\r\nFrequency: 114.000", a.ToString());
             Assert.Equal("MID (MIDHURST) VOR/DME", a.ToString(EntityInformationFormattingType.NameOnly));

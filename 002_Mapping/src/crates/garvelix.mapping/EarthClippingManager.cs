@@ -53,7 +53,7 @@ namespace Garvelix.Mapping
 		/// </summary>
 		public IEnumerable<Entity> GetEntities(SphereRegion clippingRegion, double scale, float smallestDetailSizePixels, float smallestDetailSizeNm)
 		{
-			if (scale == this.scale && !this.clippingRegion.IsEmpty && this.clippingRegion.Contains(clippingRegion))
+			if (scale == this.scale && smallestDetailSizePixels == this.smallestDetailSizePixels && smallestDetailSizeNm == this.smallestDetailSizeNm && !this.clippingRegion.IsEmpty && this.clippingRegion.Contains(clippingRegion))
 			{
 				// We already have the entities culled for this region, resolution and detail
 				return this.entities;
@@ -81,12 +81,16 @@ namespace Garvelix.Mapping
 			// Update the last known state of things
 			this.clippingRegion = expandedClip;
 			this.scale = scale;
+			this.smallestDetailSizePixels = smallestDetailSizePixels;
+			this.smallestDetailSizeNm = smallestDetailSizeNm;
 			return this.entities;
 		}
 
 		private MapDataManager mapData;
 		private SphereRegion clippingRegion;
 		private double scale;
+		private float smallestDetailSizePixels;
+		private float smallestDetailSizeNm;
 
 		private List<Entity> entities;
 	}
