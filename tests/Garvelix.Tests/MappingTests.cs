@@ -27,6 +27,8 @@ namespace Garvelix.Tests
             Assert.Equal("N505757 W0022758", p.ToStringDms(CultureInfo.InvariantCulture, 0));
             Assert.Equal("N5057.95 W00227.97", p.ToStringDm(CultureInfo.InvariantCulture, 2));
             Assert.Equal(p, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(p)));
+            Assert.Equal(EarthPosition.NorthPole, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(EarthPosition.NorthPole)));
+            Assert.Equal(EarthPosition.SouthPole, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(EarthPosition.SouthPole)));
             Assert.Equal(p, EarthPosition.ParseForgiving("N505757 W0022758"));
             Assert.Equal(Pos(-2.25, 50.5), EarthPosition.ParseForgiving("50.5, -2.25"));
         }

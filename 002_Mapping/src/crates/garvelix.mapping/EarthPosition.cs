@@ -73,6 +73,12 @@ namespace Garvelix.Mapping
 			long x = (long)Math.Round((double)((position.LongitudeInDegrees + 180) * 60 * 60)); // 0 to 360 in rounded seconds, max of 1,296,000
 			long y = (long)Math.Round((double)((position.LatitudeInDegrees + 90) * 60 * 60)); // 0 to 180 in rounded seconds, max of 648,000
 
+			// Latitude 90 (y of 648,000) would run into the next longitude, so it is stored as a negative number
+			if (y == 648000)
+			{
+				return -(x + 1);
+			}
+
 			return (x * 648000) + y;
 		}
 
@@ -84,6 +90,11 @@ namespace Garvelix.Mapping
 			if (position == long.MinValue)
 			{
 				return Unknown;
+			}
+
+			if (position < 0)
+			{
+				return new EarthPosition(((-position - 1) / 60.0 / 60.0) - 180, 90);
 			}
 
 			long x = position / 648000;
