@@ -149,7 +149,8 @@ namespace Garvelix.Mapping
 
 		public override int GetHashCode()
 		{
-			return (LongitudeInDegrees.GetHashCode() ^ LatitudeInDegrees.GetHashCode());
+			// == lets neighbouring floats within a degree of zero match, so such coordinates add nothing to the hash
+			return ((Math.Abs(LongitudeInDegrees) <= 1 ? 0 : LongitudeInDegrees.GetHashCode()) ^ (Math.Abs(LatitudeInDegrees) <= 1 ? 0 : LatitudeInDegrees.GetHashCode()));
 		}
 
 		private static bool TryParseDouble(string input, CultureInfo cultureInfo, out double result)
