@@ -176,6 +176,15 @@ namespace Garvelix.Tests
             Assert.True(d.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 90, 4.5)));
             Assert.False(d.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 270, 1)));
 
+            // A whole circle drawn by one arc back to its own start, either way round.
+            EarthPosition north = GreatCircle.CalculatePosition(Pos(0, 50), 0, 5);
+            foreach (bool clockwise in new[] { true, false })
+            {
+                ComplexGeometry ring = new ComplexGeometry(new[] { new ComplexGeometryStep(north), new ComplexGeometryArcStep(Pos(0, 50), 5, north, clockwise) });
+                Assert.True(ring.ContainsPosition(Pos(0, 50)));
+                Assert.True(ring.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 250, 4.5)));
+            }
+
             PolygonGeometry overDateline = new PolygonGeometry(new[] { Pos(170, 0), Pos(-170, 0), Pos(-170, 10), Pos(170, 10) });
             Assert.True(overDateline.CrossesDateline);
             Assert.True(overDateline.ContainsPosition(Pos(-175, 5)));

@@ -169,9 +169,9 @@ namespace Garvelix.Mapping
 				to_angle += 360;
 			}
 
-			if( to_angle == from_angle )
+			if( clockwise && to_angle == from_angle )
 			{
-				// 360 degrees arc.
+				// 360 degrees arc (counter-clockwise already covers 360 degrees below).
 				to_angle += 360;
 			}
 
