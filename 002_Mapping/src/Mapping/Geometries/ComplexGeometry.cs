@@ -120,6 +120,7 @@ namespace Garvelix.Mapping
 					}
 
 					newSteps.Add( new ComplexGeometryArcStep( arc.Point, arc.Radius, sourcePoint, !arc.Clockwise ) );
+					lastPoint = sourcePoint;
 				}
 				else
 				{
