@@ -55,6 +55,7 @@ namespace Garvelix.Tests
             Assert.Equal(DirectionCategory.Left, BearingUtilities.CategoriseDirection(300));
             Assert.Equal(DirectionCategory.Behind, BearingUtilities.CategoriseDirection(180));
             Assert.True(BearingUtilities.ArcContainsAngle(170, 20, -175));
+            Assert.True(BearingUtilities.ArcContainsAngle(0, 270, -120));
             Assert.True(BearingUtilities.ArcIntersectsArc(170, 20, -179, 5));
             Assert.False(BearingUtilities.ArcContainsArc(170, 20, -175, 10));
         }

@@ -246,7 +246,7 @@ namespace Garvelix.Mapping
 		{
 			longitudeStart = Normalize180(longitudeStart);
 			longitudeInDegrees = Normalize180(longitudeInDegrees);
-			if (longitudeInDegrees < longitudeStart - 180)
+			if (longitudeInDegrees < longitudeStart)
 			{
 				longitudeInDegrees += 360;
 			}
