@@ -120,9 +120,9 @@ namespace Garvelix.Mapping
 			// the calculateion will almost always work with GetPoints() instead of GetPointsUnfiltered(), because the
 			// calculation will most likely work with the region within which the geometry should be shown.
 			// note: we don't need a lock here because it doesn't really matter if the calculation is executed more
-			// than once between threads.
-			this.points = this.CalculatePoints();
-			if( this.points == null )
+			// than once between threads; the points are only kept once they are checked and the dateline handled.
+			EarthPosition[] points = this.CalculatePoints();
+			if( points == null )
 			{
 				// if that happens, the concrete implementation of CalculatePoints() is flawed.
 				throw new InvalidOperationException( this.GetType().FullName );
@@ -131,7 +131,7 @@ namespace Garvelix.Mapping
 			// make sure none of the points are invalid and also find smallest and largest longitude.
 			double smallestLongitude = double.MaxValue;
 			double largestLongitude = double.MinValue;
-			foreach( EarthPosition position in this.points )
+			foreach( EarthPosition position in points )
 			{
 				if( !EarthPosition.IsValid( position ) )
 				{
@@ -151,6 +151,7 @@ namespace Garvelix.Mapping
 				this.clippingRegion.AddRangePoint( new EarthPosition( 180, this.ClippingRegion.FurthestNorth ) );
 			}
 
+			this.points = points;
 			return this.points;
 		}
 
