@@ -220,7 +220,7 @@ namespace Garvelix.Mapping
 
 		public override string ToString()
 		{
-			return "Multiple Points (" + this.points.Length.ToString() + ")";
+			return "Multiple Points (" + this.GetPointsUnfiltered().Length.ToString() + ")";
 		}
 	}
 }
