@@ -30,10 +30,11 @@ namespace Garvelix.Mapping.Managers
 		#region IEnumerator<T> Members
 
 		/// <summary>
-		/// Releases this enumerator, releasing the lock.
+		/// Releases this enumerator and the enumerator it wraps, releasing the lock.
 		/// </summary>
 		public void Dispose()
 		{
+			inner.Dispose();
 			Monitor.Exit(sync);
 		}
 
