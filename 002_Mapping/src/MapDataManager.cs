@@ -85,6 +85,9 @@ namespace Garvelix.Mapping.Managers
 				{
 					if (pair.Key >= mappedEntityBuckets.Length)
 					{
+						// Take back the layers already added, so that nothing of the package stays mapped
+						foreach (KeyValuePair<int, IReadOnlyList<Entity>> added in mappedEntityWrapper.EntitiesByMapLayer.TakeWhile(p => p.Key != pair.Key))
+							mappedEntityBuckets[added.Key].Remove(added.Value);
 						Entity sample = pair.Value.Count > 0 ? pair.Value[0] : null;
 						throw new NotSupportedException("Map layer of " + pair.Key + " is too high." +
 							(sample != null ? " Type: " + sample.GetType().FullName : string.Empty));
