@@ -109,7 +109,10 @@ namespace Garvelix.Mapping.Managers
 		/// </returns>
 		public bool ContainsEntityPackage(IReadOnlyList<Entity> entities)
 		{
-			return entityWrappers.ContainsKey(entities);
+			lock (sync)
+			{
+				return entityWrappers.ContainsKey(entities);
+			}
 		}
 
 		/// <summary>
