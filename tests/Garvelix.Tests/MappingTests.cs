@@ -27,6 +27,8 @@ namespace Garvelix.Tests
             Assert.Equal("N505757 W0022758", p.ToStringDms(CultureInfo.InvariantCulture, 0));
             Assert.Equal("N5057.95 W00227.97", p.ToStringDm(CultureInfo.InvariantCulture, 2));
             Assert.Equal(p, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(p)));
+            Assert.Equal(EarthPosition.NorthPole, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(EarthPosition.NorthPole)));
+            Assert.Equal(EarthPosition.SouthPole, EarthPosition.ConvertFromLong(EarthPosition.ConvertToLong(EarthPosition.SouthPole)));
             Assert.Equal(p, EarthPosition.ParseForgiving("N505757 W0022758"));
             Assert.Equal(Pos(-2.25, 50.5), EarthPosition.ParseForgiving("50.5, -2.25"));
         }
@@ -53,6 +55,7 @@ namespace Garvelix.Tests
             Assert.Equal(DirectionCategory.Left, BearingUtilities.CategoriseDirection(300));
             Assert.Equal(DirectionCategory.Behind, BearingUtilities.CategoriseDirection(180));
             Assert.True(BearingUtilities.ArcContainsAngle(170, 20, -175));
+            Assert.True(BearingUtilities.ArcContainsAngle(0, 270, -120));
             Assert.True(BearingUtilities.ArcIntersectsArc(170, 20, -179, 5));
             Assert.False(BearingUtilities.ArcContainsArc(170, 20, -175, 10));
         }
@@ -174,6 +177,15 @@ namespace Garvelix.Tests
             Assert.True(d.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 90, 4.5)));
             Assert.False(d.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 270, 1)));
 
+            // A whole circle drawn by one arc back to its own start, either way round.
+            EarthPosition north = GreatCircle.CalculatePosition(Pos(0, 50), 0, 5);
+            foreach (bool clockwise in new[] { true, false })
+            {
+                ComplexGeometry ring = new ComplexGeometry(new[] { new ComplexGeometryStep(north), new ComplexGeometryArcStep(Pos(0, 50), 5, north, clockwise) });
+                Assert.True(ring.ContainsPosition(Pos(0, 50)));
+                Assert.True(ring.ContainsPosition(GreatCircle.CalculatePosition(Pos(0, 50), 250, 4.5)));
+            }
+
             PolygonGeometry overDateline = new PolygonGeometry(new[] { Pos(170, 0), Pos(-170, 0), Pos(-170, 10), Pos(170, 10) });
             Assert.True(overDateline.CrossesDateline);
             Assert.True(overDateline.ContainsPosition(Pos(-175, 5)));
@@ -290,6 +302,11 @@ namespace Garvelix.Tests
             Assert.Equal(100, Velocity.FindAirspeed(wind, 0, heading.Speed), 6);
 
             Assert.Equal(Velocity.Invalid, Velocity.FindHeadingAndGroundspeed(new Velocity(90, 120), 0, 100));
+
+            // Heading and airspeed plus the wind's drift give track and groundspeed.
+            Velocity sum = Velocity.Add(new Velocity(heading.Direction, 100), new Velocity(90, 20));
+            Assert.Equal(0, BearingUtilities.Normalize180(sum.Direction), 6);
+            Assert.Equal(heading.Speed, sum.Speed, 6);
             Assert.Throws<ArgumentException>(() => Velocity.Parse("27020"));
         }
 
@@ -317,6 +334,14 @@ namespace Garvelix.Tests
             Assert.Null(waypoints.FindNearest(Pos(1, 50), 10));
             Assert.Same(c, waypoints.FindAt(Pos(2, 50)));
             Assert.Equal(new Entity[] { b, a }, clipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 0.1f));
+
+            // A 10 NM built-up area is shown while 1 NM details are, and culled once only 20 NM details are.
+            MapDataManager shapes = new MapDataManager();
+            EarthClippingManager shapeClipping = new EarthClippingManager(shapes);
+            BuiltUpGeography town = new BuiltUpGeography(new CircleGeometry(Pos(0, 50), 5));
+            shapes.AddEntitiesWithEvent(new Entity[] { town });
+            Assert.Equal(new Entity[] { town }, shapeClipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 1f));
+            Assert.Empty(shapeClipping.GetEntities(SphereRegion.FromWNES(-0.2, 50.1, 0.2, 49.9), 1e5, 1, 20f));
 
             Assert.Equal("MID (MIDHURST) VOR/DME (Ident: MID, Morse: -- ·· -··, Location: MIDHURST, Frequency: 114.000)", a.ToString(EntityInformationFormattingType.SingleLine));
             Assert.Equal("MID (MIDHURST) VOR/DME\r\nIdent: MID\r\nMorse: -- ·· -··\r\nLocation: MIDHURST\r\nFrequency: 114.000", a.ToString());

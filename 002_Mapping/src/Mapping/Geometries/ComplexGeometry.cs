@@ -120,6 +120,7 @@ namespace Garvelix.Mapping
 					}
 
 					newSteps.Add( new ComplexGeometryArcStep( arc.Point, arc.Radius, sourcePoint, !arc.Clockwise ) );
+					lastPoint = sourcePoint;
 				}
 				else
 				{
@@ -169,9 +170,9 @@ namespace Garvelix.Mapping
 				to_angle += 360;
 			}
 
-			if( to_angle == from_angle )
+			if( clockwise && to_angle == from_angle )
 			{
-				// 360 degrees arc.
+				// 360 degrees arc (counter-clockwise already covers 360 degrees below).
 				to_angle += 360;
 			}
 
