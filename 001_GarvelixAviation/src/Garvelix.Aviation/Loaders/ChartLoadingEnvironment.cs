@@ -25,8 +25,9 @@ namespace Garvelix.Aviation.Loaders
             var buffer = ByteArrayCache.Rent(count * 4);
             stream.ReadExactly(buffer, 0, count * 4);
 
-            var span = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(buffer.AsSpan());
+            var span = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(buffer.AsSpan(0, count * 4)).ToArray();
 
+            ByteArrayCache.Return(buffer);
             return span;
         }
 

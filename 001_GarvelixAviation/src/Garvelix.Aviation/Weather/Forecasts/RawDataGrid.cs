@@ -66,7 +66,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
 
 			RawDataGrid grid = new RawDataGrid(firstPointLongitude, firstPointLatitude, longitudePointCount, latitudePointCount, longitudeIncrement, latitudeIncrement, channels);
 
-			stream.Read(grid.Data, 0, grid.Data.Length);
+			stream.ReadExactly(grid.Data, 0, grid.Data.Length);
 
 			return grid;
 		}

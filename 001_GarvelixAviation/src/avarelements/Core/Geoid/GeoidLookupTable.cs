@@ -45,7 +45,7 @@ namespace Garvelix.Aviation
 
 			stream.Seek(byteIndex, SeekOrigin.Begin);
 			byte[] rawResult = new byte[2];
-			stream.Read(rawResult, 0, rawResult.Length);
+			stream.ReadExactly(rawResult, 0, rawResult.Length);
 
 			float result = IPAddress.HostToNetworkOrder(BitConverter.ToInt16(rawResult, 0)) / 100f;
 			result = result * 3.28084f;
