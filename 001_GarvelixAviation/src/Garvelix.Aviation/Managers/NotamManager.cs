@@ -448,16 +448,16 @@ namespace Garvelix.Aviation.Managers
                     if (implicitRepresentations.TryGetValue(notam, out representation))
                         implicitRepresentations.Remove(notam);
 
-                    NotamReferenceToExistingAirspace h = notam.OverrideRepresentation as NotamReferenceToExistingAirspace;
-                    if (h != null)
-                        if (h.Airspaces != null)
-                            foreach (AirspaceEntity e in h.Airspaces)
+                    NotamReferenceToExistingAirspace reference = notam.OverrideRepresentation as NotamReferenceToExistingAirspace;
+                    if (reference != null)
+                        if (reference.Airspaces != null)
+                            foreach (AirspaceEntity e in reference.Airspaces)
                                 alterationsManager.NotifyNotamAlterationRemoved(e, notam);
 
-                    h = representation as NotamReferenceToExistingAirspace;
-                    if (h != null)
-                        if (h.Airspaces != null)
-                            foreach (AirspaceEntity e in h.Airspaces)
+                    reference = representation as NotamReferenceToExistingAirspace;
+                    if (reference != null)
+                        if (reference.Airspaces != null)
+                            foreach (AirspaceEntity e in reference.Airspaces)
                                 alterationsManager.NotifyNotamAlterationRemoved(e, notam);
                 }
             }
@@ -541,9 +541,9 @@ namespace Garvelix.Aviation.Managers
 
                 foreach (NotamRepresentation representation in implicitRepresentations.Values)
                 {
-                    NotamReferenceToExistingAirspace reference1 = representation as NotamReferenceToExistingAirspace;
-                    if (reference1 != null)
-                        reference1.Invalidate();
+                    NotamReferenceToExistingAirspace reference = representation as NotamReferenceToExistingAirspace;
+                    if (reference != null)
+                        reference.Invalidate();
 
                     NotamAlternateGeometryRepresentation alternateGeometry = representation as NotamAlternateGeometryRepresentation;
                     if (alternateGeometry != null)
@@ -557,8 +557,8 @@ namespace Garvelix.Aviation.Managers
                 foreach (FirBriefing firBriefing in firBriefings)
                     foreach (Notam notam in firBriefing.Notams)
                     {
-                        NotamReferenceToExistingAirspace reference2 = notam.OverrideRepresentation as NotamReferenceToExistingAirspace;
-                        if (reference2 != null) reference2.Invalidate();
+                        NotamReferenceToExistingAirspace reference = notam.OverrideRepresentation as NotamReferenceToExistingAirspace;
+                        if (reference != null) reference.Invalidate();
                     }
             }
         }
@@ -583,9 +583,9 @@ namespace Garvelix.Aviation.Managers
 
                 try
                 {
-                    int multipleRadii;
-                    string circleToPolygonOffendingRawText;
-                    cached = notam.CreateImplicitGraphicalRepresentation(out multipleRadii, out circleToPolygonOffendingRawText);
+                    int requireCoordinates;
+                    string warnings;
+                    cached = notam.CreateImplicitGraphicalRepresentation(out requireCoordinates, out warnings);
                     implicitRepresentations[notam] = cached;
                 }
                 catch
