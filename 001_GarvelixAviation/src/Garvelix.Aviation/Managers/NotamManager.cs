@@ -347,9 +347,7 @@ namespace Garvelix.Aviation.Managers
 
             bool traCheck = true;
 
-            bool result = vfrCheck && dateCheck && purposeCheck && traCheck;
-
-            return result;
+            return vfrCheck && dateCheck && purposeCheck && traCheck;
         }
 
         /// <summary>
