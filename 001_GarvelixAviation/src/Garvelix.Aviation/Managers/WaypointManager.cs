@@ -560,7 +560,7 @@ namespace Garvelix.Aviation.Managers
 			{
 				foreach (Waypoint waypoint in GetWaypoints(true))
 				{
-					bool isInstrumentPoint = StringComparer.InvariantCultureIgnoreCase.Compare(waypoint.Identifier, searchText) == 0;
+					bool isIdentifierMatch = StringComparer.InvariantCultureIgnoreCase.Compare(waypoint.Identifier, searchText) == 0;
 
 					bool isWaypoint = true;
 					if (waypoint is InstrumentReportingPoint)
@@ -568,7 +568,7 @@ namespace Garvelix.Aviation.Managers
 					else if (waypoint is VisualReportingPoint && ((VisualReportingPoint)waypoint).Type == ReportingPointType.AirwaysReportingPoint)
 						isWaypoint = false;
 
-					if ((isInstrumentPoint || (isWaypoint && ci.IndexOf(waypoint.Name, searchText, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) != -1)) && !nearby.Contains(waypoint))
+					if ((isIdentifierMatch || (isWaypoint && ci.IndexOf(waypoint.Name, searchText, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) != -1)) && !nearby.Contains(waypoint))
 						yield return waypoint;
 
 					if (cancellationToken != null && cancellationToken.Cancelled)
