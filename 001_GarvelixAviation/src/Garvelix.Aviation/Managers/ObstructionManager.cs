@@ -9,12 +9,12 @@ namespace Garvelix.Aviation.Managers
         public Obstruction GetHighestObstruction(Garvelix.Mapping.SphereRegion region)
         {
             Obstruction result = null;
-            int result2 = 0;
+            int highestAltitude = 0;
             foreach (Obstruction entity in this)
             {
-                if (entity.Altitude > result2 && region.Contains(entity.Position))
+                if (entity.Altitude > highestAltitude && region.Contains(entity.Position))
                 {
-                    result2 = entity.Altitude;
+                    highestAltitude = entity.Altitude;
                     result = entity;
                 }
             }
