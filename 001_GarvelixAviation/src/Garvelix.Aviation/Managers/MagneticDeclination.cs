@@ -42,16 +42,16 @@ namespace Garvelix.Aviation.Managers
 					if (fields.Length < 6)
 						continue;
 					MagneticDeclinationModelData data = new MagneticDeclinationModelData();
-					data.Field1 = int.Parse(fields[0], CultureInfo.InvariantCulture);
-					data.Field2 = int.Parse(fields[1], CultureInfo.InvariantCulture);
-					data.Field3 = float.Parse(fields[2], CultureInfo.InvariantCulture);
-					data.Field4 = float.Parse(fields[3], CultureInfo.InvariantCulture);
-					data.Field5 = float.Parse(fields[4], CultureInfo.InvariantCulture);
-					data.Field6 = float.Parse(fields[5], CultureInfo.InvariantCulture);
+					data.Degree = int.Parse(fields[0], CultureInfo.InvariantCulture);
+					data.Order = int.Parse(fields[1], CultureInfo.InvariantCulture);
+					data.G = float.Parse(fields[2], CultureInfo.InvariantCulture);
+					data.H = float.Parse(fields[3], CultureInfo.InvariantCulture);
+					data.DG = float.Parse(fields[4], CultureInfo.InvariantCulture);
+					data.DH = float.Parse(fields[5], CultureInfo.InvariantCulture);
 					data.Irat = fields.Length > 6 ? fields[6] : null;
 					data.LineNumber = lineNumber;
 					lines.Add(data);
-					maximumDegree = Math.Max(maximumDegree, data.Field1);
+					maximumDegree = Math.Max(maximumDegree, data.Degree);
 				}
 			}
 
@@ -61,10 +61,10 @@ namespace Garvelix.Aviation.Managers
 			dh = new double[maximumDegree + 1, maximumDegree + 1];
 			foreach (MagneticDeclinationModelData data in lines)
 			{
-				g[data.Field1, data.Field2] = data.Field3;
-				h[data.Field1, data.Field2] = data.Field4;
-				dg[data.Field1, data.Field2] = data.Field5;
-				dh[data.Field1, data.Field2] = data.Field6;
+				g[data.Degree, data.Order] = data.G;
+				h[data.Degree, data.Order] = data.H;
+				dg[data.Degree, data.Order] = data.DG;
+				dh[data.Degree, data.Order] = data.DH;
 			}
 		}
 

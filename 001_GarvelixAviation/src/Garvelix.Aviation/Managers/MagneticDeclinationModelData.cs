@@ -5,12 +5,12 @@ namespace Garvelix.Aviation.Managers;
 /// </summary>
 internal struct MagneticDeclinationModelData
 {
-	public int Field1;
-	public int Field2;
-	public float Field3;
-	public float Field4;
-	public float Field5;
-	public float Field6;
+	public int Degree;
+	public int Order;
+	public float G;
+	public float H;
+	public float DG;
+	public float DH;
 	public string Irat;
 	public int LineNumber;
 }
