@@ -14,8 +14,8 @@ namespace Garvelix.Aviation.Weather.Forecasts
 		{
 			this.grid = grid;
 
-			directionOffset = grid.GetChannelOffset(3);
-			speedOffset = grid.GetChannelOffset(4);
+			directionOffset = grid.GetChannelOffset((byte)WeatherChannelType.WindDirection);
+			speedOffset = grid.GetChannelOffset((byte)WeatherChannelType.WindSpeed);
 		}
 
 		public Velocity GetWind(EarthPosition position, bool interpolateSpatially)
