@@ -87,14 +87,14 @@ namespace Garvelix.Aviation.Managers
 					tg.IsWorldView = true;
 					if (tg.CountryCode.Length != 0)
 					{
-						List<TerrainGeography> l;
-						if (this.worldViewCountries.TryGetValue(tg.CountryCode, out l) == false)
+						List<TerrainGeography> worldViewTerrain;
+						if (this.worldViewCountries.TryGetValue(tg.CountryCode, out worldViewTerrain) == false)
 						{
-							l = new List<TerrainGeography>();
-							this.worldViewCountries[tg.CountryCode] = l;
+							worldViewTerrain = new List<TerrainGeography>();
+							this.worldViewCountries[tg.CountryCode] = worldViewTerrain;
 						}
 
-						l.Add(tg);
+						worldViewTerrain.Add(tg);
 					}
 				}
 			}
@@ -112,10 +112,10 @@ namespace Garvelix.Aviation.Managers
 				{
 					if (worldViewCountriesToClip.Contains(tg.CountryCode) == false)
 					{
-						List<TerrainGeography> l;
-						if (this.worldViewCountries.TryGetValue(tg.CountryCode, out l))
+						List<TerrainGeography> worldViewTerrain;
+						if (this.worldViewCountries.TryGetValue(tg.CountryCode, out worldViewTerrain))
 						{
-							foreach (TerrainGeography worldViewTg in l)
+							foreach (TerrainGeography worldViewTg in worldViewTerrain)
 								worldViewTg.Clipping = TerrainClipping.AllViews;
 						}
 						worldViewCountriesToClip.Add(tg.CountryCode);
@@ -132,12 +132,12 @@ namespace Garvelix.Aviation.Managers
 			{
 				foreach (TerrainGeography tg in package.Entities)
 				{
-					List<TerrainGeography> l;
-					if (tg.CountryCode.Length != 0 && this.worldViewCountries.TryGetValue(tg.CountryCode, out l))
+					List<TerrainGeography> worldViewTerrain;
+					if (tg.CountryCode.Length != 0 && this.worldViewCountries.TryGetValue(tg.CountryCode, out worldViewTerrain))
 					{
-						foreach (TerrainGeography worldViewTg in l)
+						foreach (TerrainGeography worldViewTg in worldViewTerrain)
 							worldViewTg.Clipping = TerrainClipping.WorldViewOnly;
-						if (l.Count != 0)
+						if (worldViewTerrain.Count != 0)
 							tg.Clipping = TerrainClipping.LocalViewOnly;
 
 					}
