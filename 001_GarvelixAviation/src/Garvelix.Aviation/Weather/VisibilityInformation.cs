@@ -160,9 +160,9 @@ namespace Garvelix.Aviation.Weather
                 else if (visibilityData.IndexOf('/') != -1)
                 {
                     visibilityData = visibilityData.Substring(0, visibilityData.Length - 2);
-                    int num1 = int.Parse(visibilityData.Substring(0, visibilityData.IndexOf('/')), CultureInfo.InvariantCulture);
-                    int num2 = int.Parse(visibilityData.Substring(visibilityData.IndexOf('/') + 1), CultureInfo.InvariantCulture);
-                    vi2.value = ((float)num1 / num2) * 1609.344f;
+                    int numerator = int.Parse(visibilityData.Substring(0, visibilityData.IndexOf('/')), CultureInfo.InvariantCulture);
+                    int denominator = int.Parse(visibilityData.Substring(visibilityData.IndexOf('/') + 1), CultureInfo.InvariantCulture);
+                    vi2.value = ((float)numerator / denominator) * 1609.344f;
                 }
                 else
                 {
