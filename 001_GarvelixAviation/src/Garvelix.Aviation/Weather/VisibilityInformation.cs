@@ -48,45 +48,45 @@ namespace Garvelix.Aviation.Weather
                 rvr = rvr.Substring(0, rvr.Length - 1);
             }
 
-            double meters = double.NaN;
-            RunwayVisualRangeValueQuantifier valueQuantifier = RunwayVisualRangeValueQuantifier.Exactly;
+            double upperMeters = double.NaN;
+            RunwayVisualRangeValueQuantifier upperValueQuantifier = RunwayVisualRangeValueQuantifier.Exactly;
             if (rvr.IndexOf('V') != -1)
             {
                 string dr = rvr.Substring(rvr.IndexOf('V') + 1);
                 if (dr.StartsWith("P") || dr.StartsWith("M"))
                 {
-                    valueQuantifier = (dr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan);
+                    upperValueQuantifier = (dr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan);
                     dr = dr.Substring(1);
                 }
 
-                if (!TryParseDouble(dr, out meters))
+                if (!TryParseDouble(dr, out upperMeters))
                     return null;
                 if (isFeet)
-                    meters *= 0.3048;
+                    upperMeters *= 0.3048;
                 rvr = rvr.Substring(0, rvr.IndexOf('V'));
             }
 
-            RunwayVisualRangeValueQuantifier upperValueQuantifier = RunwayVisualRangeValueQuantifier.Exactly;
+            RunwayVisualRangeValueQuantifier valueQuantifier = RunwayVisualRangeValueQuantifier.Exactly;
             if (rvr.StartsWith("P") || rvr.StartsWith("M"))
             {
-                upperValueQuantifier = rvr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan;
+                valueQuantifier = rvr.StartsWith("P") ? RunwayVisualRangeValueQuantifier.MoreThan : RunwayVisualRangeValueQuantifier.LessThan;
                 rvr = rvr.Substring(1);
             }
 
-            double upperMeters;
-            if (!TryParseDouble(rvr, out upperMeters))
+            double meters;
+            if (!TryParseDouble(rvr, out meters))
                 return null;
 
             if (isFeet)
-                upperMeters *= 0.3048;
+                meters *= 0.3048;
 
             return new RunwayVisualRange
             {
                 RunwayIdentifier = rwv,
-                UpperValueQuantifier = valueQuantifier,
-                UpperValueInMetres = meters,
-                ValueQuantifier = upperValueQuantifier,
-                ValueInMetres = upperMeters,
+                UpperValueQuantifier = upperValueQuantifier,
+                UpperValueInMetres = upperMeters,
+                ValueQuantifier = valueQuantifier,
+                ValueInMetres = meters,
                 Tendency = tendency
             };
         }
