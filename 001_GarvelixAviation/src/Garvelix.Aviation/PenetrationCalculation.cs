@@ -135,15 +135,15 @@ namespace Garvelix.Aviation
 
             foreach (AirspaceEntity ge in FilterAirspaceIntersectingJourney(parameters.InputAirspace, parameters.Routes))
             {
-                T t = (T)ge;
+                T airspace = (T)ge;
 
-                EarthPosition douglasPosition = parameters.Routes[0].GetPositionAtDistance(0.001);
-                bool startsInside = t.Geometry.ContainsPosition(douglasPosition);
+                EarthPosition nearStartPosition = parameters.Routes[0].GetPositionAtDistance(0.001);
+                bool startsInside = airspace.Geometry.ContainsPosition(nearStartPosition);
                 intercepts.Clear();
 
                 HolyPolygonGeometry polygonGeometry = ge.Geometry as HolyPolygonGeometry;
 
-                EarthPosition[][] routePointsLookup = GetRoutePointsAdjustedForDateline(routePoints, t.Geometry.CrossesDateline);
+                EarthPosition[][] routePointsLookup = GetRoutePointsAdjustedForDateline(routePoints, airspace.Geometry.CrossesDateline);
 
                 if (polygonGeometry != null)
                 {
@@ -151,20 +151,20 @@ namespace Garvelix.Aviation
 
                     foreach (EarthPosition[] bdy in polygonGeometry.GetPolygons())
                     {
-                        EarthPosition[] polygon = MultiplePointsGeometry.GetPointsAdjustedForDateline(bdy, t.Geometry.CrossesDateline);
+                        EarthPosition[] polygon = MultiplePointsGeometry.GetPointsAdjustedForDateline(bdy, airspace.Geometry.CrossesDateline);
 
-                        FindPolygonIntercepts(intercepts, t.Geometry.ClippingRegion, polygon, t.Geometry.CrossesDateline, routePointsLookup);
+                        FindPolygonIntercepts(intercepts, airspace.Geometry.ClippingRegion, polygon, airspace.Geometry.CrossesDateline, routePointsLookup);
                     }
                 }
                 else
                 {
-                    EarthPosition[] polygon = MultiplePointsGeometry.GetPointsAdjustedForDateline(t.Geometry.GetPointsUnfiltered(), t.Geometry.CrossesDateline);
+                    EarthPosition[] polygon = MultiplePointsGeometry.GetPointsAdjustedForDateline(airspace.Geometry.GetPointsUnfiltered(), airspace.Geometry.CrossesDateline);
 
-                    FindPolygonIntercepts(intercepts, t.Geometry.ClippingRegion, polygon, t.Geometry.CrossesDateline, routePointsLookup);
+                    FindPolygonIntercepts(intercepts, airspace.Geometry.ClippingRegion, polygon, airspace.Geometry.CrossesDateline, routePointsLookup);
                 }
 
 
-                if (startsInside && !t.Geometry.ContainsPosition(parameters.Routes[0].Start)
+                if (startsInside && !airspace.Geometry.ContainsPosition(parameters.Routes[0].Start)
                     && intercepts.Count != 0 && GreatCircle.CalculateDistance(intercepts[0].Position, parameters.Routes[0].Start) < 0.01)
                 {
                     // The journey starts inside the airspace, but if the start position Equals an intercept, (and the airspace does not contain the start position),
@@ -184,7 +184,7 @@ namespace Garvelix.Aviation
 
                     double legTrack = GreatCircle.CalculateHeading(parameters.Routes[0].Start, parameters.Routes[0].Finish);
                     EarthPosition firstOneMetreGreatCirclePosition = GreatCircle.CalculatePosition(parameters.Routes[0].Start, legTrack, 0.001);
-                    if (t.Geometry.ContainsPosition(firstOneMetreGreatCirclePosition) == false)
+                    if (airspace.Geometry.ContainsPosition(firstOneMetreGreatCirclePosition) == false)
                     {
                         intercepts.Clear();
                         startsInside = false;
@@ -192,7 +192,7 @@ namespace Garvelix.Aviation
                 }
 
                 if (intercepts.Count != 0 || startsInside)
-                    CreatePenetrationDataFromDistances(penetratedAirspace, t, intercepts, startsInside, parameters.TotalDistance);
+                    CreatePenetrationDataFromDistances(penetratedAirspace, airspace, intercepts, startsInside, parameters.TotalDistance);
 
                 if (parameters.CancellationToken != null && parameters.CancellationToken.Cancelled)
                     return null;
@@ -740,26 +740,26 @@ namespace Garvelix.Aviation
                         else
                             passingSide = (BearingUtilities.IsToTheLeftOf(parameters.Routes[i].Track, parameters.Routes[i + 1].Track)) ? PassingSide.Right : PassingSide.Left;
 
-                        var maximumElevation = entity as SpotElevation;
-                        if (maximumElevation != null && Math.Abs(crossTrackError) < thresholdOptions.HorizontalTerrainClearance && parameters.ExpandTerrainElevations && enrouteElevations != null)
+                        var spotElevation = entity as SpotElevation;
+                        if (spotElevation != null && Math.Abs(crossTrackError) < thresholdOptions.HorizontalTerrainClearance && parameters.ExpandTerrainElevations && enrouteElevations != null)
                             // It's sufficient to check the distance to determine if the obstacle is in the corridor
-                            msa[i] = Math.Max(msa[i], maximumElevation.ElevationFeet + (float)thresholdOptions.VerticalTerrainClearance);
+                            msa[i] = Math.Max(msa[i], spotElevation.ElevationFeet + (float)thresholdOptions.VerticalTerrainClearance);
 
-                        var entityIsObstruction = entity as Obstruction;
+                        var obstruction = entity as Obstruction;
                         bool infringesVerticalObstacleClearance = false;
-                        if (entityIsObstruction != null)
+                        if (obstruction != null)
                         {
                             float aircraftAltitudeFeet = parameters.GetAltitude(distanceAlongTrack);
 
                             bool infringesHorizontalObstableClearance = Math.Abs(crossTrackError) < thresholdOptions.HorizontalObstacleClearance;
                             if (infringesHorizontalObstableClearance)
                             {
-                                msa[i] = Math.Max(msa[i], entityIsObstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
+                                msa[i] = Math.Max(msa[i], obstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
                                 if (i < parameters.Routes.Length - 2)
                                     // The next route is not always terrain-exposed, so artificially apply the MSA here to guarantee a margin from the obstruction.
-                                    msa[i + 1] = Math.Max(msa[i + 1], entityIsObstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
+                                    msa[i + 1] = Math.Max(msa[i + 1], obstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
                             }
-                            infringesVerticalObstacleClearance = infringesHorizontalObstableClearance && aircraftAltitudeFeet < entityIsObstruction.Altitude + thresholdOptions.VerticalObstacleClearance;
+                            infringesVerticalObstacleClearance = infringesHorizontalObstableClearance && aircraftAltitudeFeet < obstruction.Altitude + thresholdOptions.VerticalObstacleClearance;
                         }
                         passingSpotEntities.Add(new PassedPositionedEntity(entity, distanceAlongTrack, Math.Abs(crossTrackError), passingSide, route.Finish, infringesVerticalObstacleClearance));
                     }
@@ -830,26 +830,26 @@ namespace Garvelix.Aviation
             double distanceAlongTrack = baseDistanceAlongSector + distanceAlongTrackError;
             EarthPosition passingPosition = route.GetPositionAtFraction(distanceAlongTrackError / route.Distance);
 
-            var maxElevation = entity as SpotElevation;
-            if (maxElevation != null && Math.Abs(crossTrackError) < thresholdOptions.HorizontalTerrainClearance && parameters.ExpandTerrainElevations && enrouteElevations != null)
+            var spotElevation = entity as SpotElevation;
+            if (spotElevation != null && Math.Abs(crossTrackError) < thresholdOptions.HorizontalTerrainClearance && parameters.ExpandTerrainElevations && enrouteElevations != null)
             {
-                courseMsa = Math.Max(courseMsa, maxElevation.ElevationFeet + (float)thresholdOptions.VerticalTerrainClearance);
+                courseMsa = Math.Max(courseMsa, spotElevation.ElevationFeet + (float)thresholdOptions.VerticalTerrainClearance);
 
                 // We need to inject this spot elevation into the spline data so that the max elevation of that region in the spline
                 // is at least the elevation of the item.
-                InjectSpotElevationIntoMaximumElevationFigures(enrouteElevations, distanceAlongTrackError, maxElevation.ElevationFeet);
+                InjectSpotElevationIntoMaximumElevationFigures(enrouteElevations, distanceAlongTrackError, spotElevation.ElevationFeet);
             }
 
-            var entityIsObstruction = entity as Obstruction;
+            var obstruction = entity as Obstruction;
             bool infringesVerticalObstacleClearance = false;
-            if (entityIsObstruction != null)
+            if (obstruction != null)
             {
                 float aircraftAltitudeFeet = parameters.GetAltitude(distanceAlongTrack);
 
                 bool infringesHorizontalObstableClearance = Math.Abs(crossTrackError) < thresholdOptions.HorizontalObstacleClearance;
                 if (infringesHorizontalObstableClearance)
-                    courseMsa = Math.Max(courseMsa, entityIsObstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
-                infringesVerticalObstacleClearance = infringesHorizontalObstableClearance && aircraftAltitudeFeet < entityIsObstruction.Altitude + thresholdOptions.VerticalObstacleClearance;
+                    courseMsa = Math.Max(courseMsa, obstruction.Altitude + (float)thresholdOptions.VerticalObstacleClearance);
+                infringesVerticalObstacleClearance = infringesHorizontalObstableClearance && aircraftAltitudeFeet < obstruction.Altitude + thresholdOptions.VerticalObstacleClearance;
             }
 
             results.Add(new PassedPositionedEntity(entity, distanceAlongTrack, Math.Abs(crossTrackError), (crossTrackError > 0) ? PassingSide.Right : PassingSide.Left, passingPosition, infringesVerticalObstacleClearance));
