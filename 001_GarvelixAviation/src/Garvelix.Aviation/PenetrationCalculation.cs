@@ -70,8 +70,7 @@ namespace Garvelix.Aviation
                 var emptyAirspaceresults = new List<PassedGeometryEntity<AirspaceEntity>>();
                 var emptyPointList = new List<PassedPositionedEntity>();
 
-                PenetrationCalculationResults emptyResults = new PenetrationCalculationResults() { Parameters = parameters, GeometryEntityResults = emptyAirspaceresults, SpotEntityResults = emptyPointList, Msa = emptyMsa, EnrouteElevations = emptyEnrouteElevations };
-                return emptyResults;
+                return new PenetrationCalculationResults() { Parameters = parameters, GeometryEntityResults = emptyAirspaceresults, SpotEntityResults = emptyPointList, Msa = emptyMsa, EnrouteElevations = emptyEnrouteElevations };
             }
 
             float[] msa = new float[parameters.Routes.Length];
@@ -98,8 +97,7 @@ namespace Garvelix.Aviation
             IList<PassedPositionedEntity> passedSpotEntity = TestSpotEntities(msa, enrouteElevations);
             if (passedSpotEntity == null) return null;
 
-            PenetrationCalculationResults results = new PenetrationCalculationResults() { Parameters = parameters, GeometryEntityResults = passedAirspaces, SpotEntityResults = passedSpotEntity, Msa = msa, EnrouteElevations = enrouteElevations };
-            return results;
+            return new PenetrationCalculationResults() { Parameters = parameters, GeometryEntityResults = passedAirspaces, SpotEntityResults = passedSpotEntity, Msa = msa, EnrouteElevations = enrouteElevations };
         }
 
         private static IEnumerable<AirspaceEntity> FilterAirspaceIntersectingJourney(IEnumerable<AirspaceEntity> inputAirspace, CourseBase[] legs)
