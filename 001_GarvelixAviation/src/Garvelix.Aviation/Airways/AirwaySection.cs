@@ -155,28 +155,28 @@ namespace Garvelix.Aviation {
 		/// </summary>
 		protected override void GetInformation(List<KeyValuePair<string, string>> information, object serviceProvider) {
 			base.GetInformation(information, serviceProvider);
-			VerticalGeometry tmp = new VerticalGeometry(MinimumLevel, MaximumLevel);
+			VerticalGeometry verticalGeometry = new VerticalGeometry(MinimumLevel, MaximumLevel);
 
 			if (this.Type == AirwayType.GaforRoute) {
-				if (tmp.Bottom.Value != 0) {
-					information.Add(new KeyValuePair<string, string>("Reference Level", FormattingOptions.Default.FormatVerticalDistance(tmp.Bottom.GetAltitude(0))));
+				if (verticalGeometry.Bottom.Value != 0) {
+					information.Add(new KeyValuePair<string, string>("Reference Level", FormattingOptions.Default.FormatVerticalDistance(verticalGeometry.Bottom.GetAltitude(0))));
 				}
 				
 			} else if (this.Type == AirwayType.PassRoute)  {
-				if (tmp.Bottom.Value != 0) {
+				if (verticalGeometry.Bottom.Value != 0) {
 
-					information.Add(new KeyValuePair<string, string>("Minimum Altitude", FormattingOptions.Default.FormatVerticalDistance(tmp.Bottom.GetAltitude(0))));
+					information.Add(new KeyValuePair<string, string>("Minimum Altitude", FormattingOptions.Default.FormatVerticalDistance(verticalGeometry.Bottom.GetAltitude(0))));
 					}
 				} else {
-				information.Add(new KeyValuePair<string, string>("Vertical", AirspaceEntity.FormatVerticalGeometry(tmp)));
+				information.Add(new KeyValuePair<string, string>("Vertical", AirspaceEntity.FormatVerticalGeometry(verticalGeometry)));
 			}
 
 			if (this.Direction == AirwayDirection.Forwards) {
-				double d = GreatCircle.CalculateHeading(this.Geometry.Points[0], this.Geometry.Points[this.Geometry.Points.Length - 1]);
-				information.Add(new KeyValuePair<string, string>("Direction", BearingUtilities.GetCompassPoint(d) + " Only"));
+				double track = GreatCircle.CalculateHeading(this.Geometry.Points[0], this.Geometry.Points[this.Geometry.Points.Length - 1]);
+				information.Add(new KeyValuePair<string, string>("Direction", BearingUtilities.GetCompassPoint(track) + " Only"));
 			} else if (this.Direction == AirwayDirection.Backwards) {
-				double d = GreatCircle.CalculateHeading(this.Geometry.Points[0], this.Geometry.Points[this.Geometry.Points.Length - 1]);
-				information.Add(new KeyValuePair<string, string>("Direction", BearingUtilities.GetCompassPoint(d - 180) + " Only"));
+				double track = GreatCircle.CalculateHeading(this.Geometry.Points[0], this.Geometry.Points[this.Geometry.Points.Length - 1]);
+				information.Add(new KeyValuePair<string, string>("Direction", BearingUtilities.GetCompassPoint(track - 180) + " Only"));
 			}
 
 			DataManager mgr = serviceProvider as DataManager;
