@@ -259,7 +259,7 @@ namespace Garvelix.Aviation
 						PointF intersectPoint;
 						if(!DoLinesIntersect(new PointF((float)previousEntry.DistanceAlongRoute, (float)previousAltitude),
 							new PointF((float)entry.DistanceAlongRoute, entry.Altitude),
-							new PointF((float)previousEntry.DistanceAlongRoute, (float)previousEntry.Altitude),
+							new PointF((float)previousEntry.DistanceAlongRoute, previousEntry.Altitude),
 							new PointF((float)entry.DistanceAlongRoute, (float)endingClimbAltitude),
 							out intersectPoint))
 							return true;
@@ -475,7 +475,7 @@ namespace Garvelix.Aviation
 					PointF intersectPoint;
 					if(!DoLinesIntersect(new PointF((float)nextEntry.DistanceAlongRoute, (float)previousAltitude),
 					                     new PointF((float)entry.DistanceAlongRoute, entry.Altitude),
-					                     new PointF((float)nextEntry.DistanceAlongRoute, (float)nextEntry.Altitude),
+					                     new PointF((float)nextEntry.DistanceAlongRoute, nextEntry.Altitude),
 					                     new PointF((float)entry.DistanceAlongRoute, (float)startingClimbAltitude),
 					                     out intersectPoint))
 						return true;

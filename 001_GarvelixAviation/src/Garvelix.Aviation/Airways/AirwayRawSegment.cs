@@ -88,7 +88,7 @@ namespace Garvelix.Aviation {
 
             byte right = float.IsNaN(rightWidth) ? (byte)0xFF : (byte)(rightWidth * 10);
 
-            return (int)((left) | (right << 8) | (byte)type << 16 | (byte)direction << 24);
+            return (left) | (right << 8) | (byte)type << 16 | (byte)direction << 24;
 
          
         }
