@@ -225,9 +225,9 @@ namespace Garvelix.Aviation
             CruiseProfileEntry level1, level2; float interpolation;
             FindPerformanceForAltitude(altitude, out level1, out level2, out interpolation);
 
-            double atLevel1 = level1.Airspeed + (level2.Airspeed - level1.Airspeed) * interpolation;
+            double interpolatedAirspeed = level1.Airspeed + (level2.Airspeed - level1.Airspeed) * interpolation;
 
-            return (AirspeedType == AirspeedType.Indicated) ? atLevel1 : Altimetry.TrueAirspeedToCalibratedAirspeed(atLevel1, altitude);
+            return (AirspeedType == AirspeedType.Indicated) ? interpolatedAirspeed : Altimetry.TrueAirspeedToCalibratedAirspeed(interpolatedAirspeed, altitude);
         }
 
         public override double GetTrueAirspeed(double altitude)
@@ -235,9 +235,9 @@ namespace Garvelix.Aviation
             CruiseProfileEntry level1, level2; float interpolation;
             FindPerformanceForAltitude(altitude, out level1, out level2, out interpolation);
 
-            double atLevel1 = level1.Airspeed + (level2.Airspeed - level1.Airspeed) * interpolation;
+            double interpolatedAirspeed = level1.Airspeed + (level2.Airspeed - level1.Airspeed) * interpolation;
 
-            return (AirspeedType == AirspeedType.True) ? atLevel1 : Altimetry.CalibratedAirspeedToTrueAirspeed(atLevel1, altitude);
+            return (AirspeedType == AirspeedType.True) ? interpolatedAirspeed : Altimetry.CalibratedAirspeedToTrueAirspeed(interpolatedAirspeed, altitude);
         }
 
         void FindPerformanceForAltitude(double altitude, out CruiseProfileEntry performance1, out CruiseProfileEntry performance2, out float interpolation)
