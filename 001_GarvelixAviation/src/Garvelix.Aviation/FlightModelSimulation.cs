@@ -163,23 +163,23 @@ namespace Garvelix.Aviation
 			#endregion
 
 			#region 7
-			FlightModelPositionEntry[] liEntries = entries.ToArray();
+			FlightModelPositionEntry[] linearEntries = entries.ToArray();
 			RhumbLineLegFlightModel[] rhumbLineNavigation = new RhumbLineLegFlightModel[legs.Length];
 			for(int i = 0; i < legs.Length; i ++)
 			{
 				// find the corresponding entries:
 
-				List<FlightModelPositionEntry> entriesPerLeg = new List<FlightModelPositionEntry>(liEntries.Length);
-				for(int j = 0; j < liEntries.Length; j ++)
+				List<FlightModelPositionEntry> entriesPerLeg = new List<FlightModelPositionEntry>(linearEntries.Length);
+				for(int j = 0; j < linearEntries.Length; j ++)
 				{
-					if(object.ReferenceEquals(liEntries[j].Leg, legs[i]))
-						entriesPerLeg.Add(liEntries[j]);
+					if(object.ReferenceEquals(linearEntries[j].Leg, legs[i]))
+						entriesPerLeg.Add(linearEntries[j]);
 				}
 				rhumbLineNavigation[i] = new RhumbLineLegFlightModel(legs[i], entriesPerLeg, dataSupply);
 			}
 			#endregion
 
-			return new FlightModel(liEntries, totalDistance, rhumbLineNavigation, windManager.BrokenData);
+			return new FlightModel(linearEntries, totalDistance, rhumbLineNavigation, windManager.BrokenData);
 		}
 
 		private void LabelEntries(List<FlightModelPositionEntry> entries)
