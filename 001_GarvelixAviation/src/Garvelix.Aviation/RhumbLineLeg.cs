@@ -83,15 +83,15 @@ namespace Garvelix.Aviation
 		public EarthPosition[] GetPositions(double pointsPerMile)
 		{
 			int count = Math.Max((int)(this.Distance * pointsPerMile), 2);
-			EarthPosition[] array = new EarthPosition[count];
+			EarthPosition[] positions = new EarthPosition[count];
 
 			for (int i = 0; i < count; i++)
 			{
 				double fraction = (double)i / (double)(count - 1);
-				array[i] = GetPositionAtFraction(fraction);
+				positions[i] = GetPositionAtFraction(fraction);
 			}
 
-			return array;
+			return positions;
 		}
 
 		public EarthPosition GetPositionAtFraction(double fraction)

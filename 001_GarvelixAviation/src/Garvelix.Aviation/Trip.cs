@@ -366,10 +366,10 @@ namespace Garvelix.Aviation
 
 		public override string ToString()
 		{
-			string[] array = new string[this.Positions.Count];
-			for (int i = 0; i < array.Length; i++)
-				array[i] = this.Positions[i].ToPlainString();
-			return "Journey (" + String.Join(", ", array) + " a: " + this.Alternate.ToString() + ")";
+			string[] plainPositions = new string[this.Positions.Count];
+			for (int i = 0; i < plainPositions.Length; i++)
+				plainPositions[i] = this.Positions[i].ToPlainString();
+			return "Journey (" + String.Join(", ", plainPositions) + " a: " + this.Alternate.ToString() + ")";
 		}
 	}
 }
