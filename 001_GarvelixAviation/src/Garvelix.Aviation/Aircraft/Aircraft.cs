@@ -116,13 +116,12 @@ namespace Garvelix.Aviation
 			}
 			set
 			{
-				double possibleTas = value;
-				if (!double.IsNaN(possibleTas))
+				if (!double.IsNaN(value))
 				{
 					Default.BeginBulkChanges();
-					Default.ClimbProfile.IndicatedAirspeed = possibleTas;
-					Default.GetDefaultCruiseProfile().FirstEntry.Airspeed = possibleTas;
-					Default.DescentProfile.IndicatedAirspeed = possibleTas;
+					Default.ClimbProfile.IndicatedAirspeed = value;
+					Default.GetDefaultCruiseProfile().FirstEntry.Airspeed = value;
+					Default.DescentProfile.IndicatedAirspeed = value;
 					Default.EndBulkChanges();
 				}
 			}
