@@ -163,23 +163,23 @@ namespace Garvelix.Aviation
 			#endregion
 
 			#region 7
-			FlightModelPositionEntry[] liEntries = entries.ToArray();
+			FlightModelPositionEntry[] linearEntries = entries.ToArray();
 			RhumbLineLegFlightModel[] rhumbLineNavigation = new RhumbLineLegFlightModel[legs.Length];
 			for(int i = 0; i < legs.Length; i ++)
 			{
 				// find the corresponding entries:
 
-				List<FlightModelPositionEntry> entriesPerLeg = new List<FlightModelPositionEntry>(liEntries.Length);
-				for(int j = 0; j < liEntries.Length; j ++)
+				List<FlightModelPositionEntry> entriesPerLeg = new List<FlightModelPositionEntry>(linearEntries.Length);
+				for(int j = 0; j < linearEntries.Length; j ++)
 				{
-					if(object.ReferenceEquals(liEntries[j].Leg, legs[i]))
-						entriesPerLeg.Add(liEntries[j]);
+					if(object.ReferenceEquals(linearEntries[j].Leg, legs[i]))
+						entriesPerLeg.Add(linearEntries[j]);
 				}
 				rhumbLineNavigation[i] = new RhumbLineLegFlightModel(legs[i], entriesPerLeg, dataSupply);
 			}
 			#endregion
 
-			return new FlightModel(liEntries, totalDistance, rhumbLineNavigation, windManager.BrokenData);
+			return new FlightModel(linearEntries, totalDistance, rhumbLineNavigation, windManager.BrokenData);
 		}
 
 		private void LabelEntries(List<FlightModelPositionEntry> entries)
@@ -259,7 +259,7 @@ namespace Garvelix.Aviation
 						PointF intersectPoint;
 						if(!DoLinesIntersect(new PointF((float)previousEntry.DistanceAlongRoute, (float)previousAltitude),
 							new PointF((float)entry.DistanceAlongRoute, entry.Altitude),
-							new PointF((float)previousEntry.DistanceAlongRoute, (float)previousEntry.Altitude),
+							new PointF((float)previousEntry.DistanceAlongRoute, previousEntry.Altitude),
 							new PointF((float)entry.DistanceAlongRoute, (float)endingClimbAltitude),
 							out intersectPoint))
 							return true;
@@ -475,7 +475,7 @@ namespace Garvelix.Aviation
 					PointF intersectPoint;
 					if(!DoLinesIntersect(new PointF((float)nextEntry.DistanceAlongRoute, (float)previousAltitude),
 					                     new PointF((float)entry.DistanceAlongRoute, entry.Altitude),
-					                     new PointF((float)nextEntry.DistanceAlongRoute, (float)nextEntry.Altitude),
+					                     new PointF((float)nextEntry.DistanceAlongRoute, nextEntry.Altitude),
 					                     new PointF((float)entry.DistanceAlongRoute, (float)startingClimbAltitude),
 					                     out intersectPoint))
 						return true;
