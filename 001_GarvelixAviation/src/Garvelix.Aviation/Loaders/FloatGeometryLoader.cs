@@ -9,18 +9,18 @@ namespace Garvelix.Aviation.Loaders
     /// </summary>
     internal static class FloatGeometryLoader
     {
-        public static GeographyEntity CreateEntityCore(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int dai, SkgEntityType type, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
+        public static GeographyEntity CreateEntityCore(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int arrayPointer, SkgEntityType type, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
         {
-            var geometry = ReadGeometry7(reader, clippingRegion, floatArray, ref dai, enforceLineComplexity, loadingEnvironment);
+            var geometry = ReadGeometry7(reader, clippingRegion, floatArray, ref arrayPointer, enforceLineComplexity, loadingEnvironment);
 
             switch (type)
             {
                 case SkgEntityType.Land:
                     {
-                        string rawType = reader.ReadString();
-                        string subType = rawType.Substring(2);
-                        string type2 = rawType.Substring(0, 2);
-                        return new TerrainGeography(subType, type2, (AreaGeometry)geometry);
+                        string countryCodeAndName = reader.ReadString();
+                        string name = countryCodeAndName.Substring(2);
+                        string countryCode = countryCodeAndName.Substring(0, 2);
+                        return new TerrainGeography(name, countryCode, (AreaGeometry)geometry);
                     }
                 case SkgEntityType.Lake:
                     return new GroundCover((AreaGeometry)geometry, GroundCoverType.InlandWaterBody);
@@ -64,19 +64,19 @@ namespace Garvelix.Aviation.Loaders
             }
         }
 
-        private static EarthPosition[] ReadPointsAndEnforceLineComplexity(ReadOnlySpan<float> floatArray, int pointCount, ref int dai, float lineComplexityThreshold, bool polygon, ChartLoadingEnvironment loadingEnvironment)
+        private static EarthPosition[] ReadPointsAndEnforceLineComplexity(ReadOnlySpan<float> floatArray, int pointCount, ref int arrayPointer, float lineComplexityThreshold, bool polygon, ChartLoadingEnvironment loadingEnvironment)
         {
             if (float.IsNaN(lineComplexityThreshold))
             {
                 EarthPosition[] pointArray = new EarthPosition[pointCount];
-                ReadPointsCore(floatArray, pointCount, ref dai, pointArray);
+                ReadPointsCore(floatArray, pointCount, ref arrayPointer, pointArray);
                 return pointArray;
             }
             else
             {
                 // Do conversion and line complexity reduction in one pass, without requiring additional copying of memory around.
                 var oldPointArray = loadingEnvironment.PositionArrayCache.Rent(pointCount);
-                ReadPointsCore(floatArray, pointCount, ref dai, oldPointArray);
+                ReadPointsCore(floatArray, pointCount, ref arrayPointer, oldPointArray);
 
                 var newPointArray = loadingEnvironment.ReduceLineComplexity(oldPointArray, 0, pointCount - 1, lineComplexityThreshold);
                 if (polygon && newPointArray.Length == 2)
@@ -107,22 +107,22 @@ namespace Garvelix.Aviation.Loaders
             }
         }
 
-        public static Geometry ReadGeometry7(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int dai, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
+        public static Geometry ReadGeometry7(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int arrayPointer, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
         {
             GeometryType geometryType = (GeometryType)reader.ReadInt32();
             switch (geometryType)
             {
                 case GeometryType.Polygon:
                     {
-                        dai++;
-                        dai++;
+                        arrayPointer++;
+                        arrayPointer++;
                         var polygonPointCount = reader.ReadInt32();
-                        return new PolygonGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polygonPointCount, ref dai, enforceLineComplexity, true, loadingEnvironment), clippingRegion);
+                        return new PolygonGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polygonPointCount, ref arrayPointer, enforceLineComplexity, true, loadingEnvironment), clippingRegion);
                     }
                 case GeometryType.HolyPolygon:
                     {
-                        dai++;
-                        dai++;
+                        arrayPointer++;
+                        arrayPointer++;
                         var polygonPointCount = reader.ReadInt32();
 
                         int[] startindices = new int[reader.ReadInt32()];
@@ -132,12 +132,12 @@ namespace Garvelix.Aviation.Loaders
                         }
 
                         // Don't reduce the complexity of holes.
-                        return new HolyPolygonGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polygonPointCount, ref dai, float.NaN, false, loadingEnvironment), startindices, clippingRegion);
+                        return new HolyPolygonGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polygonPointCount, ref arrayPointer, float.NaN, false, loadingEnvironment), startindices, clippingRegion);
                     }
                 case GeometryType.Polyline:
                     {
                         var polylinePointCount = reader.ReadInt32();
-                        return new PolylineGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polylinePointCount, ref dai, enforceLineComplexity, false, loadingEnvironment), clippingRegion);
+                        return new PolylineGeometry(ReadPointsAndEnforceLineComplexity(floatArray, polylinePointCount, ref arrayPointer, enforceLineComplexity, false, loadingEnvironment), clippingRegion);
                     }
                 case GeometryType.Complex:
                     {
@@ -146,8 +146,8 @@ namespace Garvelix.Aviation.Loaders
                         {
                             var stepType = (ComplexGeometryStepType)reader.ReadInt32();
 
-                            float point2Latitude = floatArray[dai++];
-                            float point2Longitude = floatArray[dai++];
+                            float point2Latitude = floatArray[arrayPointer++];
+                            float point2Longitude = floatArray[arrayPointer++];
                             var point2 = new EarthPosition(point2Longitude, point2Latitude);
 
                             if (stepType == ComplexGeometryStepType.Line)
@@ -158,10 +158,10 @@ namespace Garvelix.Aviation.Loaders
                             {
                                 bool clockWise = reader.ReadBoolean();
 
-                                float radius = floatArray[dai++];
+                                float radius = floatArray[arrayPointer++];
 
-                                float centerLatitude = floatArray[dai++];
-                                float centerLongitude = floatArray[dai++];
+                                float centerLatitude = floatArray[arrayPointer++];
+                                float centerLongitude = floatArray[arrayPointer++];
                                 var center = new EarthPosition(centerLongitude, centerLatitude);
 
                                 complexSteps[i] = new ComplexGeometryArcStep(point2, radius, center, clockWise);
@@ -172,9 +172,9 @@ namespace Garvelix.Aviation.Loaders
                     }
                 case GeometryType.Circle:
                     {
-                        float latitude = floatArray[dai++];
-                        float longitude = floatArray[dai++];
-                        float radius = floatArray[dai++];
+                        float latitude = floatArray[arrayPointer++];
+                        float longitude = floatArray[arrayPointer++];
+                        float radius = floatArray[arrayPointer++];
                         return new CircleGeometry(new EarthPosition(longitude, latitude), radius, clippingRegion);
                     }
                 default:
