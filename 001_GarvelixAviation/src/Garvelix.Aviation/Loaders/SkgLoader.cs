@@ -482,22 +482,22 @@ namespace Garvelix.Aviation.Loaders
 			if(format == 2)
 			{
 				int spherelimitsOffset      = (int)reader.BaseStream.Position;
-				int mainEntityDataOffset1   = spherelimitsOffset      + entityCount * (4 * 4);
-				int pointsIndicesOffset1    = mainEntityDataOffset1   + entityCount * 4;
-				int mainPointsDataOffset    = pointsIndicesOffset1    + entityCount * 4 + 4;
+				int entityDataIndicesOffset = spherelimitsOffset      + entityCount * (4 * 4);
+				int pointsIndicesOffset     = entityDataIndicesOffset + entityCount * 4;
+				int mainPointsDataOffset    = pointsIndicesOffset     + entityCount * 4 + 4;
 
 				reader.BaseStream.Seek(mainPointsDataOffset - 4, SeekOrigin.Begin);
 				int geometryLength          = reader.ReadInt32();
-				int mainEntityDataOffset2   = mainPointsDataOffset    + geometryLength;
+				int mainEntityDataOffset    = mainPointsDataOffset    + geometryLength;
 
-				reader.BaseStream.Seek(mainEntityDataOffset2, SeekOrigin.Begin);
+				reader.BaseStream.Seek(mainEntityDataOffset, SeekOrigin.Begin);
 				byte[] sharedChunk = loadingEnvironment.ByteArrayCache.Rent(8192);
 				ReadOnlySpan<float> sphereLimits = null;
 				int sphereLimitsCounter = int.MaxValue;
 				
 				byte[] indicesInSmallChunk = loadingEnvironment.ByteArrayCache.Rent(2048);
-				ReadOnlySpan<int> entityDataIndices1 = null;
-				int entityDataIndices1Counter = int.MaxValue;
+				ReadOnlySpan<int> entityDataIndices = null;
+				int entityDataIndicesCounter = int.MaxValue;
 
 				for(int i = 0; i < entityCount; i++)
 				{
@@ -512,43 +512,43 @@ namespace Garvelix.Aviation.Loaders
 					SphereRegion region = SphereRegion.FromWNES(sphereLimits[sphereLimitsCounter +0], sphereLimits[sphereLimitsCounter + 1], sphereLimits[sphereLimitsCounter + 2], sphereLimits[sphereLimitsCounter + 3]);
 					sphereLimitsCounter += 4;
 
-					if(entityDataIndices1Counter >= 512)
+					if(entityDataIndicesCounter >= 512)
 					{
-						reader.BaseStream.Seek(mainEntityDataOffset1, SeekOrigin.Begin);
+						reader.BaseStream.Seek(entityDataIndicesOffset, SeekOrigin.Begin);
 						int count1 = Math.Min(entityCount - i, 512);
 						reader.BaseStream.ReadExactly(indicesInSmallChunk, 0, count1 * 4);
-						entityDataIndices1 = MemoryMarshal.Cast<byte, int>(indicesInSmallChunk);
-						entityDataIndices1Counter = 0;
+						entityDataIndices = MemoryMarshal.Cast<byte, int>(indicesInSmallChunk);
+						entityDataIndicesCounter = 0;
 					}
-					int realOffsetOfMainData = entityDataIndices1[entityDataIndices1Counter++];
+					int realOffsetOfMainData = entityDataIndices[entityDataIndicesCounter++];
 					
 					if(region.IntersectsWith(scope))
 					{
-						reader.BaseStream.Seek(pointsIndicesOffset1, SeekOrigin.Begin);
+						reader.BaseStream.Seek(pointsIndicesOffset, SeekOrigin.Begin);
 
 						// Read wkb data offset...
-						int offset1 = reader.ReadInt32();
+						int pointsOffset = reader.ReadInt32();
 
 						// ...and the number of bytes is calculated from the next offset...
 						int length;
-						if(i < entityCount - 1) length = reader.ReadInt32() - offset1;
-						else                    length = mainEntityDataOffset2 - offset1 - mainPointsDataOffset;
+						if(i < entityCount - 1) length = reader.ReadInt32() - pointsOffset;
+						else                    length = mainEntityDataOffset - pointsOffset - mainPointsDataOffset;
 
-						reader.BaseStream.Seek(mainPointsDataOffset + offset1, SeekOrigin.Begin);
+						reader.BaseStream.Seek(mainPointsDataOffset + pointsOffset, SeekOrigin.Begin);
 						int counter = 0;
 
 						ReadOnlySpan<float> lumpOfFloats = loadingEnvironment.ReadFloatsFromStream(reader.BaseStream, length / 4);
 
 						// Read file contents
-						reader.BaseStream.Seek(mainEntityDataOffset2 + realOffsetOfMainData, SeekOrigin.Begin);
+						reader.BaseStream.Seek(mainEntityDataOffset + realOffsetOfMainData, SeekOrigin.Begin);
 
 						GeographyEntity entity = FloatGeometryLoader.CreateEntityCore(reader, region, lumpOfFloats, ref counter, type, enforceLineComplexity, loadingEnvironment);
 
 						entities.Add(entity);
 					}
-					spherelimitsOffset    += 16;
-					mainEntityDataOffset1 +=  4;
-					pointsIndicesOffset1  +=  4;
+					spherelimitsOffset      += 16;
+					entityDataIndicesOffset +=  4;
+					pointsIndicesOffset     +=  4;
 				}
 
 				loadingEnvironment.ByteArrayCache.Return(sharedChunk);
@@ -580,9 +580,9 @@ namespace Garvelix.Aviation.Loaders
 			}
 			if(format == 2)
 			{
-				byte[] bedLimitsBytes = loadingEnvironment.ByteArrayCache.Rent(entityCount * 4 * 4);
-				reader.BaseStream.ReadExactly(bedLimitsBytes, 0, entityCount * 4 * 4);
-				var bedLimits = MemoryMarshal.Cast<byte, float>(bedLimitsBytes);
+				byte[] sphereLimitsBytes = loadingEnvironment.ByteArrayCache.Rent(entityCount * 4 * 4);
+				reader.BaseStream.ReadExactly(sphereLimitsBytes, 0, entityCount * 4 * 4);
+				var sphereLimits = MemoryMarshal.Cast<byte, float>(sphereLimitsBytes);
 
 				reader.BaseStream.Seek(entityCount * 8, SeekOrigin.Current);
 				int bufferLength = reader.ReadInt32();
@@ -596,13 +596,13 @@ namespace Garvelix.Aviation.Loaders
 				for(int entityCounterLoopVar = 0; entityCounterLoopVar < entityCount; entityCounterLoopVar++)
 				{
 					int e4 = entityCounterLoopVar * 4;
-					SphereRegion region = SphereRegion.FromWNES(bedLimits[e4 + 0], bedLimits[e4 + 1], bedLimits[e4 + 2], bedLimits[e4 + 3]);
+					SphereRegion region = SphereRegion.FromWNES(sphereLimits[e4 + 0], sphereLimits[e4 + 1], sphereLimits[e4 + 2], sphereLimits[e4 + 3]);
 
                     result[entityCounterLoopVar] = FloatGeometryLoader.CreateEntityCore(reader, region, bufferOfFloats, ref bufferPointCounter, type, float.NaN, loadingEnvironment);
 				}
 
 				loadingEnvironment.ByteArrayCache.Return(buffer);
-				loadingEnvironment.ByteArrayCache.Return(bedLimitsBytes);
+				loadingEnvironment.ByteArrayCache.Return(sphereLimitsBytes);
 				return new EntityPackage<GeographyEntity>(result);
 			}
 			else
@@ -649,18 +649,18 @@ namespace Garvelix.Aviation.Loaders
 		{
 			byte[] terrainBytes = loadingEnvironment.ByteArrayCache.Rent(pointCount * 8 * 2);
 			stream.ReadExactly(terrainBytes, 0, pointCount * 8 * 2);
-			var ogldPoints = MemoryMarshal.Cast<byte, double>(terrainBytes);
+			var coordinates = MemoryMarshal.Cast<byte, double>(terrainBytes);
 
-			EarthPosition[] enPoints = new EarthPosition[pointCount];
+			EarthPosition[] points = new EarthPosition[pointCount];
 
-			for(int i = 0; i < enPoints.Length; i++)
+			for(int i = 0; i < points.Length; i++)
 			{
-				enPoints[i] = new EarthPosition(ogldPoints[i * 2 + 1], ogldPoints[i * 2 + 0]);
+				points[i] = new EarthPosition(coordinates[i * 2 + 1], coordinates[i * 2 + 0]);
 			}
 
 			loadingEnvironment.ByteArrayCache.Return(terrainBytes);
 
-			return enPoints;
+			return points;
 		}
 	}
 }
