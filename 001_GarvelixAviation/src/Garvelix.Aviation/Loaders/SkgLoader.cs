@@ -143,12 +143,12 @@ namespace Garvelix.Aviation.Loaders
 		{
 			if(vp == VerticalPosition.Unlimited)
 			{
-				mainWriter.Write((byte)1);
+				mainWriter.Write((byte)VerticalPositionType.Altitude);
 				mainWriter.Write((int)int.MaxValue);
 			}
 			else if(vp == VerticalPosition.Invalid)
 			{
-				mainWriter.Write((byte)1);
+				mainWriter.Write((byte)VerticalPositionType.Altitude);
 				mainWriter.Write((int)int.MinValue);
 			}
 			else
