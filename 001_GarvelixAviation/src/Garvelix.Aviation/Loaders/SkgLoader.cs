@@ -41,10 +41,10 @@ namespace Garvelix.Aviation.Loaders
 			CircleGeometry circle = geometry as CircleGeometry;
 			if(circle != null)
 			{
-				mainWriter.Write((int)5);
+				mainWriter.Write(5);
 				pointsWriter.Write((double)circle.Centre.LatitudeInDegrees);
 				pointsWriter.Write((double)circle.Centre.LongitudeInDegrees);
-				pointsWriter.Write((double)circle.Radius);
+				pointsWriter.Write(circle.Radius);
 			}
 			else
 			{
@@ -55,30 +55,30 @@ namespace Garvelix.Aviation.Loaders
 				ComplexGeometry complex;
 				if(holyPolygon != null) // Must do this one before PolygonGeometry
 				{
-					mainWriter.Write((int)(byte)0x03);
+					mainWriter.Write(0x03);
 					pointsWriter.Write((double)0);
 					pointsWriter.Write((double)0);
 
-					mainWriter.Write((int)holyPolygon.Points.Length);
+					mainWriter.Write(holyPolygon.Points.Length);
 					foreach(EarthPosition point in holyPolygon.Points)
 					{
 						pointsWriter.Write((double)point.LatitudeInDegrees);
 						pointsWriter.Write((double)point.LongitudeInDegrees);
 					}
 
-					mainWriter.Write((int)holyPolygon.StartIndices.Length);
+					mainWriter.Write(holyPolygon.StartIndices.Length);
 					foreach(int index in holyPolygon.StartIndices)
 					{
-						mainWriter.Write((int)index);
+						mainWriter.Write(index);
 					}
 				}
 				else if((polygon = geometry as PolygonGeometry) != null)
 				{
-					mainWriter.Write((int)0);
+					mainWriter.Write(0);
 					pointsWriter.Write((double)0);
 					pointsWriter.Write((double)0);
 
-					mainWriter.Write((int)polygon.Points.Length);
+					mainWriter.Write(polygon.Points.Length);
 					foreach(EarthPosition point in polygon.Points)
 					{
 						pointsWriter.Write((double)point.LatitudeInDegrees);
@@ -87,9 +87,9 @@ namespace Garvelix.Aviation.Loaders
 				}
 				else if((polyline = geometry as PolylineGeometry) != null)
 				{
-					mainWriter.Write((int)1);
+					mainWriter.Write(1);
 
-					mainWriter.Write((int)polyline.Points.Length);
+					mainWriter.Write(polyline.Points.Length);
 					foreach(EarthPosition point in polyline.Points)
 					{
 						pointsWriter.Write((double)point.LatitudeInDegrees);
@@ -98,27 +98,27 @@ namespace Garvelix.Aviation.Loaders
 				}
 				else if((position = geometry as PositionGeometry) != null)
 				{
-					mainWriter.Write((int)2);
+					mainWriter.Write(2);
 					pointsWriter.Write((double)position.Position.LatitudeInDegrees);
 					pointsWriter.Write((double)position.Position.LongitudeInDegrees);
 				}
 				else if((complex = geometry as ComplexGeometry) != null)
 				{
-					mainWriter.Write((int)4);
+					mainWriter.Write(4);
 
-					mainWriter.Write((int)complex.Steps.Length);
+					mainWriter.Write(complex.Steps.Length);
 					foreach(ComplexGeometryStep step in complex.Steps)
 					{
 						ComplexGeometryArcStep arcStep = step as ComplexGeometryArcStep;
-						mainWriter.Write((int)(arcStep != null ? 1 : 0));
+						mainWriter.Write(arcStep != null ? 1 : 0);
 
 						pointsWriter.Write((double)step.Point.LatitudeInDegrees);
 						pointsWriter.Write((double)step.Point.LongitudeInDegrees);
 
 						if(arcStep != null)
 						{
-							mainWriter.Write((bool)arcStep.Clockwise);
-							pointsWriter.Write((double)arcStep.Radius);
+							mainWriter.Write(arcStep.Clockwise);
+							pointsWriter.Write(arcStep.Radius);
 							pointsWriter.Write((double)arcStep.ToPoint.LatitudeInDegrees);
 							pointsWriter.Write((double)arcStep.ToPoint.LongitudeInDegrees);
 						}
@@ -144,17 +144,17 @@ namespace Garvelix.Aviation.Loaders
 			if(vp == VerticalPosition.Unlimited)
 			{
 				mainWriter.Write((byte)VerticalPositionType.Altitude);
-				mainWriter.Write((int)int.MaxValue);
+				mainWriter.Write(int.MaxValue);
 			}
 			else if(vp == VerticalPosition.Invalid)
 			{
 				mainWriter.Write((byte)VerticalPositionType.Altitude);
-				mainWriter.Write((int)int.MinValue);
+				mainWriter.Write(int.MinValue);
 			}
 			else
 			{
 				mainWriter.Write((byte)vp.Type);
-				mainWriter.Write((int)vp.Value);
+				mainWriter.Write(vp.Value);
 			}
 		}
 
@@ -174,9 +174,9 @@ namespace Garvelix.Aviation.Loaders
 			if(firstEntity == null)
 			{
 				output.Write(BINARYKEY);
-				output.Write((int)-2);
-				output.Write((int)0);
-				output.Write((int)0);
+				output.Write(-2);
+				output.Write(0);
+				output.Write(0);
 				Console.WriteLine("No entities found!");
 				return;
 			}
@@ -214,12 +214,12 @@ namespace Garvelix.Aviation.Loaders
 			int entityCount = SerializationUtilities.GetEnumCount<GeographyEntity>(entities);
 			if(format >= 2)
 			{
-				output.Write((int)-format);
-				output.Write((int)entityCount);
+				output.Write(-format);
+				output.Write(entityCount);
 			}
 			else
 			{
-				output.Write((int)entityCount);
+				output.Write(entityCount);
 			}
 
 			// 	BoundingBox[entityCount]
@@ -299,7 +299,7 @@ namespace Garvelix.Aviation.Loaders
 								mainWriter.Write((byte)riverEntity.Type);
 								break;
 							case SkgEntityType.PowerLineScenery:
-								mainWriter.Write((int)0);
+								mainWriter.Write(0);
 								break;
 							case SkgEntityType.Railway:
 								bool tunnel = (((Railway)entity).Flags & RailwayFlags.Tunnel) == RailwayFlags.Tunnel;
@@ -310,12 +310,12 @@ namespace Garvelix.Aviation.Loaders
 								mainWriter.Write((byte)railwayEntity.Flags);
 								break;
 							case SkgEntityType.Road:
-								mainWriter.Write((bool)((Road)entity).Median);
+								mainWriter.Write(((Road)entity).Median);
 								break;
 							case SkgEntityType.Road2:
 								Road road2Entity = (Road)entity;
 								mainWriter.Write((byte)road2Entity.Type);
-								mainWriter.Write((bool)road2Entity.Median);
+								mainWriter.Write(road2Entity.Median);
 								break;
 							case SkgEntityType.SceneryLabel:
 								NameLine nameline = (NameLine)entity;
@@ -629,7 +629,7 @@ namespace Garvelix.Aviation.Loaders
 		public static VerticalPosition ReadVerticalPositionLegacy(BinaryReader reader)
 		{
 			VerticalPositionType referenceType  = (VerticalPositionType)reader.ReadByte();
-			int                  referenceValue = (int)               reader.ReadInt32() ;
+			int                  referenceValue = reader.ReadInt32();
 
 			if(referenceType == VerticalPositionType.Altitude && referenceValue == int.MinValue)
 			{
