@@ -512,8 +512,8 @@ namespace Garvelix.Aviation.Loaders
 					{
 						entityWriter.Write((byte)0);
 						entityWriter.Write((byte)spotEntity.Type);
-						entityWriter.Write((float)spotEntity.Position.LongitudeInDegrees);
-						entityWriter.Write((float)spotEntity.Position.LatitudeInDegrees);
+						entityWriter.Write(spotEntity.Position.LongitudeInDegrees);
+						entityWriter.Write(spotEntity.Position.LatitudeInDegrees);
 
 						if (spotEntity is AirfieldBusiness business)
 							entityWriter.Write((byte)business.BusinessType);
@@ -530,8 +530,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((short)polygon.Points.Length);
 							for (int i = 0; i < polygon.Points.Length; i++)
 							{
-								entityWriter.Write((float)polygon.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)polygon.Points[i].LatitudeInDegrees);
+								entityWriter.Write(polygon.Points[i].LongitudeInDegrees);
+								entityWriter.Write(polygon.Points[i].LatitudeInDegrees);
 							}
 						}
 						else if (detail.Geometry is PolylineGeometry polyline)
@@ -540,8 +540,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((short)polyline.Points.Length);
 							for (int i = 0; i < polyline.Points.Length; i++)
 							{
-								entityWriter.Write((float)polyline.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)polyline.Points[i].LatitudeInDegrees);
+								entityWriter.Write(polyline.Points[i].LongitudeInDegrees);
+								entityWriter.Write(polyline.Points[i].LatitudeInDegrees);
 							}
 						}
 						else if (detail.Geometry is HolyPolygonGeometry complexPolygon)
@@ -551,8 +551,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((byte)complexPolygon.StartIndices.Length);
 							for (int i = 0; i < complexPolygon.Points.Length; i++)
 							{
-								entityWriter.Write((float)complexPolygon.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)complexPolygon.Points[i].LatitudeInDegrees);
+								entityWriter.Write(complexPolygon.Points[i].LongitudeInDegrees);
+								entityWriter.Write(complexPolygon.Points[i].LatitudeInDegrees);
 							}
 							for (int i = 0; i < complexPolygon.StartIndices.Length; i++)
 								entityWriter.Write((short)complexPolygon.StartIndices[i]);
@@ -560,8 +560,8 @@ namespace Garvelix.Aviation.Loaders
 						else if (detail.Geometry is CircleGeometry circle)
 						{
 							entityWriter.Write((byte)4);
-							entityWriter.Write((float)circle.Centre.LongitudeInDegrees);
-							entityWriter.Write((float)circle.Centre.LatitudeInDegrees);
+							entityWriter.Write(circle.Centre.LongitudeInDegrees);
+							entityWriter.Write(circle.Centre.LatitudeInDegrees);
 							entityWriter.Write((float)circle.Radius);
 						}
 
@@ -586,7 +586,7 @@ namespace Garvelix.Aviation.Loaders
 								if (level.Qualifier != null)
 									entityWriter.Write(level.Qualifier);
 							}
-							entityWriter.Write((int)0);
+							entityWriter.Write(0);
 						}
 						if (detail is IAirfieldDetailSurface surface)
 							entityWriter.Write((byte)surface.Surface);
@@ -1314,7 +1314,7 @@ namespace Garvelix.Aviation.Loaders
             if (magneticDeclination != null && nearbyPosition != EarthPosition.Unknown)
             {
                 MagneticDeclinationWarning warning;
-                float declination = magneticDeclination.CalculateDeclination(DateTime.UtcNow, (float) nearbyPosition.LatitudeInDegrees, (float) nearbyPosition.LongitudeInDegrees, 0.0f, out warning);
+                float declination = magneticDeclination.CalculateDeclination(DateTime.UtcNow, nearbyPosition.LatitudeInDegrees, nearbyPosition.LongitudeInDegrees, 0.0f, out warning);
                 if (!Single.IsNaN(declination))
                     return result + declination;
             }
@@ -1509,8 +1509,8 @@ namespace Garvelix.Aviation.Loaders
 				using (Stream stream = File.OpenRead(chartFilename))
 				using (var reader = new BinaryReader(stream, Encoding.UTF8))
 				{
-					stream.Seek((long) embeddedFile.ContentOffset, SeekOrigin.Begin);
-					stream.Seek((long) airfield.DelayLoadBaseOffset, SeekOrigin.Current);
+					stream.Seek(embeddedFile.ContentOffset, SeekOrigin.Begin);
+					stream.Seek(airfield.DelayLoadBaseOffset, SeekOrigin.Current);
 
 					string uniqueId = reader.ReadString();
 					string name = reader.ReadString();
@@ -1532,8 +1532,8 @@ namespace Garvelix.Aviation.Loaders
 					if (airfield.DelayLoadMappedEntityOffset != 0)
 					{
 						var entities = new List<Entity>();
-						stream.Seek((long) embeddedFile.ContentOffset, SeekOrigin.Begin);
-						stream.Seek((long) airfield.DelayLoadMappedEntityOffset, SeekOrigin.Current);
+						stream.Seek(embeddedFile.ContentOffset, SeekOrigin.Begin);
+						stream.Seek(airfield.DelayLoadMappedEntityOffset, SeekOrigin.Current);
 
 						int cacheLength = reader.ReadInt32();
 						long limit = stream.Position + cacheLength;

@@ -195,8 +195,8 @@ namespace Garvelix.Aviation.Loaders
             if (geometry is CircleGeometry circle)
             {
                 mainWriter.Write((int)GeometryType.Circle);
-                pointsWriter.Write((float)circle.Centre.LatitudeInDegrees);
-                pointsWriter.Write((float)circle.Centre.LongitudeInDegrees);
+                pointsWriter.Write(circle.Centre.LatitudeInDegrees);
+                pointsWriter.Write(circle.Centre.LongitudeInDegrees);
                 pointsWriter.Write((float)circle.Radius);
             }
             else if (geometry is HolyPolygonGeometry holyPolygon)
@@ -207,8 +207,8 @@ namespace Garvelix.Aviation.Loaders
                 mainWriter.Write(holyPolygon.Points.Length);
                 foreach (EarthPosition position in holyPolygon.Points)
                 {
-                    pointsWriter.Write((float)position.LatitudeInDegrees);
-                    pointsWriter.Write((float)position.LongitudeInDegrees);
+                    pointsWriter.Write(position.LatitudeInDegrees);
+                    pointsWriter.Write(position.LongitudeInDegrees);
                 }
 
                 mainWriter.Write(holyPolygon.StartIndices.Length);
@@ -225,8 +225,8 @@ namespace Garvelix.Aviation.Loaders
                 mainWriter.Write(polygon.Points.Length);
                 foreach (EarthPosition position in polygon.Points)
                 {
-                    pointsWriter.Write((float)position.LatitudeInDegrees);
-                    pointsWriter.Write((float)position.LongitudeInDegrees);
+                    pointsWriter.Write(position.LatitudeInDegrees);
+                    pointsWriter.Write(position.LongitudeInDegrees);
                 }
             }
             else if (geometry is PolylineGeometry polyline)
@@ -235,15 +235,15 @@ namespace Garvelix.Aviation.Loaders
                 mainWriter.Write(polyline.Points.Length);
                 foreach (EarthPosition position in polyline.Points)
                 {
-                    pointsWriter.Write((float)position.LatitudeInDegrees);
-                    pointsWriter.Write((float)position.LongitudeInDegrees);
+                    pointsWriter.Write(position.LatitudeInDegrees);
+                    pointsWriter.Write(position.LongitudeInDegrees);
                 }
             }
             else if (geometry is PositionGeometry point)
             {
                 mainWriter.Write((int)GeometryType.Point);
-                pointsWriter.Write((float)point.Position.LatitudeInDegrees);
-                pointsWriter.Write((float)point.Position.LongitudeInDegrees);
+                pointsWriter.Write(point.Position.LatitudeInDegrees);
+                pointsWriter.Write(point.Position.LongitudeInDegrees);
             }
             else if (geometry is ComplexGeometry complex)
             {
@@ -255,16 +255,16 @@ namespace Garvelix.Aviation.Loaders
                     mainWriter.Write((step is ComplexGeometryArcStep) ? 1 : 0);
 
                     // + Point for both arc and line.
-                    pointsWriter.Write((float)step.Point.LatitudeInDegrees);
-                    pointsWriter.Write((float)step.Point.LongitudeInDegrees);
+                    pointsWriter.Write(step.Point.LatitudeInDegrees);
+                    pointsWriter.Write(step.Point.LongitudeInDegrees);
                     if (step is ComplexGeometryArcStep arc)
                     {
                         mainWriter.Write(arc.Clockwise);
 
                         pointsWriter.Write((float)arc.Radius);
 
-                        pointsWriter.Write((float)arc.ToPoint.LatitudeInDegrees);
-                        pointsWriter.Write((float)arc.ToPoint.LongitudeInDegrees);
+                        pointsWriter.Write(arc.ToPoint.LatitudeInDegrees);
+                        pointsWriter.Write(arc.ToPoint.LongitudeInDegrees);
                     }
                 }
             }

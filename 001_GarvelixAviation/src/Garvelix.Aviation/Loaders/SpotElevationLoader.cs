@@ -50,8 +50,8 @@ namespace Garvelix.Aviation.Loaders
             foreach(SpotElevation spot in spotElevations)
             {
                 output.Write((int)spot.ElevationFeet);
-                output.Write((double)spot.Position.LatitudeInRadians);
-                output.Write((double)spot.Position.LongitudeInRadians);
+                output.Write(spot.Position.LatitudeInRadians);
+                output.Write(spot.Position.LongitudeInRadians);
             }
 		}
 
@@ -138,11 +138,11 @@ namespace Garvelix.Aviation.Loaders
 			}
 			foreach(SpotElevation spot in clever)
 			{
-				output.Write((uint)spot.CleverData);
+				output.Write(spot.CleverData);
 			}
 			foreach(SpotElevation spot in named)
 			{
-				output.Write((uint)spot.CleverData);
+				output.Write(spot.CleverData);
 			}
 			foreach(SpotElevation spot in named)
 			{
