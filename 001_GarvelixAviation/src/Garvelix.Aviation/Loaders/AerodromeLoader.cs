@@ -716,7 +716,7 @@ namespace Garvelix.Aviation.Loaders
 
 		private static void SerializeMappedEntity(XmlWriter writer, Aerodrome airfield, Entity entity)
 		{
-			string fHi = "f8";
+			string highPrecisionFormat = "f8";
 
 			if (entity is AirfieldSpotEntity spot)
 			{
@@ -771,7 +771,7 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteStartElement("Polygon");
 					var strings = new string[polygon.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = polygon.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + polygon.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = polygon.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + polygon.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
@@ -780,7 +780,7 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteStartElement("Polyline");
 					var strings = new string[polyline.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = polyline.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + polyline.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = polyline.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + polyline.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
@@ -793,15 +793,15 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteAttributeString("StartIndices", String.Join(",", startIndices));
 					var strings = new string[complexPolygon.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = complexPolygon.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + complexPolygon.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = complexPolygon.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + complexPolygon.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
 				else if (circle != null)
 				{
 					writer.WriteStartElement("Circle");
-					writer.WriteAttributeString("Centre", circle.Centre.LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + circle.Centre.LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture));
-					writer.WriteAttributeString("Radius", circle.Radius.ToString(fHi, CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Centre", circle.Centre.LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + circle.Centre.LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Radius", circle.Radius.ToString(highPrecisionFormat, CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 				else
@@ -835,7 +835,7 @@ namespace Garvelix.Aviation.Loaders
 			var result = new AirfieldTrafficGuidanceLevel[strings.Length];
 			for (int i = 0; i < result.Length; i++)
 			{
-				string ts = strings[i].Substring(0, strings[i].IndexOf('/'));
+				string trafficText = strings[i].Substring(0, strings[i].IndexOf('/'));
 				string levelString = strings[i].Substring(strings[i].IndexOf('/') + 1);
 				string qualifier = null;
 				if (levelString.IndexOf('/') != -1)
@@ -845,7 +845,7 @@ namespace Garvelix.Aviation.Loaders
 				}
 
 				result[i] = new AirfieldTrafficGuidanceLevel(
-					(AirfieldTrafficGuidanceTrafficType)(byte)Int32.Parse(ts, CultureInfo.InvariantCulture), VerticalPosition.Parse(levelString), qualifier);
+					(AirfieldTrafficGuidanceTrafficType)(byte)Int32.Parse(trafficText, CultureInfo.InvariantCulture), VerticalPosition.Parse(levelString), qualifier);
 			}
 
 			return result;
@@ -1074,7 +1074,7 @@ namespace Garvelix.Aviation.Loaders
 			var polygonNode = node["Polygon"];
 			var polylineNode = node["Polyline"];
 			var complexPolygonNode = node["HolyPolygon"];
-			var extCircleNode = node["Circle"];
+			var circleNode = node["Circle"];
 
 			if (polygonNode != null || polylineNode != null || complexPolygonNode != null)
 			{
@@ -1099,11 +1099,11 @@ namespace Garvelix.Aviation.Loaders
 					geometry = new HolyPolygonGeometry(points, indices);
 				}
 			}
-			else if (extCircleNode != null)
+			else if (circleNode != null)
 			{
-				string c = extCircleNode.Attributes["Centre"].Value;
-				var centre = new EarthPosition(Single.Parse(c.Substring(c.IndexOf(',') + 1), CultureInfo.InvariantCulture), Single.Parse(c.Substring(0, c.IndexOf(',')), CultureInfo.InvariantCulture));
-				var radius = Single.Parse(extCircleNode.Attributes["Radius"].Value, CultureInfo.InvariantCulture);
+				string centreText = circleNode.Attributes["Centre"].Value;
+				var centre = new EarthPosition(Single.Parse(centreText.Substring(centreText.IndexOf(',') + 1), CultureInfo.InvariantCulture), Single.Parse(centreText.Substring(0, centreText.IndexOf(',')), CultureInfo.InvariantCulture));
+				var radius = Single.Parse(circleNode.Attributes["Radius"].Value, CultureInfo.InvariantCulture);
 
 				geometry = new CircleGeometry(centre, radius);
 			}
@@ -1200,10 +1200,10 @@ namespace Garvelix.Aviation.Loaders
 			bool active = node.Attributes["Active"].Value == "1" ? true : false;
 			string notes = node.Attributes["Notes"].Value;
 			var surfaceType = ParseSurfaceType(node.Attributes["Surface"].Value);
-            var availability = RunwayAccuracy.Unknown;
+            var accuracy = RunwayAccuracy.Unknown;
             if (node.Attributes["Accuracy"] != null)
-                availability = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
-			var runway = new Runway(length, width, surfaceType) {Disused = !active, Notes = notes, Accuracy = availability};
+                accuracy = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
+			var runway = new Runway(length, width, surfaceType) {Disused = !active, Notes = notes, Accuracy = accuracy};
 			
 			runway.BaseEnd = DeserializeRunwayEnd(node["BaseEnd"], airfield, runway);
 
@@ -1222,9 +1222,9 @@ namespace Garvelix.Aviation.Loaders
 			var position = EarthPosition.Parse(node.Attributes["ThresholdPosition"].Value);
 			float elevation = node.Attributes["ThresholdElevation"].Value.ParseFloat();
 
-			var availability = RunwayAccuracy.Unknown;
+			var accuracy = RunwayAccuracy.Unknown;
             if (node.Attributes["Accuracy"] != null)
-			    availability = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
+			    accuracy = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
 
 			var displacement = 0.0f;
 			if (node.Attributes["ThresholdDisplacement"] != null)
@@ -1243,8 +1243,8 @@ namespace Garvelix.Aviation.Loaders
 			if (!Single.IsNaN(tora) || !Single.IsNaN(toda) || !Single.IsNaN(lda) || !Single.IsNaN(asda))
 				throw new NotSupportedException("Unexpected TORA/TODA/LDA/ASDA value for " + ((Entity)airfield).Name);
 
-            if (availability != 0)
-                runway.Accuracy = availability;
+            if (accuracy != RunwayAccuracy.Unknown)
+                runway.Accuracy = accuracy;
 			return new RunwayEnd(runway, identifier) { Identifier = identifier, ThresholdPosition = position, ThresholdElevation = elevation, ThresholdDisplacementMetres = displacement, Lighting = lighting };
 		}
 
