@@ -24,11 +24,11 @@ namespace Garvelix.Aviation.Loaders
         /// <summary>
         /// Returns an array of the given length, taken from the cache if one is held or newly created otherwise.
         /// </summary>
-        public T[] Rent(int minimumLength)
+        public T[] Rent(int length)
         {
             for (int i = arrays.Count - 1; i >= 0; i--)
             {
-                if (arrays[i].Length == minimumLength)
+                if (arrays[i].Length == length)
                 {
                     T[] array = arrays[i];
                     arrays.RemoveAt(i);
@@ -36,7 +36,7 @@ namespace Garvelix.Aviation.Loaders
                 }
             }
 
-            return new T[minimumLength];
+            return new T[length];
         }
 
         /// <summary>

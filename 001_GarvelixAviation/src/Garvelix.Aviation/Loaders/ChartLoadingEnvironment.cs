@@ -25,10 +25,10 @@ namespace Garvelix.Aviation.Loaders
             var buffer = ByteArrayCache.Rent(count * 4);
             stream.ReadExactly(buffer, 0, count * 4);
 
-            var span = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(buffer.AsSpan(0, count * 4)).ToArray();
+            var floats = System.Runtime.InteropServices.MemoryMarshal.Cast<byte, float>(buffer.AsSpan(0, count * 4)).ToArray();
 
             ByteArrayCache.Return(buffer);
-            return span;
+            return floats;
         }
 
         public EarthPosition[] ReduceLineComplexity(EarthPosition[] points, int firstPoint, int lastPoint, float lineComplexityThreshold)

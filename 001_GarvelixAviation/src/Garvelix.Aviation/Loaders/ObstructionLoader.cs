@@ -154,7 +154,7 @@ namespace Garvelix.Aviation.Loaders
                 string id = columns[1];
                 ObstructionType type = (ObstructionType)(byte)int.Parse(columns[2]);
                 int count = int.Parse(columns[3]);
-                string postion = columns[4];
+                string position = columns[4];
                 int altitude = int.Parse(columns[5]);
                 int height = int.Parse(columns[6]);
                 if (height == -1)
@@ -165,7 +165,7 @@ namespace Garvelix.Aviation.Loaders
                 ObstructionLit lit = ConvertLit(columns[7]);
                 string overhead = columns[8];
 
-                Obstruction obstruction = new Obstruction(name, EarthPosition.Parse(postion), type, count, lit, altitude, (ushort)height);
+                Obstruction obstruction = new Obstruction(name, EarthPosition.Parse(position), type, count, lit, altitude, (ushort)height);
                 result.Add(obstruction);
                 idsToObstructions[id] = obstruction;
                 if (overhead.Length != 0)
