@@ -146,8 +146,8 @@ namespace Garvelix.PelroZo.Scraping
 
                 var newMatches = new List<CoordinateScrapingMatch>(coordinateGroup.CoordinateMatches);
 
-                string thatMatchingMembersBefore = coordinateGroup.GetTextBefore(text, 1).Trim();
-                if (StringComparer.InvariantCultureIgnoreCase.Compare(thatMatchingMembersBefore, "BETWEEN") != 0)
+                string textBeforeSecondMatch = coordinateGroup.GetTextBefore(text, 1).Trim();
+                if (StringComparer.InvariantCultureIgnoreCase.Compare(textBeforeSecondMatch, "BETWEEN") != 0)
                 {
                     // Other situations are too complex to deal with, so assume none of these forms,
                     // and bail out.
@@ -484,7 +484,7 @@ namespace Garvelix.PelroZo.Scraping
             return true;
         }
 
-        static IEnumerable<AreaGeometry> FindCloseFirGeometries(IEnumerable<AirspaceEntity> airspaces, EarthPosition from, double THRESHOLD)
+        static IEnumerable<AreaGeometry> FindCloseFirGeometries(IEnumerable<AirspaceEntity> airspaces, EarthPosition from, double threshold)
         {
             if (airspaces != null)
             {
@@ -493,13 +493,13 @@ namespace Garvelix.PelroZo.Scraping
                     if (fir.Type == AirspaceType.Fir)
                     {
                         // Check if within the approximate clipping region.
-                        var region = fir.Geometry.ClippingRegion.InflateNauticalMiles(THRESHOLD);
+                        var region = fir.Geometry.ClippingRegion.InflateNauticalMiles(threshold);
                         if (region.Contains(from))
                         {
                             // Deeper check: is 'from' close to the boundary of the polygon?
                             int positionIndex;
                             EarthPosition intermediatePosition;
-                            if (GetClosestPosition(fir.Geometry.GetPointsUnfiltered(), from, out positionIndex, out intermediatePosition) < THRESHOLD)
+                            if (GetClosestPosition(fir.Geometry.GetPointsUnfiltered(), from, out positionIndex, out intermediatePosition) < threshold)
                             {
                                 yield return fir.Geometry;
                             }

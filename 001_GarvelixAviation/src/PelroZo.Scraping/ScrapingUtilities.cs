@@ -26,9 +26,9 @@ namespace Garvelix.PelroZo.Scraping
 
 		#region Public Methods
 
-		public static double ScrapeDistance(string p)
+		public static double ScrapeDistance(string text)
 		{
-			Match match = Regex.Match(p, @"\b" + distanceMatch + @"\b", RegexOptions.IgnoreCase);
+			Match match = Regex.Match(text, @"\b" + distanceMatch + @"\b", RegexOptions.IgnoreCase);
 			if (!match.Success)
 			{
 				return Double.NaN;
@@ -93,7 +93,7 @@ namespace Garvelix.PelroZo.Scraping
 		public static float[] FindAltitudeMatches(string data)
 		{
 			MatchCollection matches = Regex.Matches(data, @"\b([0-9]{1,5})(\.[0-9]{1,4})?( )?(FT|ft|M|m)\b");
-			float[] famsl = new float[matches.Count];
+			float[] altitudes = new float[matches.Count];
 			for (int i = 0; i < matches.Count; i++)
 			{
 				string s = matches[i].Value;
@@ -107,13 +107,13 @@ namespace Garvelix.PelroZo.Scraping
 					s = s.Substring(0, s.Length - 1).Trim();
 					metric = true;
 				}
-				famsl[i] = Single.Parse(s, CultureInfo.InvariantCulture);
+				altitudes[i] = Single.Parse(s, CultureInfo.InvariantCulture);
 				if (metric)
 				{
-					famsl[i] /= 0.3048F;
+					altitudes[i] /= 0.3048F;
 				}
 			}
-			return famsl;
+			return altitudes;
 		}
 
 		public static EarthPosition[] ConvertCoordinateMatches(CoordinateScrapingMatch[] matches)
