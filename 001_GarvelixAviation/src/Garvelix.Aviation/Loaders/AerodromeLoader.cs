@@ -88,8 +88,7 @@ namespace Garvelix.Aviation.Loaders
 					var frequencies = new RadioStation[radioStationCount];
 					for (int j = 0; j < radioStationCount; j++)
 					{
-						var frequency = DeserializeFrequencyFromBinary(reader);
-						frequencies[j] = frequency;
+						frequencies[j] = DeserializeFrequencyFromBinary(reader);
 					}
 					airfield.Frequencies = frequencies;
 				}

@@ -860,9 +860,7 @@ namespace Garvelix.Aviation.Loaders
 				throw new NotSupportedException();
 			}
 
-			AirspaceEntity entity = new AirspaceEntity(type, classification, active, applicability, title, identifier, subtype, radioContact, phoneContact, notes, geometry, verticalGeometry);
-
-			return entity;
+			return new AirspaceEntity(type, classification, active, applicability, title, identifier, subtype, radioContact, phoneContact, notes, geometry, verticalGeometry);
 		}
 	}
 }
