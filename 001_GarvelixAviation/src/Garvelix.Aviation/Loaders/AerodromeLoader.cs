@@ -88,8 +88,7 @@ namespace Garvelix.Aviation.Loaders
 					var frequencies = new RadioStation[radioStationCount];
 					for (int j = 0; j < radioStationCount; j++)
 					{
-						var frequency = DeserializeFrequencyFromBinary(reader);
-						frequencies[j] = frequency;
+						frequencies[j] = DeserializeFrequencyFromBinary(reader);
 					}
 					airfield.Frequencies = frequencies;
 				}
@@ -512,8 +511,8 @@ namespace Garvelix.Aviation.Loaders
 					{
 						entityWriter.Write((byte)0);
 						entityWriter.Write((byte)spotEntity.Type);
-						entityWriter.Write((float)spotEntity.Position.LongitudeInDegrees);
-						entityWriter.Write((float)spotEntity.Position.LatitudeInDegrees);
+						entityWriter.Write(spotEntity.Position.LongitudeInDegrees);
+						entityWriter.Write(spotEntity.Position.LatitudeInDegrees);
 
 						if (spotEntity is AirfieldBusiness business)
 							entityWriter.Write((byte)business.BusinessType);
@@ -530,8 +529,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((short)polygon.Points.Length);
 							for (int i = 0; i < polygon.Points.Length; i++)
 							{
-								entityWriter.Write((float)polygon.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)polygon.Points[i].LatitudeInDegrees);
+								entityWriter.Write(polygon.Points[i].LongitudeInDegrees);
+								entityWriter.Write(polygon.Points[i].LatitudeInDegrees);
 							}
 						}
 						else if (detail.Geometry is PolylineGeometry polyline)
@@ -540,8 +539,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((short)polyline.Points.Length);
 							for (int i = 0; i < polyline.Points.Length; i++)
 							{
-								entityWriter.Write((float)polyline.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)polyline.Points[i].LatitudeInDegrees);
+								entityWriter.Write(polyline.Points[i].LongitudeInDegrees);
+								entityWriter.Write(polyline.Points[i].LatitudeInDegrees);
 							}
 						}
 						else if (detail.Geometry is HolyPolygonGeometry complexPolygon)
@@ -551,8 +550,8 @@ namespace Garvelix.Aviation.Loaders
 							entityWriter.Write((byte)complexPolygon.StartIndices.Length);
 							for (int i = 0; i < complexPolygon.Points.Length; i++)
 							{
-								entityWriter.Write((float)complexPolygon.Points[i].LongitudeInDegrees);
-								entityWriter.Write((float)complexPolygon.Points[i].LatitudeInDegrees);
+								entityWriter.Write(complexPolygon.Points[i].LongitudeInDegrees);
+								entityWriter.Write(complexPolygon.Points[i].LatitudeInDegrees);
 							}
 							for (int i = 0; i < complexPolygon.StartIndices.Length; i++)
 								entityWriter.Write((short)complexPolygon.StartIndices[i]);
@@ -560,8 +559,8 @@ namespace Garvelix.Aviation.Loaders
 						else if (detail.Geometry is CircleGeometry circle)
 						{
 							entityWriter.Write((byte)4);
-							entityWriter.Write((float)circle.Centre.LongitudeInDegrees);
-							entityWriter.Write((float)circle.Centre.LatitudeInDegrees);
+							entityWriter.Write(circle.Centre.LongitudeInDegrees);
+							entityWriter.Write(circle.Centre.LatitudeInDegrees);
 							entityWriter.Write((float)circle.Radius);
 						}
 
@@ -586,7 +585,7 @@ namespace Garvelix.Aviation.Loaders
 								if (level.Qualifier != null)
 									entityWriter.Write(level.Qualifier);
 							}
-							entityWriter.Write((int)0);
+							entityWriter.Write(0);
 						}
 						if (detail is IAirfieldDetailSurface surface)
 							entityWriter.Write((byte)surface.Surface);
@@ -716,7 +715,7 @@ namespace Garvelix.Aviation.Loaders
 
 		private static void SerializeMappedEntity(XmlWriter writer, Aerodrome airfield, Entity entity)
 		{
-			string fHi = "f8";
+			string highPrecisionFormat = "f8";
 
 			if (entity is AirfieldSpotEntity spot)
 			{
@@ -771,7 +770,7 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteStartElement("Polygon");
 					var strings = new string[polygon.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = polygon.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + polygon.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = polygon.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + polygon.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
@@ -780,7 +779,7 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteStartElement("Polyline");
 					var strings = new string[polyline.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = polyline.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + polyline.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = polyline.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + polyline.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
@@ -793,15 +792,15 @@ namespace Garvelix.Aviation.Loaders
 					writer.WriteAttributeString("StartIndices", String.Join(",", startIndices));
 					var strings = new string[complexPolygon.Points.Length];
 					for (int i = 0; i < strings.Length; i++)
-						strings[i] = complexPolygon.Points[i].LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + complexPolygon.Points[i].LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture);
+						strings[i] = complexPolygon.Points[i].LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + complexPolygon.Points[i].LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture);
 					writer.WriteValue(String.Join(" ", strings));
 					writer.WriteEndElement();
 				}
 				else if (circle != null)
 				{
 					writer.WriteStartElement("Circle");
-					writer.WriteAttributeString("Centre", circle.Centre.LatitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture) + "," + circle.Centre.LongitudeInDegrees.ToString(fHi, CultureInfo.InvariantCulture));
-					writer.WriteAttributeString("Radius", circle.Radius.ToString(fHi, CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Centre", circle.Centre.LatitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture) + "," + circle.Centre.LongitudeInDegrees.ToString(highPrecisionFormat, CultureInfo.InvariantCulture));
+					writer.WriteAttributeString("Radius", circle.Radius.ToString(highPrecisionFormat, CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 				else
@@ -835,7 +834,7 @@ namespace Garvelix.Aviation.Loaders
 			var result = new AirfieldTrafficGuidanceLevel[strings.Length];
 			for (int i = 0; i < result.Length; i++)
 			{
-				string ts = strings[i].Substring(0, strings[i].IndexOf('/'));
+				string trafficText = strings[i].Substring(0, strings[i].IndexOf('/'));
 				string levelString = strings[i].Substring(strings[i].IndexOf('/') + 1);
 				string qualifier = null;
 				if (levelString.IndexOf('/') != -1)
@@ -845,7 +844,7 @@ namespace Garvelix.Aviation.Loaders
 				}
 
 				result[i] = new AirfieldTrafficGuidanceLevel(
-					(AirfieldTrafficGuidanceTrafficType)(byte)Int32.Parse(ts, CultureInfo.InvariantCulture), VerticalPosition.Parse(levelString), qualifier);
+					(AirfieldTrafficGuidanceTrafficType)(byte)Int32.Parse(trafficText, CultureInfo.InvariantCulture), VerticalPosition.Parse(levelString), qualifier);
 			}
 
 			return result;
@@ -1074,7 +1073,7 @@ namespace Garvelix.Aviation.Loaders
 			var polygonNode = node["Polygon"];
 			var polylineNode = node["Polyline"];
 			var complexPolygonNode = node["HolyPolygon"];
-			var extCircleNode = node["Circle"];
+			var circleNode = node["Circle"];
 
 			if (polygonNode != null || polylineNode != null || complexPolygonNode != null)
 			{
@@ -1099,11 +1098,11 @@ namespace Garvelix.Aviation.Loaders
 					geometry = new HolyPolygonGeometry(points, indices);
 				}
 			}
-			else if (extCircleNode != null)
+			else if (circleNode != null)
 			{
-				string c = extCircleNode.Attributes["Centre"].Value;
-				var centre = new EarthPosition(Single.Parse(c.Substring(c.IndexOf(',') + 1), CultureInfo.InvariantCulture), Single.Parse(c.Substring(0, c.IndexOf(',')), CultureInfo.InvariantCulture));
-				var radius = Single.Parse(extCircleNode.Attributes["Radius"].Value, CultureInfo.InvariantCulture);
+				string centreText = circleNode.Attributes["Centre"].Value;
+				var centre = new EarthPosition(Single.Parse(centreText.Substring(centreText.IndexOf(',') + 1), CultureInfo.InvariantCulture), Single.Parse(centreText.Substring(0, centreText.IndexOf(',')), CultureInfo.InvariantCulture));
+				var radius = Single.Parse(circleNode.Attributes["Radius"].Value, CultureInfo.InvariantCulture);
 
 				geometry = new CircleGeometry(centre, radius);
 			}
@@ -1200,10 +1199,10 @@ namespace Garvelix.Aviation.Loaders
 			bool active = node.Attributes["Active"].Value == "1" ? true : false;
 			string notes = node.Attributes["Notes"].Value;
 			var surfaceType = ParseSurfaceType(node.Attributes["Surface"].Value);
-            var availability = RunwayAccuracy.Unknown;
+            var accuracy = RunwayAccuracy.Unknown;
             if (node.Attributes["Accuracy"] != null)
-                availability = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
-			var runway = new Runway(length, width, surfaceType) {Disused = !active, Notes = notes, Accuracy = availability};
+                accuracy = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
+			var runway = new Runway(length, width, surfaceType) {Disused = !active, Notes = notes, Accuracy = accuracy};
 			
 			runway.BaseEnd = DeserializeRunwayEnd(node["BaseEnd"], airfield, runway);
 
@@ -1222,9 +1221,9 @@ namespace Garvelix.Aviation.Loaders
 			var position = EarthPosition.Parse(node.Attributes["ThresholdPosition"].Value);
 			float elevation = node.Attributes["ThresholdElevation"].Value.ParseFloat();
 
-			var availability = RunwayAccuracy.Unknown;
+			var accuracy = RunwayAccuracy.Unknown;
             if (node.Attributes["Accuracy"] != null)
-			    availability = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
+			    accuracy = (RunwayAccuracy)(byte)Int32.Parse(node.Attributes["Accuracy"].Value, CultureInfo.InvariantCulture);
 
 			var displacement = 0.0f;
 			if (node.Attributes["ThresholdDisplacement"] != null)
@@ -1243,8 +1242,8 @@ namespace Garvelix.Aviation.Loaders
 			if (!Single.IsNaN(tora) || !Single.IsNaN(toda) || !Single.IsNaN(lda) || !Single.IsNaN(asda))
 				throw new NotSupportedException("Unexpected TORA/TODA/LDA/ASDA value for " + ((Entity)airfield).Name);
 
-            if (availability != 0)
-                runway.Accuracy = availability;
+            if (accuracy != RunwayAccuracy.Unknown)
+                runway.Accuracy = accuracy;
 			return new RunwayEnd(runway, identifier) { Identifier = identifier, ThresholdPosition = position, ThresholdElevation = elevation, ThresholdDisplacementMetres = displacement, Lighting = lighting };
 		}
 
@@ -1314,7 +1313,7 @@ namespace Garvelix.Aviation.Loaders
             if (magneticDeclination != null && nearbyPosition != EarthPosition.Unknown)
             {
                 MagneticDeclinationWarning warning;
-                float declination = magneticDeclination.CalculateDeclination(DateTime.UtcNow, (float) nearbyPosition.LatitudeInDegrees, (float) nearbyPosition.LongitudeInDegrees, 0.0f, out warning);
+                float declination = magneticDeclination.CalculateDeclination(DateTime.UtcNow, nearbyPosition.LatitudeInDegrees, nearbyPosition.LongitudeInDegrees, 0.0f, out warning);
                 if (!Single.IsNaN(declination))
                     return result + declination;
             }
@@ -1509,8 +1508,8 @@ namespace Garvelix.Aviation.Loaders
 				using (Stream stream = File.OpenRead(chartFilename))
 				using (var reader = new BinaryReader(stream, Encoding.UTF8))
 				{
-					stream.Seek((long) embeddedFile.ContentOffset, SeekOrigin.Begin);
-					stream.Seek((long) airfield.DelayLoadBaseOffset, SeekOrigin.Current);
+					stream.Seek(embeddedFile.ContentOffset, SeekOrigin.Begin);
+					stream.Seek(airfield.DelayLoadBaseOffset, SeekOrigin.Current);
 
 					string uniqueId = reader.ReadString();
 					string name = reader.ReadString();
@@ -1532,8 +1531,8 @@ namespace Garvelix.Aviation.Loaders
 					if (airfield.DelayLoadMappedEntityOffset != 0)
 					{
 						var entities = new List<Entity>();
-						stream.Seek((long) embeddedFile.ContentOffset, SeekOrigin.Begin);
-						stream.Seek((long) airfield.DelayLoadMappedEntityOffset, SeekOrigin.Current);
+						stream.Seek(embeddedFile.ContentOffset, SeekOrigin.Begin);
+						stream.Seek(airfield.DelayLoadMappedEntityOffset, SeekOrigin.Current);
 
 						int cacheLength = reader.ReadInt32();
 						long limit = stream.Position + cacheLength;
