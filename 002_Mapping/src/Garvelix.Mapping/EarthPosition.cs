@@ -125,10 +125,10 @@ namespace Garvelix.Mapping
 		/// <returns>The new position.</returns>
 		public static EarthPosition RoundToDms(EarthPosition position)
 		{
-			int seconds = (int)Math.Round(position.LongitudeInDegrees * 3600);
-			int arcSeconds = (int)Math.Round(position.LatitudeInDegrees * 3600);
+			int longitudeSeconds = (int)Math.Round(position.LongitudeInDegrees * 3600);
+			int latitudeSeconds = (int)Math.Round(position.LatitudeInDegrees * 3600);
 
-			return new EarthPosition(seconds / 3600.0, arcSeconds / 3600.0);
+			return new EarthPosition(longitudeSeconds / 3600.0, latitudeSeconds / 3600.0);
 		}
 
 		public static bool IsValid(EarthPosition position)
@@ -239,16 +239,16 @@ namespace Garvelix.Mapping
 			try
 			{
 				// Decode fractional digits
-				double fractionalDataDegree = 0;
+				double latFraction = 0;
 				if (latPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator) != -1)
 				{
-					fractionalDataDegree = double.Parse("0" + latPart.Substring(latPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator)), cultureInfo);
+					latFraction = double.Parse("0" + latPart.Substring(latPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator)), cultureInfo);
 					latPart = latPart.Substring(0, latPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator));
 				}
-				double fractionalDataMinute = 0;
+				double lonFraction = 0;
 				if (lonPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator) != -1)
 				{
-					fractionalDataMinute = double.Parse("0" + lonPart.Substring(lonPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator)), cultureInfo);
+					lonFraction = double.Parse("0" + lonPart.Substring(lonPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator)), cultureInfo);
 					lonPart = lonPart.Substring(0, lonPart.IndexOf(cultureInfo.NumberFormat.NumberDecimalSeparator));
 				}
 
@@ -260,19 +260,19 @@ namespace Garvelix.Mapping
 					lat = double.Parse(latPart.Substring(0, 2), cultureInfo);
 					lat += double.Parse(latPart.Substring(2, 2), cultureInfo) / 60;
 					lat += double.Parse(latPart.Substring(4, 2), cultureInfo) / 3600;
-					lat += fractionalDataDegree / 3600;
+					lat += latFraction / 3600;
 				}
 				else if (latPart.Length == 4)
 				{
 					// DMM
 					lat = double.Parse(latPart.Substring(0, 2), cultureInfo);
 					lat += double.Parse(latPart.Substring(2, 2), cultureInfo) / 60;
-					lat += fractionalDataDegree / 60;
+					lat += latFraction / 60;
 				}
 				else if (latPart.Length >= 1 && latPart.Length <= 3)
 				{
 					// Degrees
-					lat = double.Parse(latPart, cultureInfo) + fractionalDataDegree;
+					lat = double.Parse(latPart, cultureInfo) + latFraction;
 				}
 				else
 				{
@@ -287,19 +287,19 @@ namespace Garvelix.Mapping
 					lon = double.Parse(lonPart.Substring(0, 3), cultureInfo);
 					lon += double.Parse(lonPart.Substring(3, 2), cultureInfo) / 60;
 					lon += double.Parse(lonPart.Substring(5, 2), cultureInfo) / 3600;
-					lon += fractionalDataMinute / 3600;
+					lon += lonFraction / 3600;
 				}
 				else if (lonPart.Length == 5)
 				{
 					// DMM
 					lon = double.Parse(lonPart.Substring(0, 3), cultureInfo);
 					lon += double.Parse(lonPart.Substring(3, 2), cultureInfo) / 60;
-					lon += fractionalDataMinute / 60;
+					lon += lonFraction / 60;
 				}
 				else if (lonPart.Length >= 1 && lonPart.Length <= 3)
 				{
 					// Degrees
-					lon = double.Parse(lonPart, cultureInfo) + fractionalDataMinute;
+					lon = double.Parse(lonPart, cultureInfo) + lonFraction;
 				}
 				else
 				{
@@ -338,16 +338,16 @@ namespace Garvelix.Mapping
 
 			// 000000.0000N 0000000.0000E
 			// 000000.0000S 0000000.0000W
-			int latStart = 8;
+			int lonStart = 8;
 			int pointLength = 2;
 			if (data.Length == 22)
 			{
-				latStart = 11;
+				lonStart = 11;
 				pointLength = 5;
 			}
 			else if (data.Length == 12)
 			{
-				latStart = 6;
+				lonStart = 6;
 			}
 			else if (data.Length != 16)
 			{
@@ -355,15 +355,15 @@ namespace Garvelix.Mapping
 			}
 
 			// Move trailing N/S/E/W characters to the start of each part, separated by a single space
-			if (latStart == 8 && Char.IsLetter(data, 6) && Char.IsLetter(data, 15))
+			if (lonStart == 8 && Char.IsLetter(data, 6) && Char.IsLetter(data, 15))
 			{
 				data = data[6] + data.Substring(0, 6) + " " + data[15] + data.Substring(8, 7);
 			}
-			else if (latStart == 11 && Char.IsLetter(data, 9) && Char.IsLetter(data, 21))
+			else if (lonStart == 11 && Char.IsLetter(data, 9) && Char.IsLetter(data, 21))
 			{
 				data = data[9] + data.Substring(0, 9) + " " + data[21] + data.Substring(11, 10);
 			}
-			else if (latStart == 6 && Char.IsLetter(data, 4) && Char.IsLetter(data, 11))
+			else if (lonStart == 6 && Char.IsLetter(data, 4) && Char.IsLetter(data, 11))
 			{
 				data = data[4] + data.Substring(0, 4) + " " + data[11] + data.Substring(6, 5);
 			}
@@ -375,7 +375,7 @@ namespace Garvelix.Mapping
 
 			double latPos = double.Parse(data.Substring(1, 2), CultureInfo.InvariantCulture);
 			latPos += double.Parse(data.Substring(3, 2), CultureInfo.InvariantCulture) / 60;
-			if (latStart >= 8)
+			if (lonStart >= 8)
 			{
 				latPos += double.Parse(data.Substring(5, pointLength), CultureInfo.InvariantCulture) / 3600;
 			}
@@ -384,13 +384,13 @@ namespace Garvelix.Mapping
 				latPos = -latPos;
 			}
 
-			double lonPos = double.Parse(data.Substring(latStart + 1, 3), CultureInfo.InvariantCulture);
-			lonPos += double.Parse(data.Substring(latStart + 4, 2), CultureInfo.InvariantCulture) / 60;
-			if (latStart >= 8)
+			double lonPos = double.Parse(data.Substring(lonStart + 1, 3), CultureInfo.InvariantCulture);
+			lonPos += double.Parse(data.Substring(lonStart + 4, 2), CultureInfo.InvariantCulture) / 60;
+			if (lonStart >= 8)
 			{
-				lonPos += double.Parse(data.Substring(latStart + 6, pointLength), CultureInfo.InvariantCulture) / 3600;
+				lonPos += double.Parse(data.Substring(lonStart + 6, pointLength), CultureInfo.InvariantCulture) / 3600;
 			}
-			if ((data[latStart] == 'W') || (data[latStart] == 'w'))
+			if ((data[lonStart] == 'W') || (data[lonStart] == 'w'))
 			{
 				lonPos = -lonPos;
 			}
@@ -502,19 +502,19 @@ namespace Garvelix.Mapping
 				return string.Empty;
 			}
 
-			double arcMinuteLon = Math.Round(Math.Abs(LatitudeInDegrees) * 60, decimalPlaces) / 60;
-			int degreeLat = (int)arcMinuteLon;
-			double arcMinuteLat = Math.Round((arcMinuteLon - degreeLat) * 60, decimalPlaces);
-			string decPointsLat = arcMinuteLat.ToString("f" + decimalPlaces.ToString(), cultureInfo);
+			double degreeLatitude = Math.Round(Math.Abs(LatitudeInDegrees) * 60, decimalPlaces) / 60;
+			int degreeLat = (int)degreeLatitude;
+			double minutesLat = Math.Round((degreeLatitude - degreeLat) * 60, decimalPlaces);
+			string decPointsLat = minutesLat.ToString("f" + decimalPlaces.ToString(), cultureInfo);
 			if ((decPointsLat.Length == 1) || ((decimalPlaces != 0) && (!char.IsDigit(decPointsLat, 1))))
 			{
 				decPointsLat = "0" + decPointsLat;
 			}
 
-			double arcMinuteLat2 = Math.Round(Math.Abs(LongitudeInDegrees) * 60, decimalPlaces) / 60;
-			int degreeLon = (int)arcMinuteLat2;
-			double arcMinuteLon2 = Math.Round((arcMinuteLat2 - degreeLon) * 60, decimalPlaces);
-			string decPointsLon = arcMinuteLon2.ToString("f" + decimalPlaces.ToString(), cultureInfo);
+			double degreeLongitude = Math.Round(Math.Abs(LongitudeInDegrees) * 60, decimalPlaces) / 60;
+			int degreeLon = (int)degreeLongitude;
+			double minutesLon = Math.Round((degreeLongitude - degreeLon) * 60, decimalPlaces);
+			string decPointsLon = minutesLon.ToString("f" + decimalPlaces.ToString(), cultureInfo);
 			if ((decPointsLon.Length == 1) || ((decimalPlaces != 0) && (!char.IsDigit(decPointsLon, 1))))
 			{
 				decPointsLon = "0" + decPointsLon;
