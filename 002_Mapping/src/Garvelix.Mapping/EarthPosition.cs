@@ -139,12 +139,12 @@ namespace Garvelix.Mapping
 		public double LatitudeInRadians
 		{
 			get { return LatitudeInDegrees * DEGTORAD; }
-			set { LatitudeInDegrees = (float)(value * (180.0 / Math.PI)); }
+			set { LatitudeInDegrees = (float)(value * RADTODEG); }
 		}
 		public double LongitudeInRadians
 		{
 			get { return LongitudeInDegrees * DEGTORAD; }
-			set { LongitudeInDegrees = (float)(value * (180.0 / Math.PI)); }
+			set { LongitudeInDegrees = (float)(value * RADTODEG); }
 		}
 
 		public override int GetHashCode()
