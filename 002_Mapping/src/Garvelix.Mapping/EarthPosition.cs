@@ -193,12 +193,12 @@ namespace Garvelix.Mapping
 
 			// For each part
 			string latPart = data.Substring(0, data.IndexOf(' ')).Trim();
-			if (latPart.Length < 0x5)
+			if (latPart.Length < 5)
 			{
 				return EarthPosition.Unknown;
 			}
 			string lonPart = data.Substring(data.IndexOf(' ') + 1).Trim();
-			if (lonPart.Length < 0x6)
+			if (lonPart.Length < 6)
 			{
 				return EarthPosition.Unknown;
 			}
