@@ -25,8 +25,8 @@ namespace Garvelix.Mapping
 				EarthPosition pos = GreatCircle.CalculatePosition(position1, c, radius1);
 				EarthPosition pointRightOfNewCourse = GreatCircle.CalculatePosition(pos, c + 90, distance * 4);
 
-				double distanceFromCourse;
-				double distanceMargin = GreatCircle.CalculateCrossTrackError(pos, pointRightOfNewCourse, position2, out distanceFromCourse);
+				double distanceAlongTrack;
+				double distanceMargin = GreatCircle.CalculateCrossTrackError(pos, pointRightOfNewCourse, position2, out distanceAlongTrack);
 
 				if (Math.Abs(distanceMargin) < radius2)
 				{
@@ -95,26 +95,26 @@ namespace Garvelix.Mapping
             if (n < 3)
                 throw new InvalidOperationException();
 
-            double A = 0.0F;
-            double Lat = 0.0F;
-            double Lon = 0.0F;
+            double twiceArea = 0.0F;
+            double lat = 0.0F;
+            double lon = 0.0F;
 
             for (int i = 0; i < n; ++i)
             {
-                int D = ((i < (n - 1)) ? i + 1 : 0);
+                int next = ((i < (n - 1)) ? i + 1 : 0);
 
-                double E = (double)(coordinates[i].LongitudeInDegrees * coordinates[D].LatitudeInDegrees -
-                                        coordinates[D].LongitudeInDegrees * coordinates[i].LatitudeInDegrees);
+                double determinant = (double)(coordinates[i].LongitudeInDegrees * coordinates[next].LatitudeInDegrees -
+                                        coordinates[next].LongitudeInDegrees * coordinates[i].LatitudeInDegrees);
 
-                A += E; // determinant
-                Lon += (coordinates[D].LongitudeInDegrees + coordinates[i].LongitudeInDegrees) * E;
-                Lat += (coordinates[D].LatitudeInDegrees + coordinates[i].LatitudeInDegrees) * E;
+                twiceArea += determinant; // determinant
+                lon += (coordinates[next].LongitudeInDegrees + coordinates[i].LongitudeInDegrees) * determinant;
+                lat += (coordinates[next].LatitudeInDegrees + coordinates[i].LatitudeInDegrees) * determinant;
             }
 
-            Lon /= (A * 3);
-            Lat /= (A * 3);
+            lon /= (twiceArea * 3);
+            lat /= (twiceArea * 3);
 
-            return new EarthPosition(Lon, Lat);
+            return new EarthPosition(lon, lat);
         }
 
 
@@ -123,8 +123,8 @@ namespace Garvelix.Mapping
         /// </summary>
         public static bool DoesSelfIntersect(AreaGeometry geometry)
         {
-            EarthPosition p;
-            return DoesSelfIntersect(geometry, out p);
+            EarthPosition intersection;
+            return DoesSelfIntersect(geometry, out intersection);
         }
 
 
@@ -731,15 +731,15 @@ namespace Garvelix.Mapping
 		/// </summary>
 		public static bool PointInPolygon(EarthPosition[] points, EarthPosition position)
 		{
-			bool c = false;
+			bool inside = false;
 			for (int i = 0, j = points.Length - 1; i < points.Length; j = i++)
 			{
 				if ((((points[i].LatitudeInDegrees <= position.LatitudeInDegrees) && (position.LatitudeInDegrees < points[j].LatitudeInDegrees))
 					|| ((points[j].LatitudeInDegrees <= position.LatitudeInDegrees) && (position.LatitudeInDegrees < points[i].LatitudeInDegrees))) &&
 					(position.LongitudeInDegrees < (points[j].LongitudeInDegrees - points[i].LongitudeInDegrees) * (position.LatitudeInDegrees - points[i].LatitudeInDegrees) / (points[j].LatitudeInDegrees - points[i].LatitudeInDegrees) + points[i].LongitudeInDegrees))
-					c = !c;
+					inside = !inside;
 			}
-			return c;
+			return inside;
 		}
 
 
@@ -766,10 +766,10 @@ namespace Garvelix.Mapping
                         coursePoints[i + 1],
                         out intersection))
                     {
-                        double heading = GreatCircle.CalculateDistance(course.Start, intersection);
-                        if (heading < distanceToIntersection)
+                        double distance = GreatCircle.CalculateDistance(course.Start, intersection);
+                        if (distance < distanceToIntersection)
                         {
-                            distanceToIntersection = heading;
+                            distanceToIntersection = distance;
                             closestIntersection = intersection;
                         }
                     }
@@ -874,13 +874,13 @@ namespace Garvelix.Mapping
 			if (radiusNm < 5)
 				return 36;
 
-			double magic = 1.0;
+			double milesPerPoint = 1.0;
 			if (radiusNm < 10)
-				magic *= 0.8;
+				milesPerPoint *= 0.8;
 			if (radiusNm >= 40)
 				return 250;
 
-			return (int) Math.Ceiling((Math.PI*2*radiusNm)/magic);
+			return (int) Math.Ceiling((Math.PI*2*radiusNm)/milesPerPoint);
 		}
 
 
@@ -1049,17 +1049,17 @@ namespace Garvelix.Mapping
 		/// </returns>
 		public static PolygonDirection GetPolygonDirection(EarthPosition[] polygon)
 		{
-			float a = 0f;
+			float totalTurn = 0f;
 			int i = 0;
 
 			for (int j = polygon.Length - 1; i < polygon.Length; j = i++)
 			{
-				double res1 = GreatCircle.CalculateHeading(polygon[j], polygon[i]);
-				double res2 = GreatCircle.CalculateHeading(polygon[i], (i == polygon.Length - 1) ? polygon[0] : polygon[i + 1]);
-				a = a + (float)(BearingUtilities.GetDifference(res1, res2));
+				double headingIn = GreatCircle.CalculateHeading(polygon[j], polygon[i]);
+				double headingOut = GreatCircle.CalculateHeading(polygon[i], (i == polygon.Length - 1) ? polygon[0] : polygon[i + 1]);
+				totalTurn = totalTurn + (float)(BearingUtilities.GetDifference(headingIn, headingOut));
 			}
 
-			if (a > 0f)
+			if (totalTurn > 0f)
 				return PolygonDirection.Clockwise;
 
 			return PolygonDirection.Anticlockwise;
