@@ -70,8 +70,8 @@ namespace Garvelix.Mapping
 			}
 
 			// Position width is 360, height is 180; with this as a basis, map each onto eight bytes
-			long x = (long)Math.Round((double)((position.LongitudeInDegrees + 180) * 60 * 60)); // 0 to 360 in rounded seconds, max of 1,296,000
-			long y = (long)Math.Round((double)((position.LatitudeInDegrees + 90) * 60 * 60)); // 0 to 180 in rounded seconds, max of 648,000
+			long x = (long)Math.Round((position.LongitudeInDegrees + 180) * 60 * 60); // 0 to 360 in rounded seconds, max of 1,296,000
+			long y = (long)Math.Round((position.LatitudeInDegrees + 90) * 60 * 60); // 0 to 180 in rounded seconds, max of 648,000
 
 			// Latitude 90 (y of 648,000) would run into the next longitude, so it is stored as a negative number
 			if (y == 648000)

@@ -95,16 +95,16 @@ namespace Garvelix.Mapping
             if (n < 3)
                 throw new InvalidOperationException();
 
-            double twiceArea = 0.0F;
-            double lat = 0.0F;
-            double lon = 0.0F;
+            double twiceArea = 0.0;
+            double lat = 0.0;
+            double lon = 0.0;
 
             for (int i = 0; i < n; ++i)
             {
                 int next = ((i < (n - 1)) ? i + 1 : 0);
 
-                double determinant = (double)(coordinates[i].LongitudeInDegrees * coordinates[next].LatitudeInDegrees -
-                                        coordinates[next].LongitudeInDegrees * coordinates[i].LatitudeInDegrees);
+                double determinant = coordinates[i].LongitudeInDegrees * coordinates[next].LatitudeInDegrees -
+                                        coordinates[next].LongitudeInDegrees * coordinates[i].LatitudeInDegrees;
 
                 twiceArea += determinant; // determinant
                 lon += (coordinates[next].LongitudeInDegrees + coordinates[i].LongitudeInDegrees) * determinant;
@@ -719,7 +719,7 @@ namespace Garvelix.Mapping
 
 
 			double area = Math.Abs(.5 * (Point1.LongitudeInDegrees * Point2.LatitudeInDegrees + Point2.LongitudeInDegrees * Point.LatitudeInDegrees + Point.LongitudeInDegrees * Point1.LatitudeInDegrees - Point2.LongitudeInDegrees * Point1.LatitudeInDegrees - Point.LongitudeInDegrees * Point2.LatitudeInDegrees - Point1.LongitudeInDegrees * Point.LatitudeInDegrees));
-			double bottom = Math.Sqrt(Math.Pow(((double) (Point1.LongitudeInDegrees - Point2.LongitudeInDegrees)), 2) + Math.Pow((double) (Point1.LatitudeInDegrees - Point2.LatitudeInDegrees), 2));
+			double bottom = Math.Sqrt(Math.Pow((Point1.LongitudeInDegrees - Point2.LongitudeInDegrees), 2) + Math.Pow((Point1.LatitudeInDegrees - Point2.LatitudeInDegrees), 2));
 
 			return (area / bottom * 2);
 		}

@@ -160,7 +160,7 @@ namespace Garvelix.Mapping
 			// Convert the relative angle to radians.
 			windAngle *= (Math.PI / 180);
 			// Calculate the drift at degrees relative to our current direction
-			double drift = System.Math.Asin((double)wind.Speed * System.Math.Sin(windAngle) / this.Speed) * (180 / Math.PI);
+			double drift = System.Math.Asin(wind.Speed * System.Math.Sin(windAngle) / this.Speed) * (180 / Math.PI);
 			// Add this to our current direction for our new direction.
 			double newDirection = (this.Direction + drift) % 360;
 			if (newDirection < 0)
@@ -243,7 +243,7 @@ namespace Garvelix.Mapping
 		public override string ToString()
 		{
 			return string.Format("{0:000}/{1:00}", 
-				BearingUtilities.Normalize((double) Direction), 
+				BearingUtilities.Normalize(Direction), 
 				Speed);
 		}
 	}

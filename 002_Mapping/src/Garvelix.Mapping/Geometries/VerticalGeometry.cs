@@ -115,11 +115,11 @@ namespace Garvelix.Mapping
 			// note: we ceiling the terrain elevation before taking it in account, otherwise we'd be illegally bending the rules.
 			// this shouldn't be noticeable by the user though, but there might be cases like having a point of 490 feet below ground right
 			// at a bend of a lower limit drawn with a few pixels of error.
-			int result = this.bottom.GetAltitude( ( int )Math.Ceiling( ( double )terrainElevation ) );
+			int result = this.bottom.GetAltitude( ( int )Math.Ceiling( terrainElevation ) );
 
 			if( this.bottomMax != VerticalPosition.Invalid )
 			{
-				result = Math.Max( result, this.bottomMax.GetAltitude( ( int )Math.Ceiling( ( double )terrainElevation ) ) );
+				result = Math.Max( result, this.bottomMax.GetAltitude( ( int )Math.Ceiling( terrainElevation ) ) );
 			}
 
 			return result;
@@ -136,7 +136,7 @@ namespace Garvelix.Mapping
 				throw new ArgumentException( "terrainElevation" );
 			}
 
-			int result = this.top.GetAltitude( ( int )Math.Ceiling( ( double )terrainElevation ) );
+			int result = this.top.GetAltitude( ( int )Math.Ceiling( terrainElevation ) );
 			if( result == int.MaxValue )
 			{
 				result = 999999; // this prevents the airspace geometries from looking silly when at max top unlimited overrides a bottom max.
@@ -144,7 +144,7 @@ namespace Garvelix.Mapping
 
 			if( this.topMax != VerticalPosition.Invalid )
 			{
-				result = Math.Max( result, this.topMax.GetAltitude( ( int )Math.Ceiling( ( double )terrainElevation ) ) );
+				result = Math.Max( result, this.topMax.GetAltitude( ( int )Math.Ceiling( terrainElevation ) ) );
 			}
 
 			return result;
