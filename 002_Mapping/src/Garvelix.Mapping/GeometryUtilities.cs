@@ -43,7 +43,7 @@ namespace Garvelix.Mapping
 
 					EarthPosition c2Exit = GreatCircle.CalculatePosition(position2, initialCourse + 90 + difference, radius2);
 
-					ComplexGeometry geometry = new ComplexGeometry(new List<ComplexGeometryStep>
+					return new ComplexGeometry(new List<ComplexGeometryStep>
 					{
 						new ComplexGeometryStep(c1Entry),
 						new ComplexGeometryArcStep(position1, radius1, c1Exit, true),
@@ -51,8 +51,6 @@ namespace Garvelix.Mapping
 						new ComplexGeometryArcStep(position2, radius2, c2Exit, true),
 						new ComplexGeometryStep(c1Entry)
 					}.ToArray());
-
-					return geometry;
 				}
 			}
 
@@ -927,20 +925,16 @@ namespace Garvelix.Mapping
 
         private static int GetNextIndex(Array array, int i)
         {
-            int previousIndex = i;
-
-            if (previousIndex == array.Length - 1)
+            if (i == array.Length - 1)
                 return 0;
-            return previousIndex + 1;
+            return i + 1;
         }
 
         private static int GetNextIndex(IList list, int i)
         {
-            int previousIndex = i;
-
-            if (previousIndex == list.Count - 1)
+            if (i == list.Count - 1)
                 return 0;
-            return previousIndex + 1;
+            return i + 1;
         }
 
 
