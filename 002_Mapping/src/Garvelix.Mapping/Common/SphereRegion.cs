@@ -494,13 +494,13 @@ namespace Garvelix.Mapping
 			// There are 360 * 60 nautical miles per revolution. However, the poles are mapped
 			// to span the range of longitudes so that the circumference is zero at these points.
 			// This variable works out how many degrees to take into account closer to the poles.
-			double cf;
+			double latitudeNearestEquator;
 			if (FurthestNorth > 0 && FurthestSouth < 0)
-				cf = 0;
+				latitudeNearestEquator = 0;
 			else
-				cf = Math.Min(Math.Abs(FurthestNorth), Math.Abs(FurthestSouth));
+				latitudeNearestEquator = Math.Min(Math.Abs(FurthestNorth), Math.Abs(FurthestSouth));
 
-			double factor = Math.Abs(cf) / 90.0;
+			double factor = Math.Abs(latitudeNearestEquator) / 90.0;
 			double convert = 1.0 / (Math.Cos (factor * Math.PI / 2));
 
 			double offsetDegrees = distanceNm / 60.0 * convert;
