@@ -520,7 +520,7 @@ namespace Garvelix.Mapping
 				decPointsLon = "0" + decPointsLon;
 			}
 
-			return (((LatitudeInDegrees > 0) ? "N" : "S") + degreeLat.ToString("00", cultureInfo) + decPointsLat + " " + ((LongitudeInDegrees > 0) ? "E" : "W") + degreeLon.ToString("000", cultureInfo) + decPointsLon).ToString();
+			return ((LatitudeInDegrees > 0) ? "N" : "S") + degreeLat.ToString("00", cultureInfo) + decPointsLat + " " + ((LongitudeInDegrees > 0) ? "E" : "W") + degreeLon.ToString("000", cultureInfo) + decPointsLon;
 		}
 
 		/// <summary>
@@ -563,7 +563,7 @@ namespace Garvelix.Mapping
 				decPointsLon = "0" + decPointsLon;
 			}
 
-			return (((LatitudeInDegrees > 0) ? "N" : "S") + degreeLat.ToString("00", cultureInfo) + arcMinutesLat.ToString("00", cultureInfo) + decPointsLat + " " + ((LongitudeInDegrees > 0) ? "E" : "W") + degreeLon.ToString("000", cultureInfo) + arcMinutesLon.ToString("00", cultureInfo) + decPointsLon).ToString();
+			return ((LatitudeInDegrees > 0) ? "N" : "S") + degreeLat.ToString("00", cultureInfo) + arcMinutesLat.ToString("00", cultureInfo) + decPointsLat + " " + ((LongitudeInDegrees > 0) ? "E" : "W") + degreeLon.ToString("000", cultureInfo) + arcMinutesLon.ToString("00", cultureInfo) + decPointsLon;
 		}
 	}
 }
