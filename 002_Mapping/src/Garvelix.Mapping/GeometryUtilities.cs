@@ -1075,14 +1075,14 @@ namespace Garvelix.Mapping
 
             for (int i = 1; i < input.Length; i++)
             {
-                double d = GreatCircle.CalculateDistance(oldPosition, input[i]);
+                double distance = GreatCircle.CalculateDistance(oldPosition, input[i]);
 
-                if (d > smallestDistance)
+                if (distance > smallestDistance)
                 {
                     double course = GreatCircle.CalculateHeading(oldPosition, input[i]);
 
-                    for (double j = smallestDistance; j < d; j+= 1.0)
-                        output.Add(GreatCircle.CalculatePosition(oldPosition, course, j));
+                    for (double distanceAlong = smallestDistance; distanceAlong < distance; distanceAlong+= 1.0)
+                        output.Add(GreatCircle.CalculatePosition(oldPosition, course, distanceAlong));
                 }
 
                 oldPosition = input[i];
