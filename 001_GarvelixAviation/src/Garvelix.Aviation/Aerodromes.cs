@@ -215,14 +215,14 @@ namespace Garvelix.Aviation
 
         public string GetFriendlyElevation()
         {
-            string str = "Unknown";
+            string friendlyElevation = "Unknown";
             if (this.HasElevation)
             {
                 string str2 = "hPa";
-                int num = (int)System.Math.Round(1013.25 - Altimetry.ConvertAltitudeToPressure(this.Elevation));
-                str = FormattingOptions.Default.FormatVerticalDistance(this.Elevation) + " (" + num.ToString(CultureInfo.CurrentCulture) + " " + str2 + ")";
+                int pressureDifference = (int)System.Math.Round(1013.25 - Altimetry.ConvertAltitudeToPressure(this.Elevation));
+                friendlyElevation = FormattingOptions.Default.FormatVerticalDistance(this.Elevation) + " (" + pressureDifference.ToString(CultureInfo.CurrentCulture) + " " + str2 + ")";
             }
-            return str;
+            return friendlyElevation;
         }
 
         /// <summary>
@@ -251,9 +251,9 @@ namespace Garvelix.Aviation
                         throw new System.ArgumentOutOfRangeException();
                     }
                     value += 200f;
-                    int num = (int)System.Math.Round((double)(value * 10f));
-                    num = num << 10;
-                    this.flags = (this.flags & ~(uint)ELEVATION_MASK) | (uint)num;
+                    int packedElevation = (int)System.Math.Round((double)(value * 10f));
+                    packedElevation = packedElevation << 10;
+                    this.flags = (this.flags & ~(uint)ELEVATION_MASK) | (uint)packedElevation;
                 }
             }
         }
@@ -453,10 +453,10 @@ namespace Garvelix.Aviation
                     DataManager dataMan = serviceProvider as DataManager;
                     if (dataMan != null)
                     {
-                        float metres = dataMan.TerrainElevation.GetPreciseElevationFeet(Position);
-                        if (!float.IsNaN(metres))
+                        float elevationFeet = dataMan.TerrainElevation.GetPreciseElevationFeet(Position);
+                        if (!float.IsNaN(elevationFeet))
                         {
-                            information.Add(new KeyValuePair<string, string>("Terrain Elevation", FormattingOptions.Default.FormatVerticalDistance(metres)));
+                            information.Add(new KeyValuePair<string, string>("Terrain Elevation", FormattingOptions.Default.FormatVerticalDistance(elevationFeet)));
                         }
                     }
                 }
@@ -467,7 +467,7 @@ namespace Garvelix.Aviation
         /// Checks an aerodrome for duplicate frequencies - and if it finds any will return true and place the duplicate into the frequency parameter.
         /// The duplicate object will be one of the two that are identical.
         /// </summary>
-        public static bool HasDuplicateFrequencies(IList<RadioStation> frequencies, out RadioStation r)
+        public static bool HasDuplicateFrequencies(IList<RadioStation> frequencies, out RadioStation duplicate)
         {
             for (int f1 = 0; f1 < frequencies.Count; f1++)
             {
@@ -481,13 +481,13 @@ namespace Garvelix.Aviation
                         freq1.Designation == freq2.Designation &&
                         freq1.Qualifier == freq2.Qualifier)
                     {
-                        r = freq1;
+                        duplicate = freq1;
                         return true;
                     }
                 }
             }
 
-            r = null;
+            duplicate = null;
             return false;
         }
 
