@@ -218,9 +218,8 @@ namespace Garvelix.Aviation
             string friendlyElevation = "Unknown";
             if (this.HasElevation)
             {
-                string str2 = "hPa";
                 int pressureDifference = (int)System.Math.Round(1013.25 - Altimetry.ConvertAltitudeToPressure(this.Elevation));
-                friendlyElevation = FormattingOptions.Default.FormatVerticalDistance(this.Elevation) + " (" + pressureDifference.ToString(CultureInfo.CurrentCulture) + " " + str2 + ")";
+                friendlyElevation = FormattingOptions.Default.FormatVerticalDistance(this.Elevation) + " (" + pressureDifference.ToString(CultureInfo.CurrentCulture) + " hPa)";
             }
             return friendlyElevation;
         }
@@ -242,18 +241,18 @@ namespace Garvelix.Aviation
             {
                 if (float.IsNaN(value))
                 {
-                    this.flags = (this.flags & ~(uint)ELEVATION_MASK) | (uint)ELEVATION_NAN;
+                    this.flags = (this.flags & ~ELEVATION_MASK) | ELEVATION_NAN;
                 }
                 else
                 {
-                    if ((((double)value) < (double)-200f) || (((double)value) > (double)24000f))
+                    if (value < -200f || value > 24000f)
                     {
                         throw new System.ArgumentOutOfRangeException();
                     }
                     value += 200f;
-                    int packedElevation = (int)System.Math.Round((double)(value * 10f));
+                    int packedElevation = (int)System.Math.Round(value * 10f);
                     packedElevation = packedElevation << 10;
-                    this.flags = (this.flags & ~(uint)ELEVATION_MASK) | (uint)packedElevation;
+                    this.flags = (this.flags & ~ELEVATION_MASK) | (uint)packedElevation;
                 }
             }
         }
