@@ -511,9 +511,9 @@ namespace Garvelix.Aviation
                     {
                         throw new System.ArgumentOutOfRangeException();
                     }
-                    int elev = (int)System.Math.Round((double)value * 10);
-                    elev = elev << 8;
-                    this.flags = (this.flags & ~(0x3FFFu << 8)) | (uint)elev;
+                    int packedWidth = (int)System.Math.Round((double)value * 10);
+                    packedWidth = packedWidth << 8;
+                    this.flags = (this.flags & ~(0x3FFFu << 8)) | (uint)packedWidth;
                 }
             }
         }
