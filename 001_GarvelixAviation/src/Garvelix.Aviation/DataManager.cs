@@ -195,11 +195,11 @@ Reschen,1504,465053N 0103018E,0,";
       var passes = new List<Waypoint>();
       foreach (var row in Csv.ParseCsvStream(new StringReader(csv))) {
         var name = row[0];
-        var altitude = (short)(float.Parse(row[1], CultureInfo.InvariantCulture) / 0.3048f);
+        var elevationFeet = (short)(float.Parse(row[1], CultureInfo.InvariantCulture) / 0.3048f);
         var position = EarthPosition.ParseForgiving(row[2]);
-        var angleOfDescent = row[3].Length == 0 ? (byte)255 : (byte)(int.Parse(row[3], CultureInfo.InvariantCulture) / 2);
-        var airspaceBase = row[4].Length == 0 ? (short)0 : short.Parse(row[4], CultureInfo.InvariantCulture);
-        var pass = new MountainPass(position, name, altitude, airspaceBase, angleOfDescent);
+        var angleInHalfDegrees = row[3].Length == 0 ? (byte)255 : (byte)(int.Parse(row[3], CultureInfo.InvariantCulture) / 2);
+        var recommendedAltitudeFeet = row[4].Length == 0 ? (short)0 : short.Parse(row[4], CultureInfo.InvariantCulture);
+        var pass = new MountainPass(position, name, elevationFeet, recommendedAltitudeFeet, angleInHalfDegrees);
         passes.Add(pass);
       }
       WaypointManager.MiscWaypointManager.AddPackage(new EntityPackage<Waypoint>(passes), true);
@@ -339,9 +339,9 @@ Reschen,1504,465053N 0103018E,0,";
         if (section.MaximumLevel.GetAltitude(0) > maximumLevel.GetAltitude(0))
           maximumLevel = section.MaximumLevel;
       }
-      var section2 = new AirwaySection(new PolylineGeometry(points.ToArray()), minimumLevel, maximumLevel, airway.Sections[0].CleverData);
-      new Airway(airway.Identifier, string.Empty, new AirwaySection[] { section2 });
-      return section2;
+      var monolithicSection = new AirwaySection(new PolylineGeometry(points.ToArray()), minimumLevel, maximumLevel, airway.Sections[0].CleverData);
+      new Airway(airway.Identifier, string.Empty, new AirwaySection[] { monolithicSection });
+      return monolithicSection;
     }
 
     /// <summary>
