@@ -295,54 +295,54 @@ namespace Garvelix.Aviation
 				radius, aList, effectiveDate, untilDate, untilEstimated, dRow, eRow, fRow, gRow);
 			if (version >= 2)
 			{
-				var x = reader.ReadByte();
-				if (x != OverrideNone)
+				var overrideType = reader.ReadByte();
+				if (overrideType != OverrideNone)
 				{
 					var dataLength = reader.ReadInt32();
 
-					switch (x)
+					switch (overrideType)
 					{
 						case OverrideAirspace:
 							{
-								List<AirspaceEntity> l = new List<AirspaceEntity>(AirspaceLoader.LoadBinaryData(reader.BaseStream).Entities);
-								for (int i = 0; i < l.Count; i++)
+								List<AirspaceEntity> airspaces = new List<AirspaceEntity>(AirspaceLoader.LoadBinaryData(reader.BaseStream).Entities);
+								for (int i = 0; i < airspaces.Count; i++)
 								{
-									if (l[i].Type == AirspaceType.Notam)
+									if (airspaces[i].Type == AirspaceType.Notam)
 									{
 										// Use the Notam airspace implementation.
-										l[i] = NotamDefaultAirspace.CreateWithExplicitGeometry(notam, l[i].Geometry, l[i].VerticalGeometry, l[i].Notes);
+										airspaces[i] = NotamDefaultAirspace.CreateWithExplicitGeometry(notam, airspaces[i].Geometry, airspaces[i].VerticalGeometry, airspaces[i].Notes);
 									}
 									else
 									{
 										// Use the regular airspace implementation.
-										l[i] = new NotamExplicitAirspace(notam, l[i].Type, l[i].Classification, l[i].Active, l[i].Applicability, ((Entity) l[i]).Name, l[i].Identifier, l[i].SubType, l[i].RadioContact, l[i].PhoneContact, l[i].Notes, l[i].Geometry, l[i].VerticalGeometry);
+										airspaces[i] = new NotamExplicitAirspace(notam, airspaces[i].Type, airspaces[i].Classification, airspaces[i].Active, airspaces[i].Applicability, ((Entity) airspaces[i]).Name, airspaces[i].Identifier, airspaces[i].SubType, airspaces[i].RadioContact, airspaces[i].PhoneContact, airspaces[i].Notes, airspaces[i].Geometry, airspaces[i].VerticalGeometry);
 									}
 								}
 
-								notam.OverrideRepresentation = new NotamAirspaceRepresentation(notam, l);
+								notam.OverrideRepresentation = new NotamAirspaceRepresentation(notam, airspaces);
 								break;
 							}
 
 						case OverrideAirspaceReference:
 							{
-								var which = reader.ReadByte();
-								var l = new string[which];
-								for (int i = 0; i < which; i++)
+								var count = reader.ReadByte();
+								var identifiers = new string[count];
+								for (int i = 0; i < count; i++)
 								{
-									l[i] = reader.ReadString();
+									identifiers[i] = reader.ReadString();
 								}
 
-								if (l.Length >= 1)
+								if (identifiers.Length >= 1)
 								{
 									// Convert legacy notam - no airspace type in serialized older NOTAM, but airspace code is always same as airspace type.
-									String dummy;
-									AirspaceType type = NotamReferenceToExistingAirspace.GetAirspaceTypeFromNotam(notam, out dummy);
-									if (dummy == null)
+									String subType;
+									AirspaceType type = NotamReferenceToExistingAirspace.GetAirspaceTypeFromNotam(notam, out subType);
+									if (subType == null)
 									{
-										dummy = string.Empty;
+										subType = string.Empty;
 									}
 
-									NotamAirspaceSearchHint hint = new NotamAirspaceSearchHint(new NotamAirspaceTypeSearchHint(type, dummy), l, null);
+									NotamAirspaceSearchHint hint = new NotamAirspaceSearchHint(new NotamAirspaceTypeSearchHint(type, subType), identifiers, null);
 									notam.OverrideRepresentation = new NotamHintedReferenceToExistingAirspace(notam, new NotamAirspaceSearchHint[] { hint });
 								}
 
@@ -350,16 +350,16 @@ namespace Garvelix.Aviation
 							}
 						case OverrideRunwayHint:
 							{
-								var which = reader.ReadByte();
-								var l = new string[which];
-								for (int i = 0; i < which; i++)
+								var count = reader.ReadByte();
+								var runwayIdentifiers = new string[count];
+								for (int i = 0; i < count; i++)
 								{
-									l[i] = reader.ReadString();
+									runwayIdentifiers[i] = reader.ReadString();
 								}
 
-								if (l.Length >= 1)
+								if (runwayIdentifiers.Length >= 1)
 								{
-									notam.OverrideRepresentation = new NotamRunwayReferenceRepresentation(notam, l);
+									notam.OverrideRepresentation = new NotamRunwayReferenceRepresentation(notam, runwayIdentifiers);
 								}
 
 								break;
@@ -425,14 +425,14 @@ namespace Garvelix.Aviation
 			writer.Write(EffectiveDate.ToFileTimeUtc());
 
 			// UntilEstimated results in 1 ms after the until time.
-			var temp = UntilDate;
+			var writtenUntilDate = UntilDate;
 			if (UntilEstimated)
 			{
-				temp = temp.AddMilliseconds(1.0);
+				writtenUntilDate = writtenUntilDate.AddMilliseconds(1.0);
 			}
 
 			// No until date (DateTime.MinValue) comes before file times begin: it is written as file time 0, plus the 1 ms if estimated.
-			writer.Write(UntilDate == DateTime.MinValue ? temp.Ticks : temp.ToFileTimeUtc());
+			writer.Write(UntilDate == DateTime.MinValue ? writtenUntilDate.Ticks : writtenUntilDate.ToFileTimeUtc());
 			writer.Write(ItemD);
 			writer.Write(ItemE);
 			writer.Write(ItemF);
@@ -443,28 +443,28 @@ namespace Garvelix.Aviation
 			{
 				if (OverrideRepresentation != null)
 				{
-					NotamAirspaceRepresentation a = OverrideRepresentation as NotamAirspaceRepresentation;
-					NotamHintedReferenceToExistingAirspace b = OverrideRepresentation as NotamHintedReferenceToExistingAirspace;
-					NotamRunwayReferenceRepresentation c = OverrideRepresentation as NotamRunwayReferenceRepresentation;
+					NotamAirspaceRepresentation airspaceRepresentation = OverrideRepresentation as NotamAirspaceRepresentation;
+					NotamHintedReferenceToExistingAirspace hintedReference = OverrideRepresentation as NotamHintedReferenceToExistingAirspace;
+					NotamRunwayReferenceRepresentation runwayReference = OverrideRepresentation as NotamRunwayReferenceRepresentation;
 
-					if (a != null)
+					if (airspaceRepresentation != null)
 					{
 						writer.Write(OverrideAirspace);
 						using (MemoryStream ms = new MemoryStream())
 						{
-							AirspaceLoader.WriteBinaryAirspace(a.Airspace, ms);
+							AirspaceLoader.WriteBinaryAirspace(airspaceRepresentation.Airspace, ms);
 							writer.Write((int) ms.Length);
 							writer.Write(ms.ToArray());
 						}
 					}
-					else if (b != null && b.IsLegacy) // Most recent version uses type based serialization
+					else if (hintedReference != null && hintedReference.IsLegacy) // Most recent version uses type based serialization
 					{
 						writer.Write(OverrideAirspaceReference);
 						using (MemoryStream ms = new MemoryStream())
 						{
 							BinaryWriter bw = new BinaryWriter(ms, Encoding.UTF8);
-							bw.Write((byte) b.SearchHints[0].AcceptableIdentifiers.Length);
-							foreach (var id in b.SearchHints[0].AcceptableIdentifiers)
+							bw.Write((byte) hintedReference.SearchHints[0].AcceptableIdentifiers.Length);
+							foreach (var id in hintedReference.SearchHints[0].AcceptableIdentifiers)
 							{
 								bw.Write(id);
 							}
@@ -474,14 +474,14 @@ namespace Garvelix.Aviation
 							writer.Write(ms.ToArray());
 						}
 					}
-					else if (b != null)
+					else if (hintedReference != null)
 					{
 						writer.Write(OverrideHints);
 						using (MemoryStream ms = new MemoryStream())
 						{
 							BinaryWriter bw = new BinaryWriter(ms, Encoding.UTF8);
-							bw.Write((byte) b.SearchHints.Length);
-							foreach (var hint in b.SearchHints)
+							bw.Write((byte) hintedReference.SearchHints.Length);
+							foreach (var hint in hintedReference.SearchHints)
 							{
 								hint.Serialize(bw);
 							}
@@ -491,14 +491,14 @@ namespace Garvelix.Aviation
 							writer.Write(ms.ToArray());
 						}
 					}
-					else if (c != null)
+					else if (runwayReference != null)
 					{
 						writer.Write(OverrideRunwayHint);
 						using (MemoryStream ms = new MemoryStream())
 						{
 							BinaryWriter bw = new BinaryWriter(ms, Encoding.UTF8);
-							bw.Write((byte) c.RunwayIdentifiers.Length);
-							foreach (var rwyId in c.RunwayIdentifiers)
+							bw.Write((byte) runwayReference.RunwayIdentifiers.Length);
+							foreach (var rwyId in runwayReference.RunwayIdentifiers)
 							{
 								bw.Write(rwyId);
 							}
