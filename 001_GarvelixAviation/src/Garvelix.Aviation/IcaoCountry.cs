@@ -31,25 +31,25 @@ namespace Garvelix.Aviation
 		{
 			Dictionary<string, bool> used = new Dictionary<string, bool>();
 
-			foreach (Aerodrome f in airfieldManager)
+			foreach (Aerodrome aerodrome in airfieldManager)
 			{
-				if (f.IcaoEntity != null)
+				if (aerodrome.IcaoEntity != null)
 				{
-					string code = f.IcaoEntity.Identifier.Substring(0, 2);
+					string code = aerodrome.IcaoEntity.Identifier.Substring(0, 2);
 
 					used[code] = true;
 				}
 			}
 
-			List<IcaoCountry> us = new List<IcaoCountry>();
+			List<IcaoCountry> usedCountries = new List<IcaoCountry>();
 
             foreach (IcaoCountry c in IcaoCountry.Countries)
             {
                 if (used.ContainsKey(c.Code))
-                    us.Add(c);
+                    usedCountries.Add(c);
             }
 
-			return us;
+			return usedCountries;
 		}
 
 

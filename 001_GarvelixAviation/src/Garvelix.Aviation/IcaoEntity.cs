@@ -142,19 +142,19 @@ namespace Garvelix.Aviation
 		{
 			identifier = identifier.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 
-			IcaoEntity us;
+			IcaoEntity entity;
 
 			lock (icaoEntities)
 			{
-				if (icaoEntities.TryGetValue(identifier, out us))
-					return us;
+				if (icaoEntities.TryGetValue(identifier, out entity))
+					return entity;
             
-				us = new IcaoEntity(identifier);
+				entity = new IcaoEntity(identifier);
 
-				icaoEntities[us.Identifier] = us;
+				icaoEntities[entity.Identifier] = entity;
 			}
 
-			return us;
+			return entity;
 		}
 
 		#endregion
