@@ -433,28 +433,28 @@ namespace Garvelix.Aviation
 		/// <param name="input">Mass measured in the current format, or appended with kg or lb.</param>
 		public double ConvertMassBack(string input)
 		{
-			double temp;
+			double mass;
 			if (input.EndsWith("lb", StringComparison.InvariantCultureIgnoreCase))
 			{
 				input = input.Substring(0, input.Length - 2).Trim();
-				if (TryParseDouble(input, out temp))
+				if (TryParseDouble(input, out mass))
 				{
-					return temp * 0.45359237; /* http://en.wikipedia.org/wiki/Kilogram */
+					return mass * 0.45359237; /* http://en.wikipedia.org/wiki/Kilogram */
 				}
 				return double.NaN;
 			}
 			if (input.EndsWith("kg", StringComparison.InvariantCultureIgnoreCase))
 			{
 				input = input.Substring(0, input.Length - 2).Trim();
-				if (TryParseDouble(input, out temp))
+				if (TryParseDouble(input, out mass))
 				{
-					return temp;
+					return mass;
 				}
 				return double.NaN;
 			}
-			if (TryParseDouble(input, out temp))
+			if (TryParseDouble(input, out mass))
 			{
-				return ConvertMassBack(temp);
+				return ConvertMassBack(mass);
 			}
 			return double.NaN;
 		}
@@ -637,14 +637,14 @@ namespace Garvelix.Aviation
 		public string FormatSpeed(double speed, bool units)
 		{
 			speed = ConvertSpeed(speed);
-			string units2 = units ? " " + GetSpeedUnits() : string.Empty;
+			string unitString = units ? " " + GetSpeedUnits() : string.Empty;
 			if (speed < 9.95)
 			{
-				return speed.ToString("n1") + units2;
+				return speed.ToString("n1") + unitString;
 			}
 			else
 			{
-				return speed.ToString("n0") + units2;
+				return speed.ToString("n0") + unitString;
 			}
 		}
 
@@ -776,14 +776,14 @@ namespace Garvelix.Aviation
 		public string FormatDistance(double distance, bool units)
 		{
 			distance = ConvertDistance(distance);
-			string units2 = units ? " " + GetDistanceUnits() : string.Empty;
+			string unitString = units ? " " + GetDistanceUnits() : string.Empty;
 			if (distance < 9.95)
 			{
-				return distance.ToString("n1") + units2;
+				return distance.ToString("n1") + unitString;
 			}
 			else
 			{
-				return distance.ToString("n0") + units2;
+				return distance.ToString("n0") + unitString;
 			}
 		}
 
@@ -976,8 +976,8 @@ namespace Garvelix.Aviation
 				return "ERROR";
 			}
 			time = ConvertDateTime(time);
-			string units2 = units ? " " + GetTimeUnits() : string.Empty;
-			return time.ToString("HH:mm") + units2;
+			string unitString = units ? " " + GetTimeUnits() : string.Empty;
+			return time.ToString("HH:mm") + unitString;
 		}
 
 		/// <summary>
