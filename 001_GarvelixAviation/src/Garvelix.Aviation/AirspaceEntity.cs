@@ -76,7 +76,7 @@ namespace Garvelix.Aviation
     public AirspaceType Type
     {
       get => (AirspaceType) (byte) (flags >> 8);
-      private set => flags = (flags & 0xFFFF00FF) | ((uint)(byte)(int)value << 8);
+      private set => flags = (flags & 0xFFFF00FF) | ((uint)(byte)value << 8);
     }
 
     public AirspaceActive Active
@@ -88,7 +88,7 @@ namespace Garvelix.Aviation
     public AirspaceApplicability Applicability
     {
       get => (AirspaceApplicability) (byte) (flags >> 24);
-      private set => flags = (flags & 0xFFFFFF) | ((uint) (byte) (ushort) value << 24);
+      private set => flags = (flags & 0xFFFFFF) | ((uint) (byte) value << 24);
     }
 
     public bool IsWinchLaunching()
@@ -468,7 +468,7 @@ namespace Garvelix.Aviation
     {
       base.GetInformation(information, serviceProvider);
 
-      if ((object) VerticalGeometry != VerticalGeometry.Empty)
+      if (VerticalGeometry != VerticalGeometry.Empty)
       {
         information.Add(new KeyValuePair<string, string>("Vertical", FormatVerticalGeometry(VerticalGeometry)));
       }

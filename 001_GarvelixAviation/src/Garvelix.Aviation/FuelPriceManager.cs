@@ -238,7 +238,7 @@ namespace Garvelix.Aviation
 				{
 					Position = new EarthPosition(positions[i * 2 + 1], positions[i * 2]),
 					FuelType = (FuelType)(0xFF & fuel[i]),
-					Price = (decimal)prices[i] / (decimal)multiplier,
+					Price = (decimal)prices[i] / multiplier,
 					Currency = (CurrencyType)(0xFF & currencies[i]),
 					Recorded = DateTime.SpecifyKind(FuelPriceEntry.DateDatum + TimeSpan.FromDays((double)recorded[i]), DateTimeKind.Utc)
 				};

@@ -60,7 +60,7 @@ namespace Garvelix.Aviation {
 			DataManager dataManager = (serviceProvider as DataManager);
 			if(dataManager != null) {
 				Aerodrome airfield = dataManager.WaypointManager.AerodromeManager.FindByIcao(Icao);
-				if((object)airfield != null) {
+				if(airfield != null) {
 					information.Add(new KeyValuePair<string, string>("Airfield", airfield.Name));
 					RadioStation frequency = FindApproachFrequency(airfield);
 					if(frequency != null) {

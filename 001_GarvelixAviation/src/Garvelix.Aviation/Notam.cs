@@ -315,7 +315,7 @@ namespace Garvelix.Aviation
 									else
 									{
 										// Use the regular airspace implementation.
-										airspaces[i] = new NotamExplicitAirspace(notam, airspaces[i].Type, airspaces[i].Classification, airspaces[i].Active, airspaces[i].Applicability, ((Entity) airspaces[i]).Name, airspaces[i].Identifier, airspaces[i].SubType, airspaces[i].RadioContact, airspaces[i].PhoneContact, airspaces[i].Notes, airspaces[i].Geometry, airspaces[i].VerticalGeometry);
+										airspaces[i] = new NotamExplicitAirspace(notam, airspaces[i].Type, airspaces[i].Classification, airspaces[i].Active, airspaces[i].Applicability, airspaces[i].Name, airspaces[i].Identifier, airspaces[i].SubType, airspaces[i].RadioContact, airspaces[i].PhoneContact, airspaces[i].Notes, airspaces[i].Geometry, airspaces[i].VerticalGeometry);
 									}
 								}
 
@@ -384,7 +384,7 @@ namespace Garvelix.Aviation
 
 						default:
 							// Skip data in case of unknown override representation. Shouldn't happen unless newer software version has been used to serialize data.
-							reader.BaseStream.Seek((long) dataLength, SeekOrigin.Current);
+							reader.BaseStream.Seek(dataLength, SeekOrigin.Current);
 							break;
 					}
 				}
@@ -610,7 +610,7 @@ namespace Garvelix.Aviation
 				limit.Substring(0, limit.Length - 6).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture,
 				out meterAmsl))
 			{
-				return VerticalPosition.Altitude((int) Math.Round((double) meterAmsl * 3.2808399));
+				return VerticalPosition.Altitude((int) Math.Round(meterAmsl * 3.2808399));
 			}
 
 			// xxxxM AGL
@@ -619,7 +619,7 @@ namespace Garvelix.Aviation
 				limit.Substring(0, limit.Length - 5).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture,
 				out meterAgl))
 			{
-				return VerticalPosition.Height((int) Math.Round((double) meterAgl * 3.2808399));
+				return VerticalPosition.Height((int) Math.Round(meterAgl * 3.2808399));
 			}
 
 			return @default;

@@ -268,7 +268,7 @@ namespace Garvelix.Aviation
         public float ThresholdDisplacementMetres
         {
             get { return this.ThresholdDisplacement / 10f; }
-            set { this.ThresholdDisplacement = (ushort)System.Math.Round(((double)value) * 10d); }
+            set { this.ThresholdDisplacement = (ushort)System.Math.Round(value * 10d); }
         }
 
         public EarthPosition DisplacedThresholdPosition
