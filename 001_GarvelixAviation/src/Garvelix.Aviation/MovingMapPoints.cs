@@ -21,7 +21,7 @@ namespace Garvelix.Aviation {
 			this.icao = icao;
 			this.angle = angleInHalfDegrees;
 
-			this.endPosition = GreatCircle.CalculatePosition(position, AngleInDegrees - 180, 8);
+			this.endPosition = GreatCircle.CalculatePosition(position, AngleInDegrees - 180, LENGTHNM);
 		}
 
 		public IcaoEntity Icao {
