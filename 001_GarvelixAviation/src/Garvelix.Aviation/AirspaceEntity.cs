@@ -568,11 +568,11 @@ namespace Garvelix.Aviation
       if (phoneNumber.StartsWith("http://"))
       {
         website = phoneNumber;
-        var x = website.IndexOf(" (");
-        if (x != -1 && website[website.Length - 1] == ')')
+        var bracketIndex = website.IndexOf(" (");
+        if (bracketIndex != -1 && website[website.Length - 1] == ')')
         {
-          header = website.Substring(x + 2, website.Length - x - 3);
-          website = website.Substring(0, x);
+          header = website.Substring(bracketIndex + 2, website.Length - bracketIndex - 3);
+          website = website.Substring(0, bracketIndex);
         }
         else
         {
@@ -892,9 +892,9 @@ namespace Garvelix.Aviation
         {
           var splitPosition = line.IndexOf(',');
           var lineIcao = IcaoEntity.GetIcaoEntity(line.Substring(0, splitPosition));
-          var points = EarthPosition.Parse(line.Substring(splitPosition+1));
+          var position = EarthPosition.Parse(line.Substring(splitPosition+1));
 
-          firLabelPositions[lineIcao] = points;
+          firLabelPositions[lineIcao] = position;
         }
       }
 
