@@ -268,7 +268,7 @@ namespace Garvelix.Aviation
         public float ThresholdDisplacementMetres
         {
             get { return this.ThresholdDisplacement / 10f; }
-            set { this.ThresholdDisplacement = (ushort)System.Math.Round(((double)value) * 10d); }
+            set { this.ThresholdDisplacement = (ushort)System.Math.Round(value * 10d); }
         }
 
         public EarthPosition DisplacedThresholdPosition
@@ -511,9 +511,9 @@ namespace Garvelix.Aviation
                     {
                         throw new System.ArgumentOutOfRangeException();
                     }
-                    int elev = (int)System.Math.Round((double)value * 10);
-                    elev = elev << 8;
-                    this.flags = (this.flags & ~(0x3FFFu << 8)) | (uint)elev;
+                    int packedWidth = (int)System.Math.Round((double)value * 10);
+                    packedWidth = packedWidth << 8;
+                    this.flags = (this.flags & ~(0x3FFFu << 8)) | (uint)packedWidth;
                 }
             }
         }
